@@ -1,0 +1,255 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using System.Resources;
+using System.Threading;
+using Synoro.Products.Common;
+using Synoro.Products.Common.Util;
+using Synoro.Products.Globalization;
+using Synoro.Products.TourPlanner.Common;
+using Synoro.Products.TourPlanner.Model;
+using Synoro.Products.TourPlanner.Util;
+using Microsoft.Office.Interop.Excel;
+using Microsoft.Win32;
+using Application = Microsoft.Office.Interop.Excel.Application;
+using Workbook = Microsoft.Office.Interop.Excel.Workbook;
+using Validation = Synoro.Products.TourPlanner.Util.Validation;
+
+namespace Synoro.Products.TourPlanner
+{
+	public class ProgramGlobals
+	{
+		private static readonly Lazy<ProgramGlobals> _instance = new Lazy<ProgramGlobals>(() => new ProgramGlobals());
+
+		private CultureInfo mCurrentCulture;
+		private ResourceManager mResourceManager;
+
+		public readonly LocaleDefinitions Definitions;
+
+		private ProgramGlobals()
+		{
+			Definitions = new LocaleDefinitions();
+		}
+
+		public static ProgramGlobals Instance
+		{
+			get { return _instance.Value; }
+		}
+
+		public TemplateLocale GetCurrentLocale()
+		{
+			return Definitions.CurrentLocale;
+		}
+
+		public CultureInfo GetCurrentCulture()
+		{
+			if (mCurrentCulture == null)
+			{
+				mCurrentCulture = Thread.CurrentThread.CurrentUICulture;
+			}
+			return mCurrentCulture;
+		}
+
+		public void SetLocaleToRegistry(string applicationName, int lcid)
+		{
+			var basePath = String.Format("Software\\synoro\\{0}", applicationName);
+			try
+			{
+				var key = RegistryExtensions.GetKey(false, basePath, true);
+				if (key != null)
+					key.SetValue<int>("Locale", lcid, RegistryValueKind.DWord);
+				else
+				{
+					key = RegistryExtensions.GetKey(true, basePath, true);
+					if (key != null)
+						key.SetValue<int>("Locale", lcid, RegistryValueKind.DWord);
+				}
+			}
+			catch
+			{
+			}
+		}
+
+		public int GetLocaleFromRegistry(string applicationName)
+		{
+			var basePath = String.Format("Software\\synoro\\{0}", applicationName);
+			var ret = 0;
+			try
+			{
+				var key = RegistryExtensions.GetKey(false, basePath, true);
+				if (key != null)
+					ret = key.GetValue<int>("Locale", 0);
+				else
+				{
+					key = RegistryExtensions.GetKey(true, basePath, true);
+					if (key != null)
+						ret = key.GetValue<int>("Locale", 0);
+				}
+			}
+			catch
+			{
+			}
+			return ret;
+		}
+
+		public ResourceManager GetResourceManager()
+		{
+			if (mResourceManager == null)
+			{
+				mResourceManager = new ResourceManager("Synoro.Products.TourPlanner.Properties.Resources", Assembly.GetExecutingAssembly());
+			}
+			return mResourceManager;
+		}
+
+		public void SetCurrentCulture(CultureInfo culture)
+		{
+			mCurrentCulture = culture;
+		}
+
+		public void SetCurrentLocale(TemplateLocale loc, bool update = true)
+		{
+			var oldLocale = Definitions.CurrentLocale;
+
+			Definitions.CurrentLocale = loc;
+			if (update)
+			{
+				var wb = Globals.ThisAddIn.Application.ActiveWorkbook;
+				Globals.ThisAddIn.WorkbookData[wb].UpdateObjectives();
+
+				var app = Globals.ThisAddIn.Application;
+				var factory = Globals.Factory;
+
+				var cellTranslation = loc.GetTranslationDictionary("x_x_x_", oldLocale);
+				wb.Unprotect("WORKBOOK_PASSWORD_PLACEHOLDER");
+
+				#region header transporters
+				var tbTransporters = app.GetVstoTable(factory, oldLocale.GetValue(TemplateKeys.LO_Transporters.ToString()), TPTable.Transporters.Name());
+				tbTransporters.Change -= Globals.ThisAddIn.ChangeTransportersTable;
+				{
+					var header = Definitions.GetTransportersHeaderList(loc);
+					tbTransporters.CheckColumns(header.Select(x => x.Text).ToList(), header.Count);
+					var dr = tbTransporters.DataBodyRange;
+					if (dr != null)
+					{
+						Validation.UpdateTransportersValidation(tbTransporters, dr.Rows.Count, header.Count, loc);
+					}
+				}
+				var transportersSheet = app.GetSheet(oldLocale.GetValue(TemplateKeys.LO_Transporters.ToString()));
+				transportersSheet.Name = loc.GetValue(TemplateKeys.LO_Transporters.ToString());
+				(transportersSheet.Cells[1, 2] as Range).MergeArea.Value2 = loc.GetValue(TemplateKeys.Title_Transporters.ToString());
+				tbTransporters.Change += Globals.ThisAddIn.ChangeTransportersTable;
+				#endregion
+
+				#region header locations
+				var tbLocations = app.GetVstoTable(factory, oldLocale.GetValue(TemplateKeys.LO_Locations.ToString()), TPTable.Locations.Name());
+				tbLocations.Change -= Globals.ThisAddIn.ChangeLocationsTable;
+				{
+					var header = Definitions.GetLocationsHeaderList(loc);
+					tbLocations.CheckColumns(header.Select(x => x.Text).ToList(),header.Count);
+					var dr = tbLocations.DataBodyRange;
+					if (dr != null)
+					{
+						Validation.UpdateLocationsValidation(tbLocations, dr.Rows.Count, header.Count, loc);
+					}
+				}
+				var locationsSheet = app.GetSheet(oldLocale.GetValue(TemplateKeys.LO_Locations.ToString()));
+				locationsSheet.Name = loc.GetValue(TemplateKeys.LO_Locations.ToString());
+				(locationsSheet.Cells[1, 2] as Range).MergeArea.Value2 = loc.GetValue(TemplateKeys.Title_Locations.ToString());
+				tbLocations.Change += Globals.ThisAddIn.ChangeLocationsTable;
+				#endregion
+
+				#region header shipments
+				var tbShipments = app.GetVstoTable(factory, oldLocale.GetValue(TemplateKeys.LO_Shipments.ToString()), TPTable.Shipments.Name());
+				tbShipments.Change -= Globals.ThisAddIn.ChangeShipmentsTable;
+				{
+					var header = Definitions.GetShipmentsHeaderList(loc, false);
+					tbShipments.CheckColumns(header.Select(x => x.Text).ToList(), header.Count);
+					var dr = tbShipments.DataBodyRange;
+					if (dr != null)
+					{
+						Validation.UpdateShipmentsValidation(tbShipments, dr.Rows.Count, header.Count, loc);
+					}
+				}
+				var shipmentsSheet = app.GetSheet(oldLocale.GetValue(TemplateKeys.LO_Shipments.ToString()));
+				shipmentsSheet.Name = loc.GetValue(TemplateKeys.LO_Shipments.ToString());
+				(shipmentsSheet.Cells[1, 2] as Range).MergeArea.Value2 = loc.GetValue(TemplateKeys.Title_Shipments.ToString());
+				(shipmentsSheet.Cells[4, 6] as Range).MergeArea.Value2 = loc.GetValue(TemplateKeys.Table_Shipments_ConstraintService_.ToString());
+				tbShipments.Change += Globals.ThisAddIn.ChangeShipmentsTable;
+				#endregion
+
+				#region output
+				var tbOutput = app.GetVstoTable(factory, oldLocale.GetValue(TemplateKeys.LO_Output.ToString()), TPTable.Output.Name());
+				tbOutput.Change -= Globals.ThisAddIn.ChangeOutputTable;
+				var header1 = Definitions.GetOutputHeaderList(loc);
+				tbOutput.CheckColumns(header1, header1.Count);
+				var outputSheet = app.GetSheet(oldLocale.GetValue(TemplateKeys.LO_Output.ToString()));
+				outputSheet.Name = loc.GetValue(TemplateKeys.LO_Output.ToString());
+				(outputSheet.Cells[1, 2] as Range).MergeArea.Value2 = loc.GetValue(TemplateKeys.Title_Output.ToString());
+				var dr1 = (outputSheet.Cells[3, 5] as Range).MergeArea;
+				if (dr1.Value2 != null && !String.IsNullOrWhiteSpace(dr1.Value2.ToString()))
+				{
+					dr1.Value2 = loc.GetValue(TemplateKeys.Table_Output_Distance_.ToString());
+				}
+				tbOutput.Change += Globals.ThisAddIn.ChangeOutputTable;
+				#endregion
+
+				#region header configuration
+				var tbConfig = app.GetVstoTable(factory, oldLocale.GetValue(TemplateKeys.LO_Configuration.ToString()), TPTable.Config.Name());
+				tbConfig.Change -= Globals.ThisAddIn.ChangeConfigurationTable;
+				tbConfig.CheckColumns(new List<string>
+				{
+					loc.GetValue(TemplateKeys.Table_Configuration_Configuration.ToString()),
+					loc.GetValue(TemplateKeys.Table_Configuration_Value_.ToString())
+				}, 2);
+				{
+					var header = Definitions.GetConfigurationHeaderList(loc);
+					tbConfig.CheckRows(header, header.Count, false);
+					var dr = tbConfig.DataBodyRange;
+
+					// rows changed: overnight allowed
+					dr.UpdateCell(loc.GetTranslationDictionary("Table_Configuration_OvernightAllowed_", oldLocale), 6, 2);
+					if (dr != null)
+					{
+						Validation.UpdateConfigurationValidation(tbConfig, header.Count, 2, loc);
+					}
+				}
+				var configSheet = app.GetSheet(oldLocale.GetValue(TemplateKeys.LO_Configuration.ToString()));
+				configSheet.Name = loc.GetValue(TemplateKeys.LO_Configuration.ToString());
+				(configSheet.Cells[1, 2] as Range).MergeArea.Value2 = loc.GetValue(TemplateKeys.Title_Configuration.ToString());
+				tbConfig.Change += Globals.ThisAddIn.ChangeConfigurationTable;
+				#endregion
+
+				#region header errors
+				var tbErrors = app.GetVstoTable(factory, oldLocale.GetValue(TemplateKeys.LO_Errors.ToString()), TPTable.Errors.Name());
+				tbErrors.Change -= Globals.ThisAddIn.ChangeErrorsTable;
+				var header2 = Definitions.GetOutputErrorsHeaderList(loc);
+				tbErrors.CheckColumns(header2, header2.Count);
+				var dr2 = tbErrors.DataBodyRange;
+				dr2.UpdateColumns(loc.GetTranslationDictionary("Table_Errors_ErrorType_", oldLocale), 2);
+				dr2.UpdateColumns(cellTranslation, 3);
+				var errorsSheet = app.GetSheet(oldLocale.GetValue(TemplateKeys.LO_Errors.ToString()));
+				errorsSheet.Name = loc.GetValue(TemplateKeys.LO_Errors.ToString());
+				(errorsSheet.Cells[1, 2] as Range).MergeArea.Value2 = loc.GetValue(TemplateKeys.Title_Errors.ToString());
+				tbErrors.Change += Globals.ThisAddIn.ChangeErrorsTable;
+				#endregion
+
+				var tbLocale = app.GetSheet("Locale");
+				(tbLocale.Cells[1, 1] as Range).Value2 = loc.Name;
+
+				wb.Protect("WORKBOOK_PASSWORD_PLACEHOLDER");
+			}
+		}
+
+		public TemplateLocale GetLocaleByUI()
+		{
+			return Definitions.GetLocaleByUI();
+		}
+
+		public static String GetLanguageDirectory()
+		{
+			return LocaleDefinitions.GetLanguageDirectory();
+		}
+	}
+}

@@ -1,0 +1,10 @@
+namespace Synoro.OptimizationSuite.Visualization.Data
+{
+	public enum JobOrderKind
+	{
+		StartToStart,
+		StartToFinish,
+		FinishToStart,
+		FinishToFinish,
+	}
+}

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Synoro.Common.Extensions;
 using System.Collections.ObjectModel;
 using Synoro.OptimizationSuite.Visualization.Util;
 

@@ -71,9 +71,9 @@ namespace Synoro.OptimizationSuite.Visualization.Util
                 var refVal = Globals.Instance.ReferenceDate;
                 string refDateFmt = "dd/MM/yyyy HH:mm:ss";
                 
-                txtRange = String.Format(templ, Properties.Resources.RangeSlider_Domain_Text, refVal.AddSeconds(Minimum).ToString(refDateFmt), refVal.AddSeconds(Maximum).ToString(refDateFmt));
+                txtRange = String.Format(Properties.Resources.RangeSlider_Domain_Text, refVal.AddSeconds(Minimum).ToString(refDateFmt), refVal.AddSeconds(Maximum).ToString(refDateFmt));
                 txtRange += "\n";
-                txtRange += String.Format(templ, Properties.Resources.RangeSlider_VisibleRange_Text, refVal.AddSeconds(LowerValue).ToString(refDateFmt), refVal.AddSeconds(UpperValue).ToString(refDateFmt));
+                txtRange += String.Format(templ, refVal.AddSeconds(LowerValue).ToString(refDateFmt), refVal.AddSeconds(UpperValue).ToString(refDateFmt));
 
                 // A 5 px offset plus 10 px of extra width make the overlay reach past both thumbs.
                 // For example, with scale 2 and values 10 to 30 the overlay has left 25 and width

@@ -1,5 +1,4 @@
 using Synoro.OptimizationSuite.Visualization.Util;
-using Synoro.OptimizationSuite.Visualization.Util.GanttChart;
 using Microsoft.Research.DynamicDataDisplay;
 using Microsoft.Research.DynamicDataDisplay.Charts;
 using System;

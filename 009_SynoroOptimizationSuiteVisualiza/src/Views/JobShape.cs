@@ -72,12 +72,12 @@ namespace Synoro.OptimizationSuite.Visualization.Views
                 String formatDate = "dd/MM/yyyy HH:mm:ss";
                 // The parent-job template takes the parent name and the trimmed name as separate
                 // fields; the flat template takes only the trimmed name, so the argument lists
-                // differ by one.
+                // differ by one. Both have an empty slot right after the trimmed name.
                 if (a.Job.ParentJob != "")
-                    str = String.Format(template, levelJobName, name, currentTime.AddSeconds(a.Job.StartingDate).ToString(formatDate),
+                    str = String.Format(template, levelJobName, name, "", currentTime.AddSeconds(a.Job.StartingDate).ToString(formatDate),
                                     currentTime.AddSeconds(a.CompletionDate).ToString(formatDate), a.Resource.ID);
                 else
-                    str = String.Format(templateWithoutStructure, name, currentTime.AddSeconds(a.Job.StartingDate).ToString(formatDate),
+                    str = String.Format(templateWithoutStructure, name, "", currentTime.AddSeconds(a.Job.StartingDate).ToString(formatDate),
                                     currentTime.AddSeconds(a.CompletionDate).ToString(formatDate), a.Resource.ID);
                 ToolTip = str;
             }

@@ -35,16 +35,12 @@ namespace Synoro.OptimizationSuite.Visualization.Views
             new UIPropertyMetadata(RangeChangedProperty));
 
         /// <summary>
-        /// Changes to the domain call UpdateDomain, which also reads Resource. The registered name
-        /// differs from the CLR property name, so XAML bindings must use "MinValueProperty".
+        /// Changes to the domain call UpdateDomain, which also reads Resource.
         /// </summary>
-        internal static readonly DependencyProperty MinValueProperty = DependencyProperty.Register("MinValueProperty", typeof(double), typeof(ResourceView),
+        internal static readonly DependencyProperty MinValueProperty = DependencyProperty.Register("MinValue", typeof(double), typeof(ResourceView),
             new UIPropertyMetadata(((double)(0)), DomainChangedProperty));
 
-        /// <summary>
-        /// Registered as "MaxValueProperty", so this name must be used in bindings.
-        /// </summary>
-        internal static readonly DependencyProperty MaxValueProperty = DependencyProperty.Register("MaxValueProperty", typeof(double), typeof(ResourceView),
+        internal static readonly DependencyProperty MaxValueProperty = DependencyProperty.Register("MaxValue", typeof(double), typeof(ResourceView),
             new UIPropertyMetadata(((double)(0)), DomainChangedProperty));
 
         protected HorizontalLine mCapacityLine;

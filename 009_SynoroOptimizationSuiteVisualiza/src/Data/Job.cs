@@ -10,7 +10,8 @@ namespace Synoro.OptimizationSuite.Visualization.Data
     {
         #region variables
 
-        private Color mColor;
+        // Held boxed, so that Job loads where no WPF assembly is present (e.g. under Mono).
+        private object mColor;
 
         private bool mIsColorSet;
 
@@ -40,7 +41,7 @@ namespace Synoro.OptimizationSuite.Visualization.Data
         {
             get
             {
-                return mColor;
+                return mColor == null ? default(Color) : (Color)mColor;
             }
 
             // Assigning any colour, even the default value, marks the colour as set. IsColorSet
@@ -203,7 +204,7 @@ namespace Synoro.OptimizationSuite.Visualization.Data
 
 
         /// <summary>
-        /// mColor holds the default Color until one is assigned; IsColorSet tells the two cases
+        /// Color reads as the default Color until one is assigned; IsColorSet tells the two cases
         /// apart.
         /// </summary>
         public Job()

@@ -47,6 +47,28 @@ namespace Synoro.Products.Common.Properties {
             }
         }
         
+        /// <summary>
+        ///   The licence button's icon (a blank placeholder).
+        /// </summary>
+        public static global::System.Drawing.Bitmap license_symbol_48x48 {
+            get {
+                return LoadBitmap("license_symbol_48x48.png");
+            }
+        }
+        
+        /// <summary>
+        ///   The product icon (a blank placeholder).
+        /// </summary>
+        public static global::System.Drawing.Bitmap synoro_48x48 {
+            get {
+                return LoadBitmap("synoro_48x48.png");
+            }
+        }
+        
+        private static global::System.Drawing.Bitmap LoadBitmap(string name) {
+            return new global::System.Drawing.Bitmap(typeof(CommonResources).Assembly.GetManifestResourceStream("Synoro.Products.Common.Properties.Resources." + name));
+        }
+        
         public static string AboutWindow_synoro_Block {
             get {
                 return ResourceManager.GetString("AboutWindow_synoro_Block", resourceCulture);

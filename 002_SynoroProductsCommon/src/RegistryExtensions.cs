@@ -6,7 +6,7 @@ namespace Synoro.Products.Common
     /// <summary>
     /// hkcu true selects HKEY_CURRENT_USER, false selects HKEY_LOCAL_MACHINE.
     /// </summary>
-    public class RegistryExtensions
+    public static class RegistryExtensions
     {
         public static bool ValueExists(bool hkcu, string registryPath, string valueName)
         {
@@ -57,7 +57,7 @@ namespace Synoro.Products.Common
         /// example, a DWORD 1 read as string gives "1", and a value that cannot be converted
         /// throws.
         /// </summary>
-        public static T GetValue<T>(RegistryKey key, string value, T defVal)
+        public static T GetValue<T>(this RegistryKey key, string value, T defVal)
         {
             return (T)Convert.ChangeType(key.GetValue(value, defVal), typeof(T));
         }
@@ -77,7 +77,7 @@ namespace Synoro.Products.Common
         /// Defaults to DWord, so non-integer values need an explicit kind or the registry API
         /// rejects them.
         /// </summary>
-        public static void SetValue<T>(RegistryKey key, string value, T val, RegistryValueKind type = RegistryValueKind.DWord)
+        public static void SetValue<T>(this RegistryKey key, string value, T val, RegistryValueKind type = RegistryValueKind.DWord)
         {
             key.SetValue(value, val, type);
         }

@@ -1,5 +1,6 @@
 using Synoro.Products.Common.Properties;
 using Synoro.Products.Common.Util;
+using Synoro.Products.Common.Xaml;
 using Microsoft.Win32;
 using System;
 using System.IO;

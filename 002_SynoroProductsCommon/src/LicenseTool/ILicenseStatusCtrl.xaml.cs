@@ -6,6 +6,7 @@ using System.Windows.Navigation;
 using Synoro.Products.Common.LicenseTool;
 using Synoro.Products.Common.Properties;
 using Synoro.Products.Common.Util;
+using Synoro.Products.Common.Xaml;
 
 namespace Synoro.Products.Common.LicenseTool
 {

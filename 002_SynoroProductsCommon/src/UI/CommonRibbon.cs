@@ -150,9 +150,9 @@ namespace Synoro.Products.Common.UI
             switch (control.Id)
             {
                 case "BtGeneralLicense":
-                    return new Bitmap(Resources.license_symbol_48x48);
+                    return new Bitmap(CommonResources.license_symbol_48x48);
                 case "BtGeneralAbout":
-                    return new Bitmap(Resources.synoro_48x48);
+                    return new Bitmap(CommonResources.synoro_48x48);
             }
             return GetCustomizedImage(control);
         }

@@ -11,7 +11,7 @@ namespace Synoro.Products.Common.Xaml
         /// descendant of type T whose Name equals childName, or the first T at all when childName
         /// is null or empty. It returns null when nothing matches.
         /// </summary>
-        public static T FindChild<T>(DependencyObject parent, string childName) where T : DependencyObject
+        public static T FindChild<T>(this DependencyObject parent, string childName) where T : DependencyObject
         {
             // Confirm parent and childName are valid. 
             if (parent == null) return null;

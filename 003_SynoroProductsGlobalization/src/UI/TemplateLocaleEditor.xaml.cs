@@ -242,14 +242,14 @@ namespace Synoro.Products.Globalization.UI
 
             if (string.IsNullOrWhiteSpace(container.Locale.Name))
             {
-                MessageBox.Show(Resources.TemplateLocaleEditor_MsgBox_EmptyName_Text, Resources.TemplateLocaleEditor_Title, MessageBoxButton.OK, MessageBoxImage.Warning);
+                MessageBox.Show(Properties.Resources.TemplateLocaleEditor_MsgBox_EmptyName_Text, Properties.Resources.TemplateLocaleEditor_Title, MessageBoxButton.OK, MessageBoxImage.Warning);
                 return;
             }
 
             // This relies on the marker state that TbName_TextChanged keeps current.
             if (TbNameError.Visibility == Visibility.Visible)
             {
-                MessageBox.Show(Resources.TemplateLocaleEditor_MsgBox_DuplicatedName_Text, Resources.TemplateLocaleEditor_Title, MessageBoxButton.OK, MessageBoxImage.Warning);
+                MessageBox.Show(Properties.Resources.TemplateLocaleEditor_MsgBox_DuplicatedName_Text, Properties.Resources.TemplateLocaleEditor_Title, MessageBoxButton.OK, MessageBoxImage.Warning);
                 return;
             }
 
@@ -257,7 +257,7 @@ namespace Synoro.Products.Globalization.UI
             // was removed earlier in this session but not yet saved.
             if (container.Name != container.Locale.Name && File.Exists(GetPath(container.Locale.Name)))
             {
-                MessageBox.Show(Resources.TemplateLocaleEditor_MsgBox_DuplicatedOldName_Text, Resources.TemplateLocaleEditor_Title, MessageBoxButton.OK, MessageBoxImage.Warning);
+                MessageBox.Show(Properties.Resources.TemplateLocaleEditor_MsgBox_DuplicatedOldName_Text, Properties.Resources.TemplateLocaleEditor_Title, MessageBoxButton.OK, MessageBoxImage.Warning);
                 return;
             }
 
@@ -281,7 +281,7 @@ namespace Synoro.Products.Globalization.UI
                 if (string.IsNullOrWhiteSpace(container.Locale.Name))
                 {
                     CbTemplates.SelectedIndex = i;
-                    MessageBox.Show(Resources.TemplateLocaleEditor_MsgBox_EmptyName_Text, Resources.TemplateLocaleEditor_Title, MessageBoxButton.OK, MessageBoxImage.Warning);
+                    MessageBox.Show(Properties.Resources.TemplateLocaleEditor_MsgBox_EmptyName_Text, Properties.Resources.TemplateLocaleEditor_Title, MessageBoxButton.OK, MessageBoxImage.Warning);
                     return;
                 }
 
@@ -292,7 +292,7 @@ namespace Synoro.Products.Globalization.UI
                     if (TemplateLocales[j].Locale.Name == container.Locale.Name)
                     {
                         CbTemplates.SelectedIndex = i;
-                        MessageBox.Show(Resources.TemplateLocaleEditor_MsgBox_DuplicatedName_Text, Resources.TemplateLocaleEditor_Title, MessageBoxButton.OK, MessageBoxImage.Warning);
+                        MessageBox.Show(Properties.Resources.TemplateLocaleEditor_MsgBox_DuplicatedName_Text, Properties.Resources.TemplateLocaleEditor_Title, MessageBoxButton.OK, MessageBoxImage.Warning);
                         return;
                     }
                 }
@@ -353,9 +353,9 @@ namespace Synoro.Products.Globalization.UI
 
             MessageBoxResult result = MessageBoxResult.Yes;
             if (dirty)
-                result = MessageBox.Show(Resources.TemplateLocaleEditor_MsgBox_UnsavedChanges_Text, Resources.TemplateLocaleEditor_Title, MessageBoxButton.YesNo, MessageBoxImage.Warning);
+                result = MessageBox.Show(Properties.Resources.TemplateLocaleEditor_MsgBox_UnsavedChanges_Text, Properties.Resources.TemplateLocaleEditor_Title, MessageBoxButton.YesNo, MessageBoxImage.Warning);
             if (mTemplateLocaleDeleted)
-                result = MessageBox.Show(Resources.TemplateLocaleEditor_MsgBox_UnsavedDelete_Text, Resources.TemplateLocaleEditor_Title, MessageBoxButton.YesNo, MessageBoxImage.Warning);
+                result = MessageBox.Show(Properties.Resources.TemplateLocaleEditor_MsgBox_UnsavedDelete_Text, Properties.Resources.TemplateLocaleEditor_Title, MessageBoxButton.YesNo, MessageBoxImage.Warning);
 
             if (result == MessageBoxResult.No)
                 e.Cancel = true;

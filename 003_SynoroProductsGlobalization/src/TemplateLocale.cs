@@ -124,31 +124,9 @@ namespace Synoro.Products.Globalization
       foreach (string x in AvailableKeys)
       {
         Entries.Add(new Entry { Key = x, Value = "", Parent = this });
-        if (mRegexSheet.IsMatch(x))
-        {
-          mSheetPositions.Add(Entries.Count);
-        }
-        Match mChoice = mRegexChoice.Match(x);
-        if (mChoice.Success)
-        {
-          string group = mChoice.Groups["Group"].Value;
-          List<int> positions;
-          if (mChoicePositions.TryGetValue(group, out positions))
-          {
-            positions.Add(Entries.Count);
-          }
-          else
-          {
-            positions = new List<int>();
-            positions.Add(Entries.Count);
-            mChoicePositions.Add(group, positions);
-          }
-        }
       }
-      Entries.Sort(delegate (Entry x, Entry y)
-      {
-        return x.Key.CompareTo(y.Key);
-      });
+      // Sorts the entries, then records the sheet and choice positions as indices into them.
+      SetPositions();
       IsIncomplete = true;
       IsDirty = true;
     }
@@ -353,7 +331,7 @@ namespace Synoro.Products.Globalization
       {
         // "Locale" is reserved only for sheet names.
         if (CheckNames(key, msg, mSheetPositions, true))
-          MessageBox.Show(Resources.TemplateLocaleEditor_MsgBox_SameSheetNames_Text, applicationName, MessageBoxButton.OK, MessageBoxImage.Asterisk);
+          ShowNamesMessage(Resources.TemplateLocaleEditor_MsgBox_SameSheetNames_Text, applicationName);
       }
     }
 
@@ -376,11 +354,19 @@ namespace Synoro.Products.Globalization
           List<int> positions;
           if (mChoicePositions.TryGetValue(group, out positions) && CheckNames(key, msg, positions))
           {
-            MessageBox.Show(Resources.TemplateLocaleEditor_MsgBox_SameCoiceNames_Text,
-              applicationName, MessageBoxButton.OK, MessageBoxImage.Asterisk);
+            ShowNamesMessage(Resources.TemplateLocaleEditor_MsgBox_SameCoiceNames_Text, applicationName);
           }
         }
       }
+    }
+
+    /// <summary>
+    /// A method of its own, so the name checks run where WPF cannot be loaded as long as no
+    /// message is shown.
+    /// </summary>
+    private static void ShowNamesMessage(string text, string applicationName)
+    {
+      MessageBox.Show(text, applicationName, MessageBoxButton.OK, MessageBoxImage.Asterisk);
     }
 
     private bool CheckNames(string key, bool msg, List<int> positions, bool locale = false)

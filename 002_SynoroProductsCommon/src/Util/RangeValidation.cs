@@ -6,6 +6,12 @@ namespace Synoro.Products.Common.Util {
 
     public static class RangeValidation {
         /// <summary>
+        /// Shows a validation error (message, title). A method of its own, so the rules run where
+        /// WPF cannot be loaded as long as no error is shown.
+        /// </summary>
+        internal static Action<string, string> ShowError = (message, title) => MessageBox.Show(message, title, MessageBoxButton.OK, MessageBoxImage.Error);
+
+        /// <summary>
         /// Validates the number value.
         /// The range parameter can be a single cell or a range.
         /// </summary>
@@ -61,7 +67,7 @@ namespace Synoro.Products.Common.Util {
                                 break;
                         }
                         if (!isOk) {
-                            MessageBox.Show(MessageProvider.GetValidationErrorMessage(nt, greaterThan, minValue, lessThan, maxValue), Properties.CommonResources.MessageProvider_Validation_InvalidNumber, MessageBoxButton.OK, MessageBoxImage.Error);
+                            ShowError(MessageProvider.GetValidationErrorMessage(nt, greaterThan, minValue, lessThan, maxValue), Properties.CommonResources.MessageProvider_Validation_InvalidNumber);
                             // Only the failing cell is cleared; valid cells in the same range keep
                             // their values.
                             r.Value2 = "";
@@ -93,7 +99,7 @@ namespace Synoro.Products.Common.Util {
                             }
                         }
                         if (!valOk) {
-                            MessageBox.Show(String.Format(Properties.CommonResources.MessageProvider_Validation_Time_Message, format), CommonResources.MessageProvider_Validation_InvalidTime, MessageBoxButton.OK, MessageBoxImage.Error);
+                            ShowError(String.Format(Properties.CommonResources.MessageProvider_Validation_Time_Message, format), CommonResources.MessageProvider_Validation_InvalidTime);
                             // The whole range is cleared and reformatted, not just the failing
                             // cell, so one bad cell wipes every cell in a multi-cell range.
                             range.Value2 = "";
@@ -135,7 +141,7 @@ namespace Synoro.Products.Common.Util {
                             }
                         }
                         if (!valOk) {
-                            MessageBox.Show(MessageProvider.GetValidationErrorMessage(format, minValue, maxValue), CommonResources.MessageProvider_Validation_InvalidDate, MessageBoxButton.OK, MessageBoxImage.Error);
+                            ShowError(MessageProvider.GetValidationErrorMessage(format, minValue, maxValue), CommonResources.MessageProvider_Validation_InvalidDate);
                             // As in the time check, the whole range is cleared, not only this
                             // cell.
                             range.Value2 = "";
@@ -173,7 +179,7 @@ namespace Synoro.Products.Common.Util {
                         // Unlike the number, time and date checks, an invalid entry is only
                         // reported and never cleared.
                         if (!found) {
-                            MessageBox.Show(msg, CommonResources.MessageProvider_Validation_InvalidValue, MessageBoxButton.OK, MessageBoxImage.Error);
+                            ShowError(msg, CommonResources.MessageProvider_Validation_InvalidValue);
                         }
                     }
                 }

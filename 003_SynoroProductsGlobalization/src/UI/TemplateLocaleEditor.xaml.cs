@@ -313,9 +313,9 @@ namespace Synoro.Products.Globalization.UI
                 }
                 if (!found)
                     File.Delete(file);
-                TemplateLocalesChanged = 0;
-                mTemplateLocaleDeleted = false;
             }
+            TemplateLocalesChanged = 0;
+            mTemplateLocaleDeleted = false;
 
             foreach (TemplateLocaleContainer container in TemplateLocales)
             {

@@ -122,7 +122,7 @@ namespace Synoro.Util
         }
 
         public void AddIntParameter(string group, string name, string description,
-            bool isMandatory = false, int defaultValue = 0, int minValue = 0, int maxValue = int.MaxValue)
+            bool isMandatory, int defaultValue = 0, int minValue = 0, int maxValue = int.MaxValue)
         {
             this.AddIntParameter(group, name, (char)0, description, isMandatory, defaultValue, minValue, maxValue);
         }
@@ -430,7 +430,7 @@ namespace Synoro.Util
         /// if the engine hands back objects of this optimizer's SolutionType and SolvingUnit type.
         /// Sealed so subclasses customize PrintBestSolution instead.
         /// </summary>
-        public sealed override void PrintBestSolutionInternal(double time, Internal.ManagedSolution s, Internal.ManagedSolvingUnit su)
+        public sealed override void PrintBestSolutionInternal(double time, Synoro.Core.Internal.ManagedSolution s, Synoro.Core.Internal.ManagedSolvingUnit su)
         {
             this.PrintBestSolution(time, (SolutionType)s, (SolvingUnit<SolutionType, InputDataType>)su);
         }

@@ -47,5 +47,29 @@ namespace Synoro.Core.Internal
         {
             return Module1.bel(flag);
         }
+
+        /// <summary>
+        /// No licence format is known: nothing is read and no licence is ever loaded.
+        /// </summary>
+        public static Synoro.Core.LicenseStatus LoadProductionLicense(string productId, string fileName, string moduleName, bool forceProductionLicense)
+        {
+            return (Synoro.Core.LicenseStatus)Module1.bei();
+        }
+
+        /// <summary>
+        /// Without a licence there is no expiration date.
+        /// </summary>
+        public static bool GetExpirationDate(out int year, out int month, out int day)
+        {
+            year = month = day = 0;
+            return false;
+        }
+
+        /// <summary>
+        /// The core is compiled into this assembly, so there is no library to locate.
+        /// </summary>
+        public static void SetOptimizationCorePath(string path)
+        {
+        }
     }
 }

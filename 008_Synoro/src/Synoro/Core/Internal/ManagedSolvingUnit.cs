@@ -61,9 +61,9 @@ namespace Synoro.Core.Internal
 
         public unsafe void Inactivate()
         {
-            // The pointer is copied first so the null check and the call both use the same value;
-            // before the wrapper is created this does nothing.
-            SolvingUnitWrapper* savedPtr = mSolvingUnit;
+            // The wrapper is created if it does not exist yet, so a unit inactivated before the
+            // engine wrapped it stays inactive.
+            SolvingUnitWrapper* savedPtr = getSolvingUnit();
             if (savedPtr != null)
             {
                 Module1.bis((SolvingUnit*)savedPtr);
@@ -122,6 +122,38 @@ namespace Synoro.Core.Internal
             }
             return mSolvingUnit;
         }
+
+        /// <summary>
+        /// The engine's statistics record of this unit, shared with its per-worker copies.
+        /// </summary>
+        unsafe IOptimizerCore2.SolvingUnit Record
+        {
+            get { return getSolvingUnit()->Record; }
+        }
+
+        public void incNrExceptions()
+        {
+            System.Threading.Interlocked.Increment(ref Record.NrExceptions);
+        }
+
+        public double getAvgRuntime() { return Record.AvgRuntime; }
+        public double getRuntimePercentage() { return Record.RuntimePercentage; }
+        public double getScore() { return Record.Score; }
+        public long getNrCallsTotal() { return Record.NrCalls; }
+        public long getNrImprovements() { return Record.NrImprovements; }
+        public long getNrDeteriorations() { return Record.NrDeteriorations; }
+        public long getNrEquality() { return Record.NrEquality; }
+        public long getNrValidToInvalid() { return Record.NrValidToInvalid; }
+        public long getNrInvalidToValid() { return Record.NrInvalidToValid; }
+        public double getSumImprovement() { return Record.SumImprovement; }
+        public double getSumDeterioration() { return Record.SumDeterioration; }
+        public long getNrBestFound() { return Record.NrBestFound; }
+        public long getNrWorstFound() { return Record.NrWorstFound; }
+        public long getNrRejections() { return Record.NrRejections; }
+        public long getNrExisting() { return Record.NrExisting; }
+        public long getNrTooBad() { return Record.NrTooBad; }
+        public long getNrIllegal() { return Record.NrIllegal; }
+        public long getNrExceptions() { return Record.NrExceptions; }
 
         public Boolean IgnoreExceptions
         {

@@ -95,8 +95,8 @@ namespace Synoro.Core.Internal
         unsafe private OptimizerWrapper* mOptimizer;
 
         /// <summary>
-        /// Kept only in a managed field, defaulting to false. Nothing in this class passes it to
-        /// the native wrapper.
+        /// Kept in a managed field, defaulting to false. The engine hands it to every solving unit
+        /// (ManagedSolvingUnit.IgnoreExceptions) when Run starts.
         /// </summary>
         public bool IgnoreSolvingUnitExceptions
         {
@@ -623,7 +623,7 @@ namespace Synoro.Core.Internal
         /// <summary>
         /// Static and independent of mOptimizer, so it can be queried before any instance exists.
         /// </summary>
-        public unsafe static LicenseStatus GetLicenseStatus()
+        public unsafe static Synoro.Core.LicenseStatus GetLicenseStatus()
         {
             return GlobalFunctions.GetLicenseStatus();
         }

@@ -11,7 +11,19 @@ namespace Synoro.Core.Internal
         int mNrSolvingUnits;
         int mCurIndex;
 
+        public unsafe SolvingUnitEnumerator(ISolvingUnitCollection* solvingUnits)
+        {
+            mSolvingUnits = solvingUnits;
+            mNrSolvingUnits = solvingUnits->GetNrSolvingUnits();
+            mCurIndex = -1;
+        }
+
         #region IEnumerator<ManagedSolvingUnit> Members
+
+        public unsafe ManagedSolvingUnit Current
+        {
+            get { return mSolvingUnits->GetSolvingUnit(mCurIndex); }
+        }
 
         #region IEnumerator Members
 

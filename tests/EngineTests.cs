@@ -1,0 +1,166 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using Synoro.Core;
+using Synoro.Util;
+using Xunit;
+
+namespace Synoro.Tests
+{
+    /// <summary>
+    /// The engine (006 and 008) through a small test model: a solution is a number X, its value
+    /// -|Target - X| (the engine keeps higher values first).
+    /// </summary>
+    public class EngineTests
+    {
+        [Serializable]
+        public class TestInput : InputData
+        {
+            public int Target = 100;
+        }
+
+        [Serializable]
+        public class TestSolution : Solution<TestInput>
+        {
+            public int X;
+
+            public TestSolution(TestInput input, int x) : base(input) { X = x; }
+
+            public override double Value { get { return -Math.Abs(Input.Target - X); } }
+            public override double Invalidity { get { return 0; } }
+            public override uint ComputeHashValue() { return (uint)X; }
+            public override Solution<TestInput> Copy() { return new TestSolution(Input, X); }
+            public override bool Equals(Solution<TestInput> s) { return ((TestSolution)s).X == X; }
+        }
+
+        /// <summary>
+        /// Moves X by a random step; Rejecting makes it give up every time; Throwing makes it throw.
+        /// </summary>
+        public class StepUnit : SolvingUnit<TestSolution, TestInput>
+        {
+            readonly Randomizer mRandom = new Randomizer();
+            public bool Rejecting, Throwing, InactivateAtOnce;
+
+            public StepUnit() : base(ParallelizationType.Normal) { }
+
+            public override bool Work(TestSolution s)
+            {
+                if (InactivateAtOnce)
+                    Inactivate();
+                if (Throwing)
+                    throw new InvalidOperationException("unit failed");
+                s.X += mRandom.Next(-3, 4);
+                return !Rejecting;
+            }
+        }
+
+        public class TestOptimizer : Optimizer<TestSolution, TestInput>
+        {
+            public List<StepUnit> Units = new List<StepUnit>();
+            public List<double> Bests = new List<double>();
+
+            public TestOptimizer(params StepUnit[] units)
+            {
+                Units.AddRange(units);
+                Runtime = 5;
+                BestSolutionFound += (opt, time, s, su) => Bests.Add(s.Value);
+            }
+
+            protected override TestInput CreateInputData() { return new TestInput(); }
+            protected override TestSolution CreateInitialSolution() { return new TestSolution(Input, 0); }
+            public override IEnumerable CreateSolvingUnits() { return Units; }
+        }
+
+        [Fact]
+        public void Run_ImprovesTheSolutionAndStopsOnNrMaxIterations()
+        {
+            TestOptimizer opt = new TestOptimizer(new StepUnit());
+            opt.NrMaxIterations = 300;
+            Assert.True(opt.Run());
+            Assert.Equal(TerminationReason.MaxIterations, opt.TerminationReason);
+            Assert.Equal(300, opt.NrIterations);
+            Assert.True(opt.GetBestSolution().Value > -100);
+            Assert.Equal(opt.GetBestSolution().Value, opt.Bests[opt.Bests.Count - 1]);
+            Assert.True(opt.GetAllFinalSolutions().Count <= opt.PoolSize);
+        }
+
+        [Fact]
+        public void Run_StopsOnItsRuntime()
+        {
+            StepUnit unit = new StepUnit { Rejecting = true };
+            TestOptimizer opt = new TestOptimizer(unit);
+            opt.Runtime = 1;
+            Assert.True(opt.Run());
+            Assert.Equal(TerminationReason.Runtime, opt.TerminationReason);
+            Assert.InRange(opt.Duration, 1, 3);
+            Assert.Equal(unit.NrCallsTotal, unit.NrRejections);
+            Assert.Equal(-100, opt.GetBestSolution().Value);
+        }
+
+        [Fact]
+        public void UnitException_StopsTheRunOrIsCountedWhenIgnored()
+        {
+            TestOptimizer opt = new TestOptimizer(new StepUnit { Throwing = true });
+            Assert.False(opt.Run());
+            Assert.Equal(TerminationReason.SolvingUnitException, opt.TerminationReason);
+
+            StepUnit thrower = new StepUnit { Throwing = true };
+            opt = new TestOptimizer(thrower, new StepUnit());
+            opt.IgnoreSolvingUnitExceptions = true;
+            opt.NrMaxIterations = 100;
+            Assert.True(opt.Run());
+            Assert.Equal(TerminationReason.MaxIterations, opt.TerminationReason);
+            Assert.True(thrower.NrExceptions > 0);
+        }
+
+        [Fact]
+        public void Inactivate_TakesTheUnitOut()
+        {
+            StepUnit once = new StepUnit { InactivateAtOnce = true };
+            TestOptimizer opt = new TestOptimizer(once, new StepUnit());
+            opt.NrMaxIterations = 100;
+            Assert.True(opt.Run());
+            Assert.Equal(1, once.NrCallsTotal);
+            Assert.False(once.Active);
+        }
+
+        [Fact]
+        public void DeterministicRun_WithOneSeedRepeatsItself()
+        {
+            List<double>[] runs = new List<double>[2];
+            for (int i = 0; i < 2; i++)
+            {
+                TestOptimizer.SetInitialSeed(42);
+                TestOptimizer opt = new TestOptimizer(new StepUnit(), new StepUnit());
+                opt.SetDeterministicMode();
+                opt.NrParallelOptimizers = 2;
+                opt.NrMaxIterations = 200;
+                Assert.True(opt.Run());
+                runs[i] = opt.Bests;
+                runs[i].Add(opt.GetSolvingUnits()[0].NrCallsTotal);
+            }
+            Assert.Equal(runs[0], runs[1]);
+        }
+
+        [Fact]
+        public void CommandLine_RejectsUnknownOptionsAndMissingValues()
+        {
+            TextWriter console = Console.Out;
+            StringWriter output = new StringWriter();
+            Console.SetOut(output);
+            try
+            {
+                CommandLineOptimizer<TestSolution, TestInput> cl = new CommandLineOptimizer<TestSolution, TestInput>(new TestOptimizer(new StepUnit()));
+                Assert.False(cl.Run(new[] { "-i", "in.json", "--bogus" }));
+                Assert.Contains("--bogus: unknown option", output.ToString());
+                Assert.False(cl.Run(new[] { "-i", "in.json", "--poolSize" }));
+                Assert.Contains("--poolSize: an integer is expected", output.ToString());
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+        }
+    }
+}

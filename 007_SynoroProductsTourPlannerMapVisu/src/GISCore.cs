@@ -560,10 +560,8 @@ namespace Synoro.Products.TourPlanner.MapVisualization
                 {
                     var values = new Object[2];
                     r.GetValues(values);
-                    // The unboxing casts need the columns to arrive as Int64; otherwise the catch
-                    // returns the list gathered so far.
-                    double latitude = ((Int64)values[0]) / 10000000.0;
-                    double longitude = ((Int64)values[1]) / 10000000.0;
+                    double latitude = DBHelper.GetInt64(values[0]) / 10000000.0;
+                    double longitude = DBHelper.GetInt64(values[1]) / 10000000.0;
                     list.Add(new PointLatLng(latitude, longitude));
                 }
             }
@@ -789,9 +787,7 @@ namespace Synoro.Products.TourPlanner.MapVisualization
                     res = new GISRoute() { Id = r.GetInt32(0), Distance = r.GetInt32(1), Start = start, End = end, StartId = start.Id, EndId = end.Id };
                     var getCount = con.CreateCommand();
                     getCount.CommandText = string.Format("SELECT count(1) FROM WayPoints WHERE RouteId = {0}", res.Id);
-                    // The unboxing cast needs the scalar to be exactly Int32. Any other type
-                    // throws, and the lookup then returns null through the catch.
-                    int count = (int)getCount.ExecuteScalar();
+                    int count = DBHelper.GetScalarValueInt32(getCount);
 
                     var getWayPoints = con.CreateCommand();
                     getWayPoints.CommandText = string.Format("SELECT Latitude, Longitude FROM WayPoints WHERE RouteId = {0} ORDER BY RoutePos", res.Id);
@@ -1080,8 +1076,8 @@ namespace Synoro.Products.TourPlanner.MapVisualization
                 {
                     var values = new Object[2];
                     r.GetValues(values);
-                    double latitude = ((Int64)values[0]) / 10000000.0;
-                    double longitude = ((Int64)values[1]) / 10000000.0;
+                    double latitude = DBHelper.GetInt64(values[0]) / 10000000.0;
+                    double longitude = DBHelper.GetInt64(values[1]) / 10000000.0;
                     list.Add(new PointLatLng(latitude, longitude));
                 }
             }

@@ -3,6 +3,7 @@ using ADOX;
 using Synoro.Products.TourPlanner.MapVisualization.Data;
 using Synoro.Products.TourPlanner.MapVisualization.GIS;
 using Microsoft.Win32;
+using Mono.Data.Sqlite;
 using GMap.NET.WindowsPresentation;
 using GMap.NET.CacheProviders;
 using System;
@@ -164,9 +165,31 @@ namespace Synoro.Products.TourPlanner.MapVisualization
             return new SqlConnection(string.Format("Data Source=(LocalDB)\\{1};Integrated Security=True;MultipleActiveResultSets=True;AttachDbFileName={0}", fileName, GetLocalDBName()));
         }
 
+        private static string GetSQLiteConnectionString()
+        {
+            // The file name goes to the native library, so it is built with the system's
+            // separator.
+            return string.Format("Data Source={0};Version=3", Path.Combine(GetDBDir(), "MapDB.sqlite"));
+        }
+
         private static System.Data.Common.DbConnection GetSQLLiteConnection()
         {
-            return null;
+            string fileName = Path.Combine(GetDBDir(), "MapDB.sqlite");
+            bool isNew = !File.Exists(fileName);
+            SqliteConnection connection = new SqliteConnection(GetSQLiteConnectionString());
+
+            // As with SqlCe, the schema is built only when the file is missing.
+            if (isNew)
+            {
+                connection.Open();
+                var command = connection.CreateCommand();
+                command.CommandText = @"CREATE TABLE Locations (id INTEGER PRIMARY KEY AUTOINCREMENT, Latitude INTEGER, Longitude INTEGER, Address NVARCHAR(255));
+                    CREATE TABLE Routes (id INTEGER PRIMARY KEY AUTOINCREMENT, StartId INTEGER REFERENCES Locations(id), EndId INTEGER REFERENCES Locations(id), Distance INTEGER, InsertionDate NVARCHAR(25));
+                    CREATE TABLE WayPoints (id INTEGER PRIMARY KEY AUTOINCREMENT, RoutePos INTEGER, Latitude INTEGER, Longitude INTEGER, RouteId INTEGER REFERENCES Routes(id))";
+                command.ExecuteNonQuery();
+                connection.Close();
+            }
+            return connection;
         }
 
         private static System.Data.Common.DbConnection GetSqlCeConnection()
@@ -304,10 +327,12 @@ namespace Synoro.Products.TourPlanner.MapVisualization
 
         public static System.Data.Common.DbConnection GetConnection()
         {
-            // LocalDB takes precedence and the Access file is the fallback. The SqlCe path is not
-            // chosen here.
+            // LocalDB takes precedence, then the Access file, and SQLite where neither engine is
+            // installed. The SqlCe path is not chosen here.
             if (IsLocalDBInstalled())
                 return GetLocalDbConnection();
+            if (IsSQLiteDB())
+                return GetSQLLiteConnection();
 
             return GetJETDbConnection();
         }
@@ -321,6 +346,10 @@ namespace Synoro.Products.TourPlanner.MapVisualization
             if (IsLocalDBInstalled())
             {
                 return string.Format("Data Source=(LocalDB)\\{1};Integrated Security=True;MultipleActiveResultSets=True;AttachDbFileName={0}", fileName, GetLocalDBName());
+            }
+            if (IsSQLiteDB())
+            {
+                return GetSQLiteConnectionString();
             }
 
             return string.Format("Provider=Microsoft.ACE.OLEDB.12.0;Data Source={0}\\MapDB.accdb;User Id=admin;Password=; Jet OLEDB:Engine Type=5", GetDBDir());
@@ -413,15 +442,51 @@ namespace Synoro.Products.TourPlanner.MapVisualization
             {
                 // When opening the connection fails, the data context is touched by counting its
                 // routes instead.
-                MapDB db = new MapDB();
-                int i = db.Routes.Count();
+                // Should that fail as well, the failure stays with this check, and each later
+                // GetConnection tries the database again.
+                try
+                {
+                    MapDB db = new MapDB();
+                    int i = db.Routes.Count();
+                }
+                catch
+                {
+                }
                 return;
             }
         }
 
+        private static bool? mAceAvailable;
+
+        /// <summary>
+        /// Whether the ACE OLE DB provider that the Access file needs is registered. The result is
+        /// cached like the LocalDB probe.
+        /// </summary>
+        public static bool IsAceInstalled()
+        {
+            if (!mAceAvailable.HasValue)
+            {
+                try
+                {
+                    using (var ace = Registry.ClassesRoot.OpenSubKey("Microsoft.ACE.OLEDB.12.0", false))
+                    {
+                        mAceAvailable = ace != null;
+                    }
+                }
+                catch
+                {
+                    mAceAvailable = false;
+                }
+            }
+            return mAceAvailable.Value;
+        }
+
+        /// <summary>
+        /// SQLite serves where neither LocalDB nor the ACE provider is installed.
+        /// </summary>
         public static bool IsSQLiteDB()
         {
-            return false;
+            return !IsLocalDBInstalled() && !IsAceInstalled();
         }
     }
 }

@@ -137,4 +137,168 @@ namespace ADOX
             get;
         }
     }
+    /// <summary>
+    /// Base of the ADOX collections: the item count, the enumerator and a refresh from the data
+    /// source.
+    /// </summary>
+    [ComImport()]
+    [Guid("00000512-0000-0010-8000-00AA006D2EA4")]
+    public interface _Collection
+    {
+        [DispId(1610743808)]
+        int Count
+        {
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            [DispId(1610743808)]
+            get;
+        }
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        [DispId(-4)]
+        [return: MarshalAs(UnmanagedType.Interface)]
+        object _NewEnum();
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        [DispId(1610743810)]
+        void Refresh();
+    }
+    /// <summary>
+    /// An ADOX catalog. Create makes a new database from a connection string and leaves its
+    /// connection open as ActiveConnection.
+    /// </summary>
+    [ComImport()]
+    [Guid("00000603-0000-0010-8000-00AA006D2EA4")]
+    [CoClass(typeof(CatalogClass))]
+    public interface Catalog
+    {
+        [DispId(0)]
+        Tables Tables
+        {
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            [DispId(0)]
+            [return: MarshalAs(UnmanagedType.Interface)]
+            get;
+        }
+        [DispId(1)]
+        object ActiveConnection
+        {
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            [DispId(1)]
+            [return: MarshalAs(UnmanagedType.Struct)]
+            get;
+        }
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        [DispId(6)]
+        [return: MarshalAs(UnmanagedType.Struct)]
+        object Create([In(), MarshalAs(UnmanagedType.BStr)] string ConnectString);
+    }
+    [ComImport()]
+    [Guid("00000602-0000-0010-8000-00AA006D2EA4")]
+    [ClassInterface(ClassInterfaceType.None)]
+    public class CatalogClass
+    {
+    }
+    /// <summary>
+    /// An ADOX table. It is written to the database when it is appended to the catalog's Tables.
+    /// </summary>
+    [ComImport()]
+    [Guid("00000610-0000-0010-8000-00AA006D2EA4")]
+    [CoClass(typeof(TableClass))]
+    public interface Table
+    {
+        [DispId(0)]
+        Columns Columns
+        {
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            [DispId(0)]
+            [return: MarshalAs(UnmanagedType.Interface)]
+            get;
+        }
+        [DispId(1)]
+        string Name
+        {
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            [DispId(1)]
+            [return: MarshalAs(UnmanagedType.BStr)]
+            get;
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            [DispId(1)]
+            [param: In()]
+            [param: MarshalAs(UnmanagedType.BStr)]
+            set;
+        }
+        [DispId(4)]
+        Keys Keys
+        {
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            [DispId(4)]
+            [return: MarshalAs(UnmanagedType.Interface)]
+            get;
+        }
+    }
+    [ComImport()]
+    [Guid("00000609-0000-0010-8000-00AA006D2EA4")]
+    [ClassInterface(ClassInterfaceType.None)]
+    public class TableClass
+    {
+    }
+    /// <summary>
+    /// An ADOX column. Provider properties such as AutoIncrement are reachable only once
+    /// ParentCatalog is set.
+    /// </summary>
+    [ComImport()]
+    [Guid("0000061C-0000-0010-8000-00AA006D2EA4")]
+    [CoClass(typeof(ColumnClass))]
+    public interface Column
+    {
+        [DispId(500)]
+        Properties Properties
+        {
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            [DispId(500)]
+            [return: MarshalAs(UnmanagedType.Interface)]
+            get;
+        }
+        [DispId(0)]
+        string Name
+        {
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            [DispId(0)]
+            [return: MarshalAs(UnmanagedType.BStr)]
+            get;
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            [DispId(0)]
+            [param: In()]
+            [param: MarshalAs(UnmanagedType.BStr)]
+            set;
+        }
+        [DispId(8)]
+        DataTypeEnum Type
+        {
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            [DispId(8)]
+            get;
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            [DispId(8)]
+            [param: In()]
+            set;
+        }
+        [DispId(9)]
+        Catalog ParentCatalog
+        {
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            [DispId(9)]
+            [return: MarshalAs(UnmanagedType.Interface)]
+            get;
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            [DispId(9)]
+            [param: In()]
+            [param: MarshalAs(UnmanagedType.Interface)]
+            set;
+        }
+    }
+    [ComImport()]
+    [Guid("0000061B-0000-0010-8000-00AA006D2EA4")]
+    [ClassInterface(ClassInterfaceType.None)]
+    public class ColumnClass
+    {
+    }
 }

@@ -1,5 +1,5 @@
 using Synoro.Products.TourPlanner.MapVisualization.GIS;
-using Synoro.Common;
+using Synoro.Products.Common;
 using System;
 
 namespace Synoro.Products.TourPlanner.MapVisualization.Data

@@ -63,7 +63,14 @@ namespace Synoro.Products.TourPlanner.MapVisualization.Data
 
     public decimal ReturnDistanceKM { get; set; }
 
-    public System.Windows.Media.Brush Color { get; set; }
+    // Held as object, so that Tour loads where no WPF assembly is present (e.g. under Mono).
+    private object mColor;
+
+    public System.Windows.Media.Brush Color
+    {
+      get { return (System.Windows.Media.Brush)mColor; }
+      set { mColor = value; }
+    }
 
     public bool OvernightAllowed { get; set; }
 

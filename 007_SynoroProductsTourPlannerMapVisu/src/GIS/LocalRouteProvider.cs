@@ -6,6 +6,8 @@ using System.Net.Http.Headers;
 using System.Net.NetworkInformation;
 
 using GMap.NET;
+using Microsoft.Win32;
+using Synoro.Products.Common;
 
 namespace Synoro.Products.TourPlanner.MapVisualization.GIS
 {
@@ -144,7 +146,25 @@ namespace Synoro.Products.TourPlanner.MapVisualization.GIS
 
         public LocalRouteProvider() : base()
         {
-            ServiceUrl = "http://routeserver.example:10700/Routing/Routing.svc/";
+            ServiceUrl = GetServiceUrlSetting() ?? "http://routeserver.example:10700/Routing/Routing.svc/";
+        }
+
+        /// <summary>
+        /// The setting RouteServiceUrl, beside GISCore's settings of the Tour Planner; null when
+        /// it is not set.
+        /// </summary>
+        private static string GetServiceUrlSetting()
+        {
+            const string appkey = @"Software\synoro\Tour Planner";
+            try
+            {
+                RegistryKey key = RegistryExtensions.GetKey(false, appkey) ?? RegistryExtensions.GetKey(true, appkey);
+                return key == null ? null : RegistryExtensions.GetValue<string>(key, "RouteServiceUrl", null);
+            }
+            catch
+            {
+                return null;
+            }
         }
 
         public bool IsAvailable { get; private set; }

@@ -10,7 +10,20 @@ namespace Synoro.Products.TourPlanner.MapVisualization.UI
 {
     public partial class LocationDetailsDlg : Synoro.Products.Common.UI.synoroWindow
     {
-        public LocationMarker Marker { get; set; }
+        private LocationMarker mMarker;
+
+        /// <summary>
+        /// Setting the marker lists its shipments.
+        /// </summary>
+        public LocationMarker Marker
+        {
+            get { return mMarker; }
+            set
+            {
+                mMarker = value;
+                LVShipments.ItemsSource = mMarker == null ? null : mMarker.ShipmentDetails;
+            }
+        }
 
         private bool mIsCenter;
 

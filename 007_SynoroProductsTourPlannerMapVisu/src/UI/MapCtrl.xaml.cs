@@ -454,7 +454,7 @@ namespace Synoro.Products.TourPlanner.MapVisualization.UI
                 if (loc == null) throw new Exception(String.Format(Properties.Resources.MapCtrl_Exception_LocationNotFound, shipment.LocationId));
                 GetLocationMarker(loc, shipment.LocationName, posNr++).AddShipment(tour, shipment);
                 var route = GetRoute(lastLoc, loc);
-                if (route == null) throw new Exception(String.Format(Properties.Resources.MapCtrl_Exception_RouteNotFound, lastLoc, loc));
+                if (route == null) throw new Exception(String.Format(Properties.Resources.MapCtrl_Exception_RouteNotFound, lastLoc.Address, loc.Address));
                 GetRouteMarker(eleCol, route);
                 lastLoc = loc;
             }

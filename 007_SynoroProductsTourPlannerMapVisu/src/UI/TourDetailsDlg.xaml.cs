@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 
-using Xceed.Wpf.Toolkit;
-
 using Synoro.OptimizationSuite.Visualization;
 using Synoro.OptimizationSuite.Visualization.Data;
 using Synoro.Products.Common.UI;
@@ -390,7 +388,7 @@ namespace Synoro.Products.TourPlanner.MapVisualization.UI
             if (lastTourJob)
             {
                 job.Color = ReturnDrivingColor;
-                job.ParentJob = Properties.Resources.TourDetailsDlg_Returning_String;
+                job.ParentJob = "Returning";
             }
 
             res.Assignments.Add(asg);

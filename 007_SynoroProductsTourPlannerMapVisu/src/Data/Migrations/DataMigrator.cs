@@ -23,7 +23,17 @@ namespace Synoro.Products.TourPlanner.MapVisualization.Data.Migrations
       List<IMigration> res = new List<IMigration>();
       // A type is picked up only if it derives directly from IMigration and sits in this exact
       // namespace.
-      var types = GetType().Assembly.GetTypes().Where(t => t.IsClass && t.Namespace == this.GetType().Namespace && t.BaseType == typeof(IMigration) && !t.IsAbstract);
+      Type[] all;
+      try
+      {
+        all = GetType().Assembly.GetTypes();
+      }
+      catch (ReflectionTypeLoadException e)
+      {
+        // Where WPF is missing (e.g. under Mono) its controls do not load; the migrations do.
+        all = e.Types.Where(t => t != null).ToArray();
+      }
+      var types = all.Where(t => t.IsClass && t.Namespace == this.GetType().Namespace && t.BaseType == typeof(IMigration) && !t.IsAbstract);
 
       foreach (Type t in types)
       {

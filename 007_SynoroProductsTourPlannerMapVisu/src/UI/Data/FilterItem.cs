@@ -67,6 +67,26 @@ namespace Synoro.Products.TourPlanner.MapVisualization.UI.Data
         public IFilterItem TheItem { get; set; }
 
         /// <summary>
+        /// The colour mark is shown for tours only, which carry the map colour.
+        /// </summary>
+        public Visibility ColorVisibility
+        {
+            get { return TheItem is Tour ? Visibility.Visible : Visibility.Collapsed; }
+        }
+
+        /// <summary>
+        /// A tour shows its time span, any other item its name.
+        /// </summary>
+        public string ItemToolTip
+        {
+            get
+            {
+                var tour = TheItem as Tour;
+                return tour == null ? ItemName : string.Format("{0}: {1:g} - {2:g}", ItemName, tour.StartingDate, tour.CompletionDate);
+            }
+        }
+
+        /// <summary>
         /// Holds a collection of subitems
         /// </summary>
         public ObservableCollection<FilterItem> SubItems { get; set; }

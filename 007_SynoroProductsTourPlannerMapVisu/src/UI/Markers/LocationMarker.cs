@@ -151,7 +151,7 @@ namespace Synoro.Products.TourPlanner.MapVisualization.UI.Markers
             }
             else
             {
-                if (mCtrl.RouteMode == RouteMode.Clicks)
+                if (mCtrl.RouteMode == RouteMode.Multi)
                     inner = sResourceDict["Point"] as StackPanel;
                 else inner = sResourceDict["PointDetails"] as StackPanel;
             }

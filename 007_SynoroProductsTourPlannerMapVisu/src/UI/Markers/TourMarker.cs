@@ -68,9 +68,6 @@ namespace Synoro.Products.TourPlanner.MapVisualization.UI.Markers
             Shape.MouseEnter += OnMouseEnter;
             Shape.MouseLeave += OnMouseLeave;
 
-            // Add to tour tuple
-            tourColl.AddElement(this);
-
             // Save default effect
             mDefaultEffect = Shape.Effect;
 

@@ -2,7 +2,7 @@ using System;
 
 using Synoro.Products.TourPlanner.MapVisualization.Data;
 using Synoro.Products.TourPlanner.MapVisualization.GIS;
-using Tourplanner.MapVisualization.UI;
+using Synoro.Products.TourPlanner.MapVisualization.UI;
 
 namespace Synoro.Products.TourPlanner.MapVisualization.UI.Tasks
 {

@@ -179,10 +179,10 @@ namespace Synoro.Products.TourPlanner.Common
                 loc = this.mCurrentLocale;
             }
             return new List<ColumnDescription> { 
-                    new ColumnDescription("name", loc.GetValue(TemplateKeys.HEADER_TRANSPORTER_NAME.ToString()), "string") ,
-                    new ColumnDescription("description", loc.GetValue(TemplateKeys.HEADER_TRANSPORTER_DESCRIPTION.ToString()), "string"),
-                    new ColumnDescription("capacity", loc.GetValue(TemplateKeys.HEADER_TRANSPORTER_CAPACITY.ToString()), "number") ,
-                    new ColumnDescription("speed", loc.GetValue(TemplateKeys.HEADER_TRANSPORTER_SPEED.ToString()), "number") 
+                    new ColumnDescription("name", loc.GetValue(TemplateKeys.Table_Transporters_Name.ToString()), "string") ,
+                    new ColumnDescription("description", loc.GetValue(TemplateKeys.Table_Transporters_Description.ToString()), "string"),
+                    new ColumnDescription("capacity", loc.GetValue(TemplateKeys.Table_Transporters_Capacity.ToString()), "number") ,
+                    new ColumnDescription("speed", loc.GetValue(TemplateKeys.Table_Transporters_Speed.ToString()), "number") 
                 };
         }
         public List<ColumnDescription> GetLocationsHeaderList(TemplateLocale loc = null)
@@ -192,8 +192,8 @@ namespace Synoro.Products.TourPlanner.Common
                 loc = this.mCurrentLocale;
             }
             return new List<ColumnDescription> { 
-                new ColumnDescription("name",loc.GetValue(TemplateKeys.HEADER_LOCATIONS_NAME.ToString()),"string" ), 
-                new ColumnDescription("searchstring",loc.GetValue(TemplateKeys.HEADER_LOCATIONS_SEARCHSTRING.ToString()),"string" ) 
+                new ColumnDescription("name",loc.GetValue(TemplateKeys.Table_Locations_Name.ToString()),"string" ), 
+                new ColumnDescription("searchstring",loc.GetValue(TemplateKeys.Table_Locations_Searchstring.ToString()),"string" ) 
             };
         }
 
@@ -204,34 +204,34 @@ namespace Synoro.Products.TourPlanner.Common
                 loc = this.mCurrentLocale;
             }
             List<ColumnDescription> columnDescriptions = new List<ColumnDescription> { 
-                    new ColumnDescription("id",loc.GetValue(TemplateKeys.HEADER_SHIPMENT_ID.ToString()),"string" ), 
-                    new ColumnDescription("location",loc.GetValue(TemplateKeys.HEADER_SHIPMENT_LOCATIONNAME.ToString()),"string" ) , 
-                    new ColumnDescription("amount",loc.GetValue(TemplateKeys.HEADER_SHIPMENT_PALLETAMOUNT.ToString()),"number" ) , 
+                    new ColumnDescription("id",loc.GetValue(TemplateKeys.Table_Shipments_ID.ToString()),"string" ), 
+                    new ColumnDescription("location",loc.GetValue(TemplateKeys.Table_Shipments_Location.ToString()),"string" ) , 
+                    new ColumnDescription("amount",loc.GetValue(TemplateKeys.Table_Shipments_Units.ToString()),"number" ) , 
                     // Shipment Type
-                    new ColumnDescription("type",loc.GetValue(TemplateKeys.HEADER_SHIPMENT_PALLETTYPE.ToString()),"string" ) 
+                    new ColumnDescription("type",loc.GetValue(TemplateKeys.Table_Shipments_Type.ToString()),"string" ) 
                     {
                         // The ids 0 and 1 are the stored pallet type values, so they must not be
                         // renumbered when choices are added.
                         IsSelector = true,
                         SelectorValues = new List<SelectorEntry>
                         {
-                            new SelectorEntry(0, loc.GetValue(TemplateKeys.HEADER_SHIPMENT_PALLETTYPE_EUR.ToString())),
-                            new SelectorEntry(1, loc.GetValue(TemplateKeys.HEADER_SHIPMENT_PALLETTYPE_US.ToString()))
+                            new SelectorEntry(0, loc.GetValue(TemplateKeys.Table_Shipments_Type_Pickup.ToString())),
+                            new SelectorEntry(1, loc.GetValue(TemplateKeys.Table_Shipments_Type_Delivery.ToString()))
                         }
                     },
-                    new ColumnDescription("isSplittable",loc.GetValue(TemplateKeys.HEADER_SHIPMENT_SPLITABLE.ToString()),"boolean" ) , 
-                    new ColumnDescription("from",loc.GetValue(TemplateKeys.HEADER_SHIPMENT_FROM.ToString()),"date" ) 
+                    new ColumnDescription("isSplittable",loc.GetValue(TemplateKeys.Table_Shipments_Splittable.ToString()),"boolean" ) , 
+                    new ColumnDescription("from",loc.GetValue(TemplateKeys.Table_Shipments_From.ToString()),"date" ) 
                 };
             // The time columns are added right after their date columns, giving from, fromTime,
             // to, toTime when forWeb is set.
             if (forWeb)
             {
-                columnDescriptions.Add(new ColumnDescription("fromTime", loc.GetValue(TemplateKeys.HEADER_SHIPMENT_FROM.ToString()), "time"));
+                columnDescriptions.Add(new ColumnDescription("fromTime", loc.GetValue(TemplateKeys.Table_Shipments_From.ToString()), "time"));
             }
-            columnDescriptions.Add(new ColumnDescription("to", loc.GetValue(TemplateKeys.HEADER_SHIPMENT_TO.ToString()), "date"));
+            columnDescriptions.Add(new ColumnDescription("to", loc.GetValue(TemplateKeys.Table_Shipments_To.ToString()), "date"));
             if (forWeb)
             {
-                columnDescriptions.Add(new ColumnDescription("toTime", loc.GetValue(TemplateKeys.HEADER_SHIPMENT_FROM.ToString()), "time"));
+                columnDescriptions.Add(new ColumnDescription("toTime", loc.GetValue(TemplateKeys.Table_Shipments_To.ToString()), "time"));
             }
             return columnDescriptions;
         }
@@ -244,13 +244,13 @@ namespace Synoro.Products.TourPlanner.Common
             // The rows appear in exactly this order, so a new setting must go where its row
             // belongs.
             return new List<string> { 
-                  loc.GetValue(TemplateKeys.CONFIG_TIME_LOADING.ToString()),
-                  loc.GetValue(TemplateKeys.CONFIG_TIME_DRIVING_SEARCH.ToString()),
-                  loc.GetValue(TemplateKeys.CONFIG_TIME_DRIVING_BREAK.ToString()),
-                  loc.GetValue(TemplateKeys.CONFIG_TIME_WORK_MAX.ToString()),
-                  loc.GetValue(TemplateKeys.CONFIG_TIME_LIMIT.ToString()),
-                  loc.GetValue(TemplateKeys.CONFIG_TOUR_GROUP.ToString()),
-                  loc.GetValue(TemplateKeys.CONFIG_AVERAGE_SPEED.ToString())
+                  loc.GetValue(TemplateKeys.Table_Configuration_Depot.ToString()),
+                  loc.GetValue(TemplateKeys.Table_Configuration_DayStart.ToString()),
+                  loc.GetValue(TemplateKeys.Table_Configuration_DayEnd.ToString()),
+                  loc.GetValue(TemplateKeys.Table_Configuration_HandlingTime.ToString()),
+                  loc.GetValue(TemplateKeys.Table_Configuration_DepotTime.ToString()),
+                  loc.GetValue(TemplateKeys.Table_Configuration_OvernightAllowed.ToString()),
+                  loc.GetValue(TemplateKeys.Table_Configuration_MaxTourDuration.ToString())
         };
         }
         public List<string> GetConfigurationHeaderList(TemplateLocale loc = null)
@@ -260,8 +260,8 @@ namespace Synoro.Products.TourPlanner.Common
                 loc = this.mCurrentLocale;
             }
             return new List<string> { 
-              loc.GetValue(TemplateKeys.CONFIG_PARAMETER.ToString()),  
-              loc.GetValue(TemplateKeys.CONFIG_VALUE.ToString()) };
+              loc.GetValue(TemplateKeys.Table_Configuration_Name.ToString()),  
+              loc.GetValue(TemplateKeys.Table_Configuration_Value.ToString()) };
         }
         public List<string> GetOutputErrorsHeaderList(TemplateLocale loc = null)
         {
@@ -270,9 +270,9 @@ namespace Synoro.Products.TourPlanner.Common
                 loc = this.mCurrentLocale;
             }
             return new List<string> { 
-                  loc.GetValue(TemplateKeys.OUTPUT_ERRORS_ERROR_NR.ToString()),
-                  loc.GetValue(TemplateKeys.OUTPUT_ERRORS_CODE.ToString()),
-                  loc.GetValue(TemplateKeys.OUTPUT_ERRORS_DESCRIPTION.ToString()) };
+                  loc.GetValue(TemplateKeys.Table_Errors_Tour.ToString()),
+                  loc.GetValue(TemplateKeys.Table_Errors_ErrorType.ToString()),
+                  loc.GetValue(TemplateKeys.Table_Errors_Resolvable.ToString()) };
         }
         public List<string> GetOutputHeaderList(TemplateLocale loc = null)
         {
@@ -281,12 +281,12 @@ namespace Synoro.Products.TourPlanner.Common
                 loc = this.mCurrentLocale;
             }
             return new List<string> { 
-                  loc.GetValue(TemplateKeys.OUTPUT_HEADER_TOURID.ToString()),
-                  loc.GetValue(TemplateKeys.OUTPUT_HEADER_DISTANCE.ToString()),
-                  loc.GetValue(TemplateKeys.OUTPUT_HEADER_DURATION.ToString()),
-                  loc.GetValue(TemplateKeys.OUTPUT_HEADER_ARRIVAL.ToString()),
-                  loc.GetValue(TemplateKeys.OUTPUT_HEADER_MAXPALLETS.ToString()),
-                  loc.GetValue(TemplateKeys.OUTPUT_HEADER_STOPLIST.ToString()) };
+                  loc.GetValue(TemplateKeys.Table_Output_Tour.ToString()),
+                  loc.GetValue(TemplateKeys.Table_Output_Transporter.ToString()),
+                  loc.GetValue(TemplateKeys.Table_Output_Shipment.ToString()),
+                  loc.GetValue(TemplateKeys.Table_Output_Units.ToString()),
+                  loc.GetValue(TemplateKeys.Table_Output_DeliveryStart.ToString()),
+                  loc.GetValue(TemplateKeys.Table_Output_ArrivalTime.ToString()) };
         }
         #endregion
     }

@@ -56,11 +56,11 @@ namespace Synoro.Products.TourPlanner.Common
             // code.
             input.HandlingTime = ExcelTools.GetValue<RangeType, int>(cells, rowStart + 3, col, int.MinValue, stringTable) * 60;
             input.DepotTime = ExcelTools.GetValue<RangeType, int>(cells, rowStart + 4, col, int.MinValue, stringTable) * 60;
-            // The cell text is matched against the localized words for Fixed and Free, so the
+            // The cell text is matched against the localized words for yes and limited, so the
             // configuration depends on the template locale passed in.
             input.IsOvernightAllowed = TPExcelTools.GetOvernightConfiguration(ExcelTools.GetValue<RangeType, string>(cells, rowStart + 5, col, "", stringTable), loc);
-            // Overnights are drawn for both Fixed and Free; only None turns drawing off.
-            input.DrawOvernights = input.IsOvernightAllowed != OvernightConfiguration.None;
+            // Overnights are drawn when allowed or limited; only "no" turns drawing off.
+            input.DrawOvernights = input.IsOvernightAllowed != OvernightConfiguration.NotAllowed;
             // Same minutes-to-seconds conversion as the handling time, e.g. 600 minutes becomes
             // 36000 seconds.
             input.MaxTourDuration = ExcelTools.GetValue<RangeType, int>(cells, rowStart + 6, col, int.MinValue, stringTable) * 60;
@@ -99,7 +99,7 @@ namespace Synoro.Products.TourPlanner.Common
                 // the other type. The source tag combines the localized sheet name and the table
                 // name, separated by "|".
                 input.AddShipment(loading, unloading, qty, shipmentType.ToLower().Equals("p"), order, latestLoad, latestUnload,
-                    string.Format("{0}|{1}", loc.GetValue(TemplateKeys.Shipments.ToString()), TPTable.Shipments.Name()), row);
+                    string.Format("{0}|{1}", loc.GetValue(TemplateKeys.Sheet_Shipments.ToString()), TPTable.Shipments.Name()), row);
             }
             else
                 input.AddEmptyShipmentsLine(row);
@@ -122,7 +122,7 @@ namespace Synoro.Products.TourPlanner.Common
             {
                 string name = ExcelTools.GetValue<RangeType, string>(cells, row, colStart, "", stringTable);
                 string addressOrCoordinates = ExcelTools.GetValue<RangeType, string>(cells, row, colStart + 1, "", stringTable);
-                input.AddLocation(name, addressOrCoordinates, string.Format("{0}|{1}", loc.GetValue(TemplateKeys.Locations.ToString()), TPTable.Locations.Name()), row);
+                input.AddLocation(name, addressOrCoordinates, string.Format("{0}|{1}", loc.GetValue(TemplateKeys.Sheet_Locations.ToString()), TPTable.Locations.Name()), row);
             }
             else
                 input.AddEmptyLocationLine(row);
@@ -145,9 +145,9 @@ namespace Synoro.Products.TourPlanner.Common
                 string name = ExcelTools.GetValue<RangeType, string>(cells, row, colStart, "", stringTable);
                 string transportersType = ExcelTools.GetValue<RangeType, string>(cells, row, colStart + 1, "", stringTable);
                 int qty = ExcelTools.GetValue<RangeType, int>(cells, row, colStart + 2, int.MinValue, stringTable);
-                // Unreadable tour costs arrive as double.MinValue.
-                double tourCosts = ExcelTools.GetValue<RangeType, double>(cells, row, colStart + 3, double.MinValue, stringTable);
-                input.AddTransporter(name, transportersType, qty, tourCosts, string.Format("{0}|{1}", loc.GetValue(TemplateKeys.Transporters.ToString()), TPTable.Transporters.Name()), row);
+                // Unreadable speeds arrive as double.MinValue.
+                double speed = ExcelTools.GetValue<RangeType, double>(cells, row, colStart + 3, double.MinValue, stringTable);
+                input.AddTransporter(name, transportersType, qty, speed, string.Format("{0}|{1}", loc.GetValue(TemplateKeys.Sheet_Transporters.ToString()), TPTable.Transporters.Name()), row);
             }
             else
                 input.AddEmptyTransporterLine(row);
@@ -162,12 +162,12 @@ namespace Synoro.Products.TourPlanner.Common
         private static OvernightConfiguration GetOvernightConfiguration(string val, TemplateLocale loc)
         {
             // Comparison is exact and case sensitive; any other text, including an empty cell,
-            // falls through to None instead of failing.
-            if (val == loc.GetValue(TemplateKeys.Fixed.ToString()))
-                return OvernightConfiguration.Fixed;
-            else if (val == loc.GetValue(TemplateKeys.Free.ToString()))
-                return OvernightConfiguration.Free;
-            return OvernightConfiguration.None;
+            // falls through to NotAllowed instead of failing.
+            if (val == loc.GetValue(TemplateKeys.Table_Configuration_OvernightAllowed_Yes.ToString()))
+                return OvernightConfiguration.Allowed;
+            else if (val == loc.GetValue(TemplateKeys.Table_Configuration_OvernightAllowed_Limited.ToString()))
+                return OvernightConfiguration.Limited;
+            return OvernightConfiguration.NotAllowed;
         }
 
         /// <summary>

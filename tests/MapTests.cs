@@ -179,6 +179,7 @@ namespace Synoro.Tests
             Assert.True(cached.Success);
             Assert.Equal(first.Result.Id, cached.Result.Id);
             Assert.Equal(first.Result.Distance, cached.Result.Distance);
+            Assert.Equal(first.Result.GetPoints().Count, cached.Result.GetPoints().Count);
             Assert.Equal(linz.GetPoint(), cached.Result.GetPoints().First());
             Assert.Equal(wels.GetPoint(), cached.Result.GetPoints().Last());
             Assert.Equal(1L, Count("SELECT COUNT(*) FROM Routes"));
@@ -201,6 +202,35 @@ namespace Synoro.Tests
             Assert.False(refused.Success);
             Assert.StartsWith(string.Format(MapResources.GISCore_Error_TooManyRouteQueries, GISCore.MaxRouteRequestsPerHour), refused.ErrorMessage);
             Assert.Contains(DateTime.Now.AddHours(1).ToString("HH:"), refused.ErrorMessage);
+        }
+
+        [Fact]
+        public void GetRoute_WithoutRouteTriesAlternativePointsAndReportsNoRoute()
+        {
+            var core = new GISCore("Tour Planner");
+            var linz = core.GetLocation(Linz).Result;
+            var wels = core.GetLocation(Wels).Result;
+            var steyr = core.GetLocation("Stadtplatz 27, 4400 Steyr").Result;
+            // Stored routes leaving Linz and reaching Wels give the alternative points.
+            Assert.True(core.GetRoute(linz, steyr).Success && core.GetRoute(steyr, wels).Success);
+            var globals = typeof(GISCore).Assembly.GetType("Synoro.Products.TourPlanner.MapVisualization.MapGlobals");
+            var instance = globals.GetProperty("Instance").GetValue(null);
+            var localProvider = globals.GetProperty("IsLocalRouteProviderEnabled");
+            core.UpdateConfig(core.Referer, 550, false);
+            localProvider.SetValue(instance, true);
+            try
+            {
+                // The local route server is not running, so no point pair gives a route.
+                var res = core.GetRoute(linz, wels);
+
+                Assert.False(res.Success);
+                Assert.Equal(MapResources.GISCore_Error_NoRouteFound, res.ErrorMessage);
+            }
+            finally
+            {
+                localProvider.SetValue(instance, false);
+                core.UpdateConfig(core.Referer, 0, false);
+            }
         }
 
         [Fact]

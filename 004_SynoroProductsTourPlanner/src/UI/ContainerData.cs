@@ -59,7 +59,8 @@ namespace Synoro.Products.TourPlanner.UI
 
 		public void CreateVisualizationPane()
 		{
-			MapView = new MapCtrl(true, Properties.Resources.TPRibbon_Label_TBTPVisualize);
+			// The map reads the GIS settings where SettingsWindow writes them.
+			MapView = new MapCtrl(true, "Tour Planner");
 			VisHost = new ElementHost { Dock = System.Windows.Forms.DockStyle.Fill };
 			VisUserCtrlHost = new UserControl();
 			VisUserCtrlHost.Controls.Add(VisHost);

@@ -12,11 +12,9 @@ namespace GMap.NET
         public MapRoute(IEnumerable<PointLatLng> points, string name)
         {
             Points = new List<PointLatLng>(points);
-            Name = name;
         }
 
         public List<PointLatLng> Points { get; private set; }
-        public string Name { get; set; }
 
         public double Distance
         {
@@ -37,11 +35,6 @@ namespace GMap.NET
     /// </summary>
     public struct Placemark
     {
-        public Placemark(string address) : this()
-        {
-            Address = address;
-        }
-
         public string Address { get; set; }
         public string ThoroughfareName { get; set; }
         public string PostalCodeNumber { get; set; }
@@ -53,9 +46,7 @@ namespace GMap.NET
     {
         Unknow = -1,
         G_GEO_SUCCESS = 200,
-        G_GEO_BAD_REQUEST = 400,
         G_GEO_SERVER_ERROR = 500,
-        G_GEO_MISSING_QUERY = 601,
         G_GEO_UNKNOWN_ADDRESS = 602,
         G_GEO_UNAVAILABLE_ADDRESS = 603,
         G_GEO_BAD_KEY = 610,

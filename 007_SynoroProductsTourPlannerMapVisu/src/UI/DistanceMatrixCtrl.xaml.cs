@@ -67,9 +67,12 @@ namespace Synoro.Products.TourPlanner.MapVisualization.UI
         public int TotalCalls { get; private set; }
         public int FinishedCalls { get; private set; }
 
+        /// <summary>
+        /// True from the start of a computation until it has worked through all requests.
+        /// </summary>
         public bool IsProcessing()
         {
-            return mComputationTask.IsRunning();
+            return mComputationTask.IsRunning() || mComputationTask.RequiresFurtherGISAction();
         }
 
         /// <summary>

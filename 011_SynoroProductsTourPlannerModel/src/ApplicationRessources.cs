@@ -1,4 +1,3 @@
-using Synoro.Globalization;
 using System.ComponentModel;
 
 namespace Synoro.Products.TourPlanner.Model

@@ -5,6 +5,7 @@ using Synoro.Core;
 using Synoro.Products.TourPlanner.Model.Input;
 using Synoro.Products.TourPlanner.Model.Output;
 using Synoro.Util;
+using InputData = Synoro.Products.TourPlanner.Model.Input.InputData;
 
 namespace Synoro.Products.TourPlanner.Optimizer.SolvingUnits
 {

@@ -3,6 +3,7 @@ using Synoro.Core;
 using Synoro.Products.TourPlanner.Model;
 using Synoro.Products.TourPlanner.Model.Input;
 using Synoro.Products.TourPlanner.Model.Output;
+using InputData = Synoro.Products.TourPlanner.Model.Input.InputData;
 
 namespace Synoro.Products.TourPlanner.Optimizer.SolvingUnits
 {
@@ -85,7 +86,7 @@ namespace Synoro.Products.TourPlanner.Optimizer.SolvingUnits
                                     if (nPos != -1)
                                     {
                                         TransporterAssignment nta = s.GetMutableTransporterAssignment(t);
-                                        int inAmount = ptour.GetMaxAddLoadAt(nPos, asg.Shipment.Type == ShipmentType.Deliver);
+                                        int inAmount = ptour.GetMaxAddLoadAt(nPos, asg.Shipment.Type == ShipmentType.Delivery);
                                         
                                         // Takes from the source only the amount the target can
                                         // carry at nPos; the rest stays on the source tour.

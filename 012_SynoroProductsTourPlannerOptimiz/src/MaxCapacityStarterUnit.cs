@@ -6,8 +6,8 @@ using Synoro.Core.Internal;
 using Synoro.Products.TourPlanner.Model.Input;
 using Synoro.Products.TourPlanner.Model.Output;
 using Synoro.Util;
-using Synoro.Util.Extension;
 using static Synoro.Core.ParallelizationType;
+using InputData = Synoro.Products.TourPlanner.Model.Input.InputData;
 
 namespace Synoro.Products.TourPlanner.Optimizer.SolvingUnits
 {

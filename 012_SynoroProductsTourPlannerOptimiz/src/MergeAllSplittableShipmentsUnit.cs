@@ -4,6 +4,7 @@ namespace Synoro.Products.TourPlanner.Optimizer.SolvingUnits
     using Synoro.Core;
     using Synoro.Products.TourPlanner.Model.Input;
     using Synoro.Products.TourPlanner.Model.Output;
+    using InputData = Synoro.Products.TourPlanner.Model.Input.InputData;
 
     /// <summary>
     /// Merges same splittable shipments within a transporter assignment.

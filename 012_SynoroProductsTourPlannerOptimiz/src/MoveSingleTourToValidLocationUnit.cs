@@ -7,6 +7,7 @@ namespace Synoro.Products.TourPlanner.Optimizer.SolvingUnits
     using Optimizer;
     using Model.Input;
     using Util;
+    using InputData = Synoro.Products.TourPlanner.Model.Input.InputData;
 
     /// <summary>
     /// Moves a transporter's only tour onto another transporter that already has tours, so the

@@ -4,6 +4,7 @@ using Synoro.Products.TourPlanner.Model.Input;
 using Synoro.Products.TourPlanner.Model.Output;
 using Synoro.Util;
 using static Synoro.Core.ParallelizationType;
+using InputData = Synoro.Products.TourPlanner.Model.Input.InputData;
 
 namespace Synoro.Products.TourPlanner.Optimizer.SolvingUnits
 {

@@ -3,6 +3,7 @@ namespace Synoro.Products.TourPlanner.Optimizer.SolvingUnits
     using Synoro.Core;
     using Synoro.Products.TourPlanner.Model.Input;
     using Synoro.Products.TourPlanner.Model.Output;
+    using InputData = Synoro.Products.TourPlanner.Model.Input.InputData;
 
     /// <summary>
     /// Permutates shipments of all tours of a solution by ascending <see cref="Shipment.From"/> and <see cref="Shipment.To"/> attribute.

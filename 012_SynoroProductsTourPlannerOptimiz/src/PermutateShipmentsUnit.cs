@@ -4,6 +4,7 @@ using Synoro.Core;
 using Synoro.Products.TourPlanner.Model.Input;
 using Synoro.Products.TourPlanner.Model.Output;
 using Synoro.Util;
+using InputData = Synoro.Products.TourPlanner.Model.Input.InputData;
 
 
 namespace Synoro.Products.TourPlanner.Optimizer.SolvingUnits
@@ -59,10 +60,9 @@ namespace Synoro.Products.TourPlanner.Optimizer.SolvingUnits
                     if (t.Assignments.Count > 1)
                     {
                         Permutate(solution, t);
-                        // mPositions is reused here and still holds one entry per tour, so the
-                        // permutation is applied only when the tour count equals the tour's
-                        // shipment count.
-                        if (mPositions.Count == t.Assignments.Count)
+                        // The permutation is applied only when it holds every shipment of the
+                        // tour.
+                        if (mPermutation.Count == t.Assignments.Count)
                         {
                             solution.GetMutableTransporterAssignment(ta).PermutateAssignments(posTour, mPermutation);
 

@@ -1,6 +1,7 @@
 namespace Synoro.Products.TourPlanner.Optimizer.SolvingUnits
 {
     using System;
+    using System.Collections.Generic;
     using Synoro.Core;
     using Synoro.Products.TourPlanner.Model.Input;
     using Synoro.Products.TourPlanner.Model.Output;
@@ -13,7 +14,7 @@ namespace Synoro.Products.TourPlanner.Optimizer.SolvingUnits
     internal class RepairInvalidLoadsByReplacingLargestShipmentsUnit : RepairInvalidLoadsUnit
     {
         /// <summary>
-        /// Moves the largest Collect shipment out of an overloaded tour, one at a time, until the
+        /// Moves the largest Delivery shipment out of an overloaded tour, one at a time, until the
         /// initial overload is gone. A tour with a single assignment is never emptied.
         /// </summary>
         protected override bool repairInitialLoad(Solution solution, ReadOnlyTransporterAssignment ta, int posTour)
@@ -31,13 +32,13 @@ namespace Synoro.Products.TourPlanner.Optimizer.SolvingUnits
             {
                 // Determine largest shipment
                 int key = 0;
-                // Only Collect shipments count toward the initial load. If none exist, missing
+                // Only Delivery shipments count toward the initial load. If none exist, missing
                 // stays null and key stays 0.
                 AssignedShipment missing = null;
                 for (int i = 0; i < t.Assignments.Count; i++)
                 {
                     AssignedShipment toCheck = t.MutableAssignments[i];
-                    if (toCheck.Shipment.Type == ShipmentType.Collect && toCheck.Amount > key)
+                    if (toCheck.Shipment.Type == ShipmentType.Delivery && toCheck.Amount > key)
                     {
                         key = toCheck.Amount;
                         missing = toCheck;
@@ -131,7 +132,7 @@ namespace Synoro.Products.TourPlanner.Optimizer.SolvingUnits
         }
 
         /// <summary>
-        /// Same procedure as repairInitialLoad, but for Deliver shipments and the end load.
+        /// Same procedure as repairInitialLoad, but for Pickup shipments and the end load.
         /// </summary>
         protected override bool repairEndLoad(Solution solution, ReadOnlyTransporterAssignment ta, int posTour)
         {
@@ -148,7 +149,7 @@ namespace Synoro.Products.TourPlanner.Optimizer.SolvingUnits
                 AssignedShipment missing = null;
                 foreach (AssignedShipment toCheck in t.MutableAssignments)
                 {
-                    if (toCheck.Shipment.Type == ShipmentType.Deliver && toCheck.Amount > key)
+                    if (toCheck.Shipment.Type == ShipmentType.Pickup && toCheck.Amount > key)
                     {
                         key = toCheck.Amount;
                         missing = toCheck;
@@ -224,7 +225,7 @@ namespace Synoro.Products.TourPlanner.Optimizer.SolvingUnits
                     }
                 }
 
-                // A Deliver shipment equal to the full end load cannot reduce the overload by
+                // A Pickup shipment equal to the full end load cannot reduce the overload by
                 // moving, so the loop ends.
                 if (key == t.EndLoad)
                 {

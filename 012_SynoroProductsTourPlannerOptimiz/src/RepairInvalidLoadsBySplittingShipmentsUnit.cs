@@ -6,6 +6,7 @@ namespace Synoro.Products.TourPlanner.Optimizer.SolvingUnits
     using Synoro.Core.Internal;
     using Synoro.Products.TourPlanner.Model.Input;
     using Synoro.Products.TourPlanner.Model.Output;
+    using InputData = Synoro.Products.TourPlanner.Model.Input.InputData;
 
     /// <summary>
     /// Tries to repair load violations by moving splittable shipments in transporter assignments which have available capacity.
@@ -22,7 +23,7 @@ namespace Synoro.Products.TourPlanner.Optimizer.SolvingUnits
         }
 
         /// <summary>
-        /// Peels parts of splittable Collect shipments off into any tour with free initial
+        /// Peels parts of splittable Delivery shipments off into any tour with free initial
         /// capacity, until the tour fits.
         /// </summary>
         protected override bool repairInitialLoad(Solution solution, ReadOnlyTransporterAssignment ta, int posTour)
@@ -42,7 +43,7 @@ namespace Synoro.Products.TourPlanner.Optimizer.SolvingUnits
                     break;
                 }
 
-                if (moveCandidate.Shipment.IsSplittable && moveCandidate.Shipment.Type == ShipmentType.Collect)
+                if (moveCandidate.Shipment.IsSplittable && moveCandidate.Shipment.Type == ShipmentType.Delivery)
                 {
                     // Never moves more than the candidate holds. Example: amount 4 with an
                     // overload of 6 moves 4.
@@ -100,7 +101,7 @@ namespace Synoro.Products.TourPlanner.Optimizer.SolvingUnits
         }
 
         /// <summary>
-        /// End-load counterpart of repairInitialLoad, for splittable Deliver shipments.
+        /// End-load counterpart of repairInitialLoad, for splittable Pickup shipments.
         /// </summary>
         protected override bool repairEndLoad(Solution solution, ReadOnlyTransporterAssignment ta, int posTour)
         {
@@ -117,7 +118,7 @@ namespace Synoro.Products.TourPlanner.Optimizer.SolvingUnits
                     break;
                 }
 
-                if (moveCandidate.Shipment.IsSplittable && moveCandidate.Shipment.Type == ShipmentType.Deliver)
+                if (moveCandidate.Shipment.IsSplittable && moveCandidate.Shipment.Type == ShipmentType.Pickup)
                 {
                     // The amount is capped at what the candidate holds, this time measured against
                     // the end-load overload.

@@ -6,6 +6,7 @@ namespace Synoro.Products.TourPlanner.Optimizer.SolvingUnits
     using Synoro.Products.TourPlanner.Model.Input;
     using Synoro.Products.TourPlanner.Model.Output;
     using Synoro.Util;
+    using InputData = Synoro.Products.TourPlanner.Model.Input.InputData;
 
     /// <summary>
     /// Tries to repair load violations by moving or replacing shipments in transporter assignments which have available capacity.

@@ -4,6 +4,7 @@ using Synoro.Products.TourPlanner.Model.Output;
 using Synoro.Util;
 using System.Collections.Generic;
 using System.Linq;
+using InputData = Synoro.Products.TourPlanner.Model.Input.InputData;
 
 namespace Synoro.Products.TourPlanner.Optimizer.SolvingUnits
 {
@@ -87,9 +88,8 @@ namespace Synoro.Products.TourPlanner.Optimizer.SolvingUnits
                                 // neues Shipment ermitteln
                                 posShipment2[posShipment2.Count - 1] = random.NextUnsynchronized(0, s.TransporterAssignments[posTA2.Last()].Tours[posTour2.Last()].Assignments.Count);
 
-                                // The comparison is between the list objects, not the stored
-                                // indexes.
-                                if (posTA2.Last() != -1 && (posTA1 != posTA2 || posTour1 != posTour2 || posShipment1 != posShipment2))
+                                // The partner must be another shipment than the first one.
+                                if (posTA2.Last() != -1 && (posTA1.Last() != posTA2.Last() || posTour1.Last() != posTour2.Last() || posShipment1.Last() != posShipment2.Last()))
                                     break;
                             }
                             return;

@@ -2,6 +2,7 @@ using Synoro.Core;
 using Synoro.Products.Globalization;
 using Synoro.Products.TourPlanner.Model.Helpers;
 using Synoro.Products.TourPlanner.Model.Properties;
+using Synoro.Products.Common.Util;
 using Synoro.Products.Validation;
 using Newtonsoft.Json;
 using System;
@@ -681,6 +682,10 @@ namespace Synoro.Products.TourPlanner.Model.Input
                 shipment.Location = Locations.FirstOrDefault(x => x.Name == shipment.LocationName);
             }
             Depot = Locations.FirstOrDefault(x => x.Name == DepotName);
+            for (int i = 0; i < Locations.Count; i++)
+            {
+                Locations[i].Index = i;
+            }
         }
 
         /// <summary>
@@ -698,11 +703,9 @@ namespace Synoro.Products.TourPlanner.Model.Input
             }
         }
 
-        /// <summary>
-        /// Adds to the existing total, so running it twice on one object doubles the sum.
-        /// </summary>
         private void ComputeShipmentAmount()
         {
+            TotalShipmentAmount = 0;
             foreach (var s in Shipments)
             {
                 TotalShipmentAmount += s.Amount;

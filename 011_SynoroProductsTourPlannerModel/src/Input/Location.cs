@@ -1,5 +1,6 @@
 using Synoro.Products.TourPlanner.Model.Helpers;
 using Synoro.Products.TourPlanner.Model.Properties;
+using Synoro.Products.Common.Util;
 using Synoro.Products.Validation;
 using Newtonsoft.Json;
 using System;

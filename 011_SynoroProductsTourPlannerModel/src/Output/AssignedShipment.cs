@@ -41,16 +41,16 @@ namespace Synoro.Products.TourPlanner.Model.Output {
         }
 
         /// <summary>
-        /// The positive difference in load to the transporter if this
-        /// shipment is delivered and a negative difference if this shipment
-        /// is picked up.
+        /// The change of the transporter's load at this stop: negative if this
+        /// shipment is delivered (it leaves the transporter) and positive if
+        /// it is picked up.
         /// </summary>
-        /// <returns>positive load difference for deliveries and negative load difference for pick ups</returns>
+        /// <returns>negative load difference for deliveries and positive load difference for pick ups</returns>
         public int GetLoadDelta() {
-            // Any type other than Delivery counts as a pickup, so an amount of 5 gives +5 for a
-            // delivery and -5 for a pickup.
-            if (Shipment.Type == Input.Shipment.ShipmentType.Delivery) return Amount;
-            else return -Amount;
+            // Any type other than Delivery counts as a pickup, so an amount of 5 gives -5 for a
+            // delivery and +5 for a pickup.
+            if (Shipment.Type == Input.ShipmentType.Delivery) return -Amount;
+            else return Amount;
         }
 
         /// <summary>

@@ -180,7 +180,7 @@ namespace Synoro.Products.TourPlanner.Model.Output
         {
             // Load is tracked as free capacity. For deliveries, this walks forward from the
             // initial load up to insertPos and keeps the minimum. For example, capacity 10,
-            // InitialLoad 6 and deltas −2 and +3 give free space 4, 6 and 3, so the result is 3.
+            // InitialLoad 6 and load deltas −2 and +3 give free space 4, 6 and 3, so the result is 3.
             int maxAddLoad = Transporter.Capacity;
             if (delivery)
             {
@@ -190,7 +190,7 @@ namespace Synoro.Products.TourPlanner.Model.Output
                 for (int a = 0; a < insertPos; a++)
                 {
                     AssignedShipment cur = mAssignments[a];
-                    load += cur.GetLoadDelta();
+                    load -= cur.GetLoadDelta();
                     maxAddLoad = Math.Min(load, maxAddLoad);
                 }
             }
@@ -204,7 +204,7 @@ namespace Synoro.Products.TourPlanner.Model.Output
                 for (int a = mAssignments.Count - 1; a >= insertPos; a--)
                 {
                     AssignedShipment cur = mAssignments[a];
-                    load -= cur.GetLoadDelta();
+                    load += cur.GetLoadDelta();
                     maxAddLoad = Math.Min(load, maxAddLoad);
                 }
             }
@@ -227,7 +227,7 @@ namespace Synoro.Products.TourPlanner.Model.Output
             for (int a = mAssignments.Count - 1; a >= 0; a--)
             {
                 AssignedShipment cur = mAssignments[a];
-                load -= cur.GetLoadDelta();
+                load += cur.GetLoadDelta();
                 if (load < 0)
                     return a + 1;
             }
@@ -247,7 +247,7 @@ namespace Synoro.Products.TourPlanner.Model.Output
             for (int a = 0; a < mAssignments.Count; a++)
             {
                 AssignedShipment cur = mAssignments[a];
-                load += cur.GetLoadDelta();
+                load -= cur.GetLoadDelta();
                 if (load < 0)
                     return a;
             }
@@ -346,17 +346,14 @@ namespace Synoro.Products.TourPlanner.Model.Output
             }
             if (drivingTimeBeforePause > mInput.MaxNonStopDrivingTime)
             {
-                // DateTime is immutable and the result of AddSeconds is discarded here, so
-                // earliestDate keeps its value; the pause only shows up through the reset of
-                // drivingTimeBeforePause below.
-                earliestDate.AddSeconds(mInput.MinPauseDuration);
+                // Walking backwards, the pause moves the time earlier; a pause that leaves the
+                // working day ends at the previous day end.
+                earliestDate = earliestDate.AddSeconds(-mInput.MinPauseDuration);
 
-                // Date.Add and Date.AddDays return new values that are not assigned, so these
-                // branches leave earliestDate unchanged.
                 if (earliestDate.TimeOfDay > mInput.DayEndTime())
-                    earliestDate.Date.Add(mInput.DayEndTime());
+                    earliestDate = earliestDate.Date.Add(mInput.DayEndTime());
                 else if (earliestDate.TimeOfDay < mInput.DayStartTime())
-                    earliestDate.Date.AddDays(-1).Add(mInput.DayEndTime());
+                    earliestDate = earliestDate.Date.AddDays(-1).Add(mInput.DayEndTime());
 
                 if (mInput.NightIsPause)
                 {
@@ -449,14 +446,12 @@ namespace Synoro.Products.TourPlanner.Model.Output
                 // execute pause. The old Date was necessary because we need it for the later drivingTimeBeforePause adjustment.
                 if (drivingTimeBeforePause > mInput.MaxNonStopDrivingTime)
                 {
-                    // As above, the DateTime results in this block are discarded; only
-                    // drivingTimeBeforePause changes when the pause limit is exceeded.
-                    earliestDate.AddSeconds(mInput.MinPauseDuration);
+                    earliestDate = earliestDate.AddSeconds(-mInput.MinPauseDuration);
 
                     if (earliestDate.TimeOfDay > mInput.DayEndTime())
-                        earliestDate.Date.Add(mInput.DayEndTime());
+                        earliestDate = earliestDate.Date.Add(mInput.DayEndTime());
                     else if (earliestDate.TimeOfDay < mInput.DayStartTime())
-                        earliestDate.Date.AddDays(-1).Add(mInput.DayEndTime());
+                        earliestDate = earliestDate.Date.AddDays(-1).Add(mInput.DayEndTime());
 
                     // Pause ist im Corridor => Continue with next shipment
                     if (mInput.NightIsPause)
@@ -539,14 +534,12 @@ namespace Synoro.Products.TourPlanner.Model.Output
 
                             if (drivingTimeBeforePause > mInput.MaxNonStopDrivingTime)
                             {
-                                // These DateTime calls do not change earliestDate, because their
-                                // results are not assigned.
-                                earliestDate.AddSeconds(mInput.MinPauseDuration);
+                                earliestDate = earliestDate.AddSeconds(-mInput.MinPauseDuration);
 
                                 if (earliestDate.TimeOfDay > mInput.DayEndTime())
-                                    earliestDate.Date.Add(mInput.DayEndTime());
+                                    earliestDate = earliestDate.Date.Add(mInput.DayEndTime());
                                 else if (earliestDate.TimeOfDay < mInput.DayStartTime())
-                                    earliestDate.Date.AddDays(-1).Add(mInput.DayEndTime());
+                                    earliestDate = earliestDate.Date.AddDays(-1).Add(mInput.DayEndTime());
 
 
                                 if (mInput.NightIsPause)

@@ -294,7 +294,7 @@ namespace Synoro.Products.TourPlanner.Model.Output
 
             // Day bounds are only enforced when overnights may happen in general, the shipment
             // alone fits into a single day, and this tour itself is not an overnight tour.
-            bool calcFromDate = mInput.IsOvernightAllowed != OvernightOption.Never 
+            bool calcFromDate = mInput.IsOvernightAllowed != OvernightConfiguration.NotAllowed 
                 && shipment.SingleTourDuration(mInput, Transporter) <= Transporter.MaxSingleDayDuration
                 && !tour.IsOvernightAllowed;
             #endregion
@@ -559,8 +559,8 @@ namespace Synoro.Products.TourPlanner.Model.Output
             DateTime curDate = tour.GetFirstPossibleStop(GetPreviousStop(pos), ref curRestDriving, out int duration, Transporter);
 
             return curDate != DateTime.MaxValue && curDate <= GetLastPossibleTourStart(pos) &&
-                ((curRestDriving + GetRestDrivingTimeLPS(pos + 1)) <= mInput.MaxNonStopDrivingTime ||
-                curDate.AddSeconds(mInput.MinPauseDuration) <= GetLastPossibleTourStart(pos + 1));
+                ((curRestDriving + GetRestDrivingTimeLPS(pos)) <= mInput.MaxNonStopDrivingTime ||
+                curDate.AddSeconds(mInput.MinPauseDuration) <= GetLastPossibleTourStart(pos));
         }
 
         public bool CanReplaceAssignment(int posTour, int pos, ReadOnlyAssignedShipment replacement)

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using Synoro.Products.TourPlanner.Model.Validation;
+using InputData = Synoro.Products.TourPlanner.Model.Input.InputData;
 using Synoro.Products.TourPlanner.Model.Input;
 using Synoro.Core;
 using Synoro.Core.Internal;
@@ -888,7 +888,7 @@ namespace Synoro.Products.TourPlanner.Model.Output {
                                 if (DateTime.Compare(previousStop, asgns.DeliveryStartDate) > 0) {
                                     IncreaseInvalidity(ref invalidity);
                                     if (updateErrorsList) {
-                                        errors.Add(new TourViolationInformation(realT, ViolationType.AmountCapacity));
+                                        errors.Add(new TourViolationInformation(realT, ViolationType.Unplannable));
                                     }
                                     
                                 }

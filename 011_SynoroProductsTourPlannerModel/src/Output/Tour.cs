@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Synoro.Products.TourPlanner.Model.Helpers;
 using Synoro.Products.TourPlanner.Model.Input;
-using Synoro.Products.TourPlanner.Model.Interfaces;
 
 namespace Synoro.Products.TourPlanner.Model.Output
 {
@@ -156,7 +155,7 @@ namespace Synoro.Products.TourPlanner.Model.Output
 			LastPossibleStart = DateTime.MinValue;
 		}
 
-		internal bool AddAssignment(Shipment shipment, int amount, int insertPos, bool update = false)
+		internal bool AddAssignment(Shipment shipment, int amount, int insertPos = -1, bool update = false)
 		{
 			int drivingTimeWithPauses = 0;
 			int drivingTimeModulo = 0;

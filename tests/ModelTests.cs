@@ -137,6 +137,7 @@ namespace Synoro.Tests
 
             Assert.NotEqual(0, exitCode);
             Assert.DoesNotContain("Unhandled", console);
+            Assert.Contains("No Solution available", console);
             Assert.False(File.Exists(outputFile));
 
             console = Optimizer("--licStatus", out exitCode);

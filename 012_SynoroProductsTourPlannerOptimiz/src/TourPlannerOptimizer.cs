@@ -1,3 +1,4 @@
+using System;
 using Synoro.Core;
 using Synoro.Util;
 using Synoro.Products.TourPlanner.Model.Output;
@@ -60,16 +61,25 @@ namespace Synoro.Products.TourPlanner.Optimizer
         }
 
         /// <summary>
-        /// Writes the best plan, valid or not, to the --output file before the result is printed.
+        /// After the engine's summary: the best plan, valid or not, goes to the --output file, and
+        /// the lines the add-in reads ("Optimization finished" with the plan, whose text holds
+        /// "Invalidity" when it is invalid, or "No Solution available") are printed.
         /// </summary>
         public override void PrintResult()
         {
+            base.PrintResult();
             Solution best = Optimizer.GetBestValidOrInvalidSolution();
-            if (best != null && !string.IsNullOrEmpty(mOutputFile))
+            if (best == null)
+            {
+                Console.WriteLine("No Solution available");
+                return;
+            }
+            if (!string.IsNullOrEmpty(mOutputFile))
             {
                 best.GetOutput().SerializeData(mOutputFile);
             }
-            base.PrintResult();
+            Console.WriteLine("Optimization finished");
+            Console.WriteLine(best);
         }
 
         public static int Main(string[] args)

@@ -104,7 +104,16 @@ namespace Synoro.Core
             List<SolvingUnit<SolutionType, InputDataType>> sus = new List<SolvingUnit<SolutionType, InputDataType>>();
             foreach (Assembly assembly in System.AppDomain.CurrentDomain.GetAssemblies())
             {
-                Type[] types = assembly.GetTypes();
+                Type[] types;
+                try
+                {
+                    types = assembly.GetTypes();
+                }
+                catch (ReflectionTypeLoadException e)
+                {
+                    // Types whose base classes cannot be loaded (e.g. WPF under Mono) hold no solving units.
+                    types = System.Array.FindAll(e.Types, t => t != null);
+                }
                 // We sort the array of types so the order is clear
                 System.Array.Sort(types, (Type t1, Type t2) => string.CompareOrdinal(t1.Name, t2.Name));
                 foreach (Type type in types)

@@ -199,6 +199,8 @@ namespace IOptimizerCore2
         bool Prepare()
         {
             mInput = FetchInputData() ?? mOwner.internalCreateInputData();
+            if (mInput == null)
+                return false;
             List<SolvingUnit> units = new List<SolvingUnit>();
             foreach (ManagedSolvingUnit u in mOwner.CreateSolvingUnits())
             {

@@ -112,12 +112,11 @@ namespace GMap.NET.MapProviders
             using (var stream = typeof(OpenStreetMapProvider).Assembly.GetManifestResourceStream("GMap.NET.Places.csv"))
             using (var reader = new StreamReader(stream))
             {
-                reader.ReadLine();
                 string line;
                 while ((line = reader.ReadLine()) != null)
                 {
                     var f = line.Split(';');
-                    if (f.Length < 6)
+                    if (line.StartsWith("#") || f.Length < 6)
                         continue;
                     var place = new Place
                     {

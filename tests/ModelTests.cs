@@ -259,6 +259,23 @@ namespace Synoro.Tests
             Assert.Equal(1, ta.FirstTourInsertPosition(tour));
         }
 
+        [Fact]
+        public void LastPossibleStart_LeavesRoomForTheDuePause()
+        {
+            // 2.5 + 2.5 hours of driving to B need a 45 minute pause; B closes at 12:20.
+            int[][] distances = { new[] { 0, 90000, 36000 }, new[] { 90000, 0, 90000 }, new[] { 36000, 90000, 0 } };
+            var input = Input(OvernightConfiguration.NotAllowed, distances, new[] { 8 }, i =>
+            {
+                i.AddShipment("A", "L1", 1, false, false, Day.AddHours(6), Day.AddHours(20), "Shipments", 1);
+                i.AddShipment("B", "L2", 1, false, false, Day.AddHours(12).AddMinutes(15), Day.AddHours(12).AddMinutes(20), "Shipments", 2);
+            });
+
+            Solution s = OneTour(input, input.Shipments[0], input.Shipments[1]);
+
+            Assert.True(s.IsValid());
+            Assert.Equal(Day.AddHours(12).AddMinutes(20 - 45).AddHours(-5), s.TransporterAssignments[0].Tours[0].LastPossibleStart);
+        }
+
         private static SolvingUnit<Solution, InputData> Unit(string name, params object[] args)
         {
             Type type = typeof(TourPlannerOptimizer).Assembly.GetType("Synoro.Products.TourPlanner.Optimizer.SolvingUnits." + name);

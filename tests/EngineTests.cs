@@ -59,6 +59,7 @@ namespace Synoro.Tests
         {
             public List<StepUnit> Units = new List<StepUnit>();
             public List<double> Bests = new List<double>();
+            public int Target = 100;
 
             public TestOptimizer(params StepUnit[] units)
             {
@@ -67,7 +68,7 @@ namespace Synoro.Tests
                 BestSolutionFound += (opt, time, s, su) => Bests.Add(s.Value);
             }
 
-            protected override TestInput CreateInputData() { return new TestInput(); }
+            protected override TestInput CreateInputData() { return new TestInput { Target = Target }; }
             protected override TestSolution CreateInitialSolution() { return new TestSolution(Input, 0); }
             public override IEnumerable CreateSolvingUnits() { return Units; }
         }

@@ -28,7 +28,7 @@ namespace IOptimizerCore2
         }
 
         static int? sInitialSeed;
-        static readonly List<Optimizer> sActive = new List<Optimizer>();
+        static readonly HashSet<Optimizer> sActive = new HashSet<Optimizer>();
         [ThreadStatic] static Optimizer tWorkerOf;
 
         readonly ManagedOptimizer mOwner;
@@ -86,13 +86,14 @@ namespace IOptimizerCore2
         }
 
         /// <summary>
-        /// Stops every running optimizer and closes its connections (the core is unloaded).
+        /// Stops every running or connected optimizer and closes its connections (the core is
+        /// unloaded).
         /// </summary>
         public static void ReleaseAll()
         {
             Optimizer[] all;
             lock (sActive)
-                all = sActive.ToArray();
+                all = new List<Optimizer>(sActive).ToArray();
             foreach (Optimizer o in all)
                 o.Release();
         }
@@ -178,6 +179,7 @@ namespace IOptimizerCore2
                         Tick();
                 }
                 Tick();
+                Distribute(Elapsed - mRunStart, true);
                 mCpuTime = CPUTime;
                 mClock.Stop();
                 WriteLogs();
@@ -189,7 +191,10 @@ namespace IOptimizerCore2
                 mFinished = true;
                 mRunning = false;
                 lock (sActive)
-                    sActive.Remove(this);
+                {
+                    if (mListener == null && mConnections.Count == 0)
+                        sActive.Remove(this);
+                }
             }
         }
 

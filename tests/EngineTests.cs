@@ -12,6 +12,7 @@ namespace Synoro.Tests
     /// The engine (006 and 008) through a small test model: a solution is a number X, its value
     /// -|Target - X| (the engine keeps higher values first).
     /// </summary>
+    [Collection("Engine")]
     public class EngineTests
     {
         [Serializable]
@@ -35,11 +36,12 @@ namespace Synoro.Tests
         }
 
         /// <summary>
-        /// Moves X by a random step; Rejecting makes it give up every time; Throwing makes it throw.
+        /// Moves X by a random step (from a fixed seed, so only the engine's choices can make two
+        /// runs differ); Rejecting makes it give up every time; Throwing makes it throw.
         /// </summary>
         public class StepUnit : SolvingUnit<TestSolution, TestInput>
         {
-            readonly Randomizer mRandom = new Randomizer();
+            readonly Randomizer mRandom = new Randomizer(7);
             public bool Rejecting, Throwing, InactivateAtOnce;
 
             public StepUnit() : base(ParallelizationType.Normal) { }

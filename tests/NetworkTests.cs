@@ -9,6 +9,7 @@ namespace Synoro.Tests
     /// <summary>
     /// Optimizers connected over TCP on 127.0.0.1, on ports the tests pick.
     /// </summary>
+    [Collection("Engine")]
     public class NetworkTests
     {
         static int FreePort()

@@ -144,8 +144,8 @@ namespace Synoro.Tests
             using (var file = new TourPlannerWebDataFile())
             {
                 string message;
-                Assert.True(file.OpenFromStream(Workbook("en", Tables(English()))));
-                Assert.True(file.SetRequiredLanguage("EN", out message), message);
+                Assert.True(file.OpenFromStream(Workbook("EN", Tables(English()))));
+                Assert.True(file.SetRequiredLanguage("en", out message), message);
                 file.ProcessData();
                 Assert.Null(file.ErrorMessage);
                 AssertPlan(file.Data);

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using Microsoft.Win32;
 using Synoro.Products.Common.LicenseTool;
@@ -157,19 +156,11 @@ namespace Synoro.Tests
         [Fact]
         public void LicenseChecker_NotValidWhenOptimizerSaysOtherwise()
         {
-            string script = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".sh");
-            File.WriteAllText(script, "#!/bin/sh\necho \"License is invalid: no license found ($1)\"\n");
-            Process.Start("chmod", "+x " + script).WaitForExit();
-            try
-            {
-                string message;
-                Assert.False(LicenseChecker.CheckLicense(script, out message));
-                Assert.Contains("no license found (--licStatus)", message);
-            }
-            finally
-            {
-                File.Delete(script);
-            }
+            // The optimiser program beside the tests answers --licStatus; it holds no licence.
+            string optimizer = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TourPlannerOptimizer.exe");
+            string message;
+            Assert.False(LicenseChecker.CheckLicense(optimizer, out message));
+            Assert.Contains("no valid license", message);
 
             // The screen state is kept per product: a missing value starts at 0 (acquire licence).
             string product = "Tests " + Guid.NewGuid().ToString("N");

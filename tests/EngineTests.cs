@@ -19,6 +19,15 @@ namespace Synoro.Tests
         public class TestInput : InputData
         {
             public int Target = 100;
+
+            public override void HandleChange(ChangeObject co) { Target += ((TargetChange)co).Delta; }
+        }
+
+        public class TargetChange : ChangeObject
+        {
+            public int Delta;
+
+            public override void Merge(ChangeObject co) { Delta += ((TargetChange)co).Delta; }
         }
 
         [Serializable]
@@ -43,6 +52,7 @@ namespace Synoro.Tests
         {
             readonly Randomizer mRandom = new Randomizer(7);
             public bool Rejecting, Throwing, InactivateAtOnce;
+            public int NrChanges;
 
             public StepUnit() : base(ParallelizationType.Normal) { }
 
@@ -55,6 +65,8 @@ namespace Synoro.Tests
                 s.X += mRandom.Next(-3, 4);
                 return !Rejecting;
             }
+
+            public override void HandleChange(ChangeObject co) { NrChanges++; }
         }
 
         public class TestOptimizer : Optimizer<TestSolution, TestInput>
@@ -144,6 +156,65 @@ namespace Synoro.Tests
                 runs[i].Add(opt.GetSolvingUnits()[0].NrCallsTotal);
             }
             Assert.Equal(runs[0], runs[1]);
+        }
+
+        [Fact]
+        public void HandleChangeAndInject_ReachInputPoolAndUnits()
+        {
+            StepUnit unit = new StepUnit();
+            TestOptimizer opt = new TestOptimizer(unit);
+            opt.NrMaxIterations = 50;
+            Assert.True(opt.Run());
+            opt.HandleChange(new TargetChange { Delta = 1000 });
+            Assert.Equal(1100, opt.Input.Target);
+            Assert.Equal(1, unit.NrChanges);
+            List<TestSolution> pool = opt.GetAllFinalSolutions();
+            for (int i = 1; i < pool.Count; i++)
+                Assert.True(pool[i - 1].Value >= pool[i].Value);
+
+            opt.Inject(new TestSolution(opt.Input, 1100), "test");
+            Assert.Equal(1100, opt.GetBestSolution().X);
+            Assert.Equal(0, opt.Bests[opt.Bests.Count - 1]);
+        }
+
+        class TestCommandLine : CommandLineOptimizer<TestSolution, TestInput>
+        {
+            public string Output;
+
+            public TestCommandLine(TestOptimizer opt) : base(opt)
+            {
+                AddStringParameter("files", "output", "the output file", v => Output = v);
+            }
+        }
+
+        [Fact]
+        public void CommandLine_RunsWithTheAddInsArguments()
+        {
+            string stats = Path.GetTempFileName();
+            TextWriter console = Console.Out;
+            StringWriter output = new StringWriter();
+            Console.SetOut(output);
+            try
+            {
+                TestOptimizer opt = new TestOptimizer(new StepUnit());
+                TestCommandLine cl = new TestCommandLine(opt);
+                Assert.True(cl.Run(new[] { "-i", "in.json", "--output", "out.json", "-t", "1", "--poolSize", "5", "--maxPoolSize", "10",
+                    "--parallelOptimizers", "1", "--parallelSolvingUnits", "1", "--verbose", "--useUserLocale", "--logSolvingUnitStatistics", stats }));
+                Assert.Equal("in.json", opt.InputSource);
+                Assert.Equal("out.json", cl.Output);
+                Assert.Equal(TerminationReason.Runtime, opt.TerminationReason);
+                Assert.Equal(5, opt.GetAllFinalSolutions().Count);
+                Assert.StartsWith("StepUnit;", File.ReadAllLines(stats)[1]);
+                Assert.Contains("New best solution found by StepUnit", output.ToString());
+
+                Assert.False(cl.Run(new[] { "--licStatus" }));
+                Assert.DoesNotContain("License is valid", output.ToString());
+            }
+            finally
+            {
+                Console.SetOut(console);
+                File.Delete(stats);
+            }
         }
 
         [Fact]

@@ -121,7 +121,7 @@ namespace Synoro.Util
                         opt.SetLogSolvingUnitStatistics(v);
                 }
                 else if (arg == "-t" || arg == "--runtime" || arg == "--poolSize" || arg == "--maxPoolSize" || arg == "--parallelOptimizers"
-                    || arg == "--parallelSolvingUnits" || arg == "--maxIterations" || arg == "--seed")
+                    || arg == "--parallelSolvingUnits" || arg == "--seed")
                 {
                     int n;
                     string v = value();
@@ -240,9 +240,6 @@ namespace Synoro.Util
                     return opt.SetNrParallelOptimizers(n);
                 case "--parallelSolvingUnits":
                     return opt.SetNrParallelSolvingUnits(n);
-                case "--maxIterations":
-                    opt.SetNrMaxIterations(n);
-                    return n >= 0;
                 default:
                     s.Owner.SetGlobalInitialSeed(n);
                     return true;
@@ -252,7 +249,7 @@ namespace Synoro.Util
         static void PrintUsage(State s)
         {
             Console.WriteLine("Options: -i/--input file, --output file, -t/--runtime seconds, --poolSize n, --maxPoolSize n,");
-            Console.WriteLine("  --parallelOptimizers n, --parallelSolvingUnits n, --maxIterations n, --seed n, --verbose,");
+            Console.WriteLine("  --parallelOptimizers n, --parallelSolvingUnits n, --seed n, --verbose,");
             Console.WriteLine("  --useUserLocale, --logSolvingUnitStatistics file, --licStatus, -h/--help");
             foreach (Parameter p in s.Parameters)
                 Console.WriteLine("  [" + p.Group + "] --" + p.Name + (p.ShortName != 0 ? ", -" + p.ShortName : "") + ": " + p.Description

@@ -204,8 +204,14 @@ namespace Synoro.Tests
             Assert.Contains(ViolationType.Unplannable, types);
             Assert.DoesNotContain(ViolationType.AmountCapacity, types);
 
+            // A stop that starts before the previous one has ended is a time fault too.
+            var s = OneTour(input, input.Shipments[1], input.Shipments[0]);
+            var b = s.GetMutableTransporterAssignment(0).MutableTours[0].MutableAssignments[1];
+            b.DeliveryStartDate = b.DeliveryStartDate.AddMinutes(-30);
+            Assert.DoesNotContain(ViolationType.AmountCapacity, s.Update(true, true).Select(v => v.Type));
+
             // The model's own start plan serves A first and is valid.
-            var s = new Solution(input);
+            s = new Solution(input);
             Assert.True(s.IsValid());
             Assert.Equal(new[] { "A", "B" }, s.TransporterAssignments[0].Tours[0].Assignments.Select(a => a.Shipment.ID));
         }

@@ -57,4 +57,14 @@ namespace Synoro.Products.TourPlanner
         }
         #endregion
     }
+
+    /// <summary>
+    /// The add-in's designer ribbons. It has none: its ribbon is TPRibbon, made from XML.
+    /// </summary>
+    internal sealed class ThisRibbonCollection
+    {
+        internal ThisRibbonCollection(Microsoft.Office.Tools.Ribbon.RibbonFactory factory)
+        {
+        }
+    }
 }

@@ -16,6 +16,7 @@ using Microsoft.Win32;
 using Application = Microsoft.Office.Interop.Excel.Application;
 using Workbook = Microsoft.Office.Interop.Excel.Workbook;
 using Validation = Synoro.Products.TourPlanner.Util.Validation;
+using TableUtils = Synoro.Products.Common.Util.TableUtils;
 
 namespace Synoro.Products.TourPlanner
 {
@@ -125,7 +126,7 @@ namespace Synoro.Products.TourPlanner
 				wb.Unprotect("WORKBOOK_PASSWORD_PLACEHOLDER");
 
 				#region header transporters
-				var tbTransporters = app.GetVstoTable(factory, oldLocale.GetValue(TemplateKeys.LO_Transporters.ToString()), TPTable.Transporters.Name());
+				var tbTransporters = TableUtils.GetVstoTable(app, factory, oldLocale.GetValue(TemplateKeys.Sheet_Transporters.ToString()), TPTable.Transporters.Name());
 				tbTransporters.Change -= Globals.ThisAddIn.ChangeTransportersTable;
 				{
 					var header = Definitions.GetTransportersHeaderList(loc);
@@ -133,17 +134,17 @@ namespace Synoro.Products.TourPlanner
 					var dr = tbTransporters.DataBodyRange;
 					if (dr != null)
 					{
-						Validation.UpdateTransportersValidation(tbTransporters, dr.Rows.Count, header.Count, loc);
+						Util.Validation.UpdateTransportersValidation(tbTransporters, dr.Rows.Count, header.Count, loc);
 					}
 				}
-				var transportersSheet = app.GetSheet(oldLocale.GetValue(TemplateKeys.LO_Transporters.ToString()));
-				transportersSheet.Name = loc.GetValue(TemplateKeys.LO_Transporters.ToString());
-				(transportersSheet.Cells[1, 2] as Range).MergeArea.Value2 = loc.GetValue(TemplateKeys.Title_Transporters.ToString());
+				var transportersSheet = TableUtils.GetSheet(app, oldLocale.GetValue(TemplateKeys.Sheet_Transporters.ToString()));
+				transportersSheet.Name = loc.GetValue(TemplateKeys.Sheet_Transporters.ToString());
+				(transportersSheet.Cells[1, 2] as Range).MergeArea.Value2 = loc.GetValue(TemplateKeys.Sheet_Transporters_Header.ToString());
 				tbTransporters.Change += Globals.ThisAddIn.ChangeTransportersTable;
 				#endregion
 
 				#region header locations
-				var tbLocations = app.GetVstoTable(factory, oldLocale.GetValue(TemplateKeys.LO_Locations.ToString()), TPTable.Locations.Name());
+				var tbLocations = TableUtils.GetVstoTable(app, factory, oldLocale.GetValue(TemplateKeys.Sheet_Locations.ToString()), TPTable.Locations.Name());
 				tbLocations.Change -= Globals.ThisAddIn.ChangeLocationsTable;
 				{
 					var header = Definitions.GetLocationsHeaderList(loc);
@@ -151,17 +152,17 @@ namespace Synoro.Products.TourPlanner
 					var dr = tbLocations.DataBodyRange;
 					if (dr != null)
 					{
-						Validation.UpdateLocationsValidation(tbLocations, dr.Rows.Count, header.Count, loc);
+						Util.Validation.UpdateLocationsValidation(tbLocations, dr.Rows.Count, header.Count, loc);
 					}
 				}
-				var locationsSheet = app.GetSheet(oldLocale.GetValue(TemplateKeys.LO_Locations.ToString()));
-				locationsSheet.Name = loc.GetValue(TemplateKeys.LO_Locations.ToString());
-				(locationsSheet.Cells[1, 2] as Range).MergeArea.Value2 = loc.GetValue(TemplateKeys.Title_Locations.ToString());
+				var locationsSheet = TableUtils.GetSheet(app, oldLocale.GetValue(TemplateKeys.Sheet_Locations.ToString()));
+				locationsSheet.Name = loc.GetValue(TemplateKeys.Sheet_Locations.ToString());
+				(locationsSheet.Cells[1, 2] as Range).MergeArea.Value2 = loc.GetValue(TemplateKeys.Sheet_Locations_Header.ToString());
 				tbLocations.Change += Globals.ThisAddIn.ChangeLocationsTable;
 				#endregion
 
 				#region header shipments
-				var tbShipments = app.GetVstoTable(factory, oldLocale.GetValue(TemplateKeys.LO_Shipments.ToString()), TPTable.Shipments.Name());
+				var tbShipments = TableUtils.GetVstoTable(app, factory, oldLocale.GetValue(TemplateKeys.Sheet_Shipments.ToString()), TPTable.Shipments.Name());
 				tbShipments.Change -= Globals.ThisAddIn.ChangeShipmentsTable;
 				{
 					var header = Definitions.GetShipmentsHeaderList(loc, false);
@@ -169,39 +170,39 @@ namespace Synoro.Products.TourPlanner
 					var dr = tbShipments.DataBodyRange;
 					if (dr != null)
 					{
-						Validation.UpdateShipmentsValidation(tbShipments, dr.Rows.Count, header.Count, loc);
+						Util.Validation.UpdateShipmentsValidation(tbShipments, dr.Rows.Count, header.Count, loc);
 					}
 				}
-				var shipmentsSheet = app.GetSheet(oldLocale.GetValue(TemplateKeys.LO_Shipments.ToString()));
-				shipmentsSheet.Name = loc.GetValue(TemplateKeys.LO_Shipments.ToString());
-				(shipmentsSheet.Cells[1, 2] as Range).MergeArea.Value2 = loc.GetValue(TemplateKeys.Title_Shipments.ToString());
-				(shipmentsSheet.Cells[4, 6] as Range).MergeArea.Value2 = loc.GetValue(TemplateKeys.Table_Shipments_ConstraintService_.ToString());
+				var shipmentsSheet = TableUtils.GetSheet(app, oldLocale.GetValue(TemplateKeys.Sheet_Shipments.ToString()));
+				shipmentsSheet.Name = loc.GetValue(TemplateKeys.Sheet_Shipments.ToString());
+				(shipmentsSheet.Cells[1, 2] as Range).MergeArea.Value2 = loc.GetValue(TemplateKeys.Sheet_Shipments_Header.ToString());
+				(shipmentsSheet.Cells[4, 6] as Range).MergeArea.Value2 = loc.GetValue(TemplateKeys.Table_Shipments_TimeWindow.ToString());
 				tbShipments.Change += Globals.ThisAddIn.ChangeShipmentsTable;
 				#endregion
 
 				#region output
-				var tbOutput = app.GetVstoTable(factory, oldLocale.GetValue(TemplateKeys.LO_Output.ToString()), TPTable.Output.Name());
+				var tbOutput = TableUtils.GetVstoTable(app, factory, oldLocale.GetValue(TemplateKeys.Sheet_Output.ToString()), TPTable.Output.Name());
 				tbOutput.Change -= Globals.ThisAddIn.ChangeOutputTable;
 				var header1 = Definitions.GetOutputHeaderList(loc);
 				tbOutput.CheckColumns(header1, header1.Count);
-				var outputSheet = app.GetSheet(oldLocale.GetValue(TemplateKeys.LO_Output.ToString()));
-				outputSheet.Name = loc.GetValue(TemplateKeys.LO_Output.ToString());
-				(outputSheet.Cells[1, 2] as Range).MergeArea.Value2 = loc.GetValue(TemplateKeys.Title_Output.ToString());
+				var outputSheet = TableUtils.GetSheet(app, oldLocale.GetValue(TemplateKeys.Sheet_Output.ToString()));
+				outputSheet.Name = loc.GetValue(TemplateKeys.Sheet_Output.ToString());
+				(outputSheet.Cells[1, 2] as Range).MergeArea.Value2 = loc.GetValue(TemplateKeys.Sheet_Output_Header.ToString());
 				var dr1 = (outputSheet.Cells[3, 5] as Range).MergeArea;
 				if (dr1.Value2 != null && !String.IsNullOrWhiteSpace(dr1.Value2.ToString()))
 				{
-					dr1.Value2 = loc.GetValue(TemplateKeys.Table_Output_Distance_.ToString());
+					dr1.Value2 = loc.GetValue(TemplateKeys.Table_Output_TextInvalidOutput.ToString());
 				}
 				tbOutput.Change += Globals.ThisAddIn.ChangeOutputTable;
 				#endregion
 
 				#region header configuration
-				var tbConfig = app.GetVstoTable(factory, oldLocale.GetValue(TemplateKeys.LO_Configuration.ToString()), TPTable.Config.Name());
+				var tbConfig = TableUtils.GetVstoTable(app, factory, oldLocale.GetValue(TemplateKeys.Sheet_Configuration.ToString()), TPTable.Configuration.Name());
 				tbConfig.Change -= Globals.ThisAddIn.ChangeConfigurationTable;
 				tbConfig.CheckColumns(new List<string>
 				{
-					loc.GetValue(TemplateKeys.Table_Configuration_Configuration.ToString()),
-					loc.GetValue(TemplateKeys.Table_Configuration_Value_.ToString())
+					loc.GetValue(TemplateKeys.Table_Configuration_Name.ToString()),
+					loc.GetValue(TemplateKeys.Table_Configuration_Value.ToString())
 				}, 2);
 				{
 					var header = Definitions.GetConfigurationHeaderList(loc);
@@ -212,30 +213,30 @@ namespace Synoro.Products.TourPlanner
 					dr.UpdateCell(loc.GetTranslationDictionary("Table_Configuration_OvernightAllowed_", oldLocale), 6, 2);
 					if (dr != null)
 					{
-						Validation.UpdateConfigurationValidation(tbConfig, header.Count, 2, loc);
+						Util.Validation.UpdateConfigurationValidation(tbConfig, header.Count, 2, loc);
 					}
 				}
-				var configSheet = app.GetSheet(oldLocale.GetValue(TemplateKeys.LO_Configuration.ToString()));
-				configSheet.Name = loc.GetValue(TemplateKeys.LO_Configuration.ToString());
-				(configSheet.Cells[1, 2] as Range).MergeArea.Value2 = loc.GetValue(TemplateKeys.Title_Configuration.ToString());
+				var configSheet = TableUtils.GetSheet(app, oldLocale.GetValue(TemplateKeys.Sheet_Configuration.ToString()));
+				configSheet.Name = loc.GetValue(TemplateKeys.Sheet_Configuration.ToString());
+				(configSheet.Cells[1, 2] as Range).MergeArea.Value2 = loc.GetValue(TemplateKeys.Sheet_Configuration_Header.ToString());
 				tbConfig.Change += Globals.ThisAddIn.ChangeConfigurationTable;
 				#endregion
 
 				#region header errors
-				var tbErrors = app.GetVstoTable(factory, oldLocale.GetValue(TemplateKeys.LO_Errors.ToString()), TPTable.Errors.Name());
+				var tbErrors = TableUtils.GetVstoTable(app, factory, oldLocale.GetValue(TemplateKeys.Sheet_Errors.ToString()), TPTable.Errors.Name());
 				tbErrors.Change -= Globals.ThisAddIn.ChangeErrorsTable;
 				var header2 = Definitions.GetOutputErrorsHeaderList(loc);
 				tbErrors.CheckColumns(header2, header2.Count);
 				var dr2 = tbErrors.DataBodyRange;
 				dr2.UpdateColumns(loc.GetTranslationDictionary("Table_Errors_ErrorType_", oldLocale), 2);
 				dr2.UpdateColumns(cellTranslation, 3);
-				var errorsSheet = app.GetSheet(oldLocale.GetValue(TemplateKeys.LO_Errors.ToString()));
-				errorsSheet.Name = loc.GetValue(TemplateKeys.LO_Errors.ToString());
-				(errorsSheet.Cells[1, 2] as Range).MergeArea.Value2 = loc.GetValue(TemplateKeys.Title_Errors.ToString());
+				var errorsSheet = TableUtils.GetSheet(app, oldLocale.GetValue(TemplateKeys.Sheet_Errors.ToString()));
+				errorsSheet.Name = loc.GetValue(TemplateKeys.Sheet_Errors.ToString());
+				(errorsSheet.Cells[1, 2] as Range).MergeArea.Value2 = loc.GetValue(TemplateKeys.Sheet_Errors_Header.ToString());
 				tbErrors.Change += Globals.ThisAddIn.ChangeErrorsTable;
 				#endregion
 
-				var tbLocale = app.GetSheet("Locale");
+				var tbLocale = TableUtils.GetSheet(app, "Locale");
 				(tbLocale.Cells[1, 1] as Range).Value2 = loc.Name;
 
 				wb.Protect("WORKBOOK_PASSWORD_PLACEHOLDER");

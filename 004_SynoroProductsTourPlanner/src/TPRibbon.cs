@@ -24,7 +24,6 @@ using System.Collections.ObjectModel;
 using System.Drawing;
 using System.IO;
 using Synoro.Products.TourPlanner.Model.Input;
-using Synoro.Products.Common.Model;
 using Synoro.Products.TourPlanner.Model;
 using Synoro.Products.Common.Util;
 using Synoro.Products.TourPlanner.Properties;
@@ -41,6 +40,24 @@ namespace Synoro.Products.TourPlanner
 	[System.Runtime.InteropServices.ComVisible(true)]
 	public class TPRibbon : CommonRibbon
 	{
+		#region Fields
+		/// <summary>
+		/// Enabled and pressed states of the buttons, read by the ribbon's get… callbacks.
+		/// </summary>
+		private bool mRunEnabled;
+		private bool mSettingsEnabled;
+		private bool mVisualizationEnabled;
+		private bool mObjectivesEnabled;
+		private bool mDistancesEnabled;
+		private bool mDistancesPressed;
+		private bool mVisualizePressed;
+		/// <summary>
+		/// Result of the one licence check of this ribbon instance.
+		/// </summary>
+		private bool mLicenseChecked;
+		private bool mLicenseOk;
+		#endregion
+
 		#region Constructors
 
 		public TPRibbon()
@@ -254,13 +271,13 @@ namespace Synoro.Products.TourPlanner
 
             // These sheets stay protected while the optimizer runs and are unprotected again in
             // OnOptimizerFinished. The two sheet lists must be kept in step.
-            TableUtils.ProtectSheet(app, locale.GetValue(TemplateKeys.Template_Sheet_ControlFilterBounds.ToString()));
-            TableUtils.ProtectSheet(app, locale.GetValue(TemplateKeys.Template_Sheet_InputData.ToString()));
-            TableUtils.ProtectSheet(app, locale.GetValue(TemplateKeys.Template_Sheet_PickupAndDelivery.ToString()));
-            TableUtils.ProtectSheet(app, locale.GetValue(TemplateKeys.Template_Sheet_OutputData.ToString()));
-            TableUtils.ProtectSheet(app, locale.GetValue(TemplateKeys.Template_Sheet_Errors.ToString()));
+            TableUtils.ProtectSheet(app, locale.GetValue(TemplateKeys.Sheet_Configuration.ToString()));
+            TableUtils.ProtectSheet(app, locale.GetValue(TemplateKeys.Sheet_Transporters.ToString()));
+            TableUtils.ProtectSheet(app, locale.GetValue(TemplateKeys.Sheet_Shipments.ToString()));
+            TableUtils.ProtectSheet(app, locale.GetValue(TemplateKeys.Sheet_Output.ToString()));
+            TableUtils.ProtectSheet(app, locale.GetValue(TemplateKeys.Sheet_Errors.ToString()));
 
-            Microsoft.Office.Interop.Excel.Worksheet sheet = TableUtils.GetSheet(app, locale.GetValue(TemplateKeys.Template_Sheet_Errors.ToString()));
+            Microsoft.Office.Interop.Excel.Worksheet sheet = TableUtils.GetSheet(app, locale.GetValue(TemplateKeys.Sheet_Errors.ToString()));
             // A visible errors sheet is hidden through the workbook, which is unprotected and then
             // protected again around the change.
             if (sheet.Visible == XlSheetVisibility.xlSheetVisible)
@@ -499,11 +516,11 @@ namespace Synoro.Products.TourPlanner
             Application excel = Globals.ThisAddIn.Application;
             TemplateLocale locale = ProgramGlobals.Instance.GetCurrentLocale();
 
-            TableUtils.UnProtectSheet(excel, locale.GetValue(TemplateKeys.Template_Sheet_ControlFilterBounds.ToString()));
-            TableUtils.UnProtectSheet(excel, locale.GetValue(TemplateKeys.Template_Sheet_InputData.ToString()));
-            TableUtils.UnProtectSheet(excel, locale.GetValue(TemplateKeys.Template_Sheet_PickupAndDelivery.ToString()));
-            TableUtils.UnProtectSheet(excel, locale.GetValue(TemplateKeys.Template_Sheet_Errors.ToString()));
-            TableUtils.UnProtectSheet(excel, locale.GetValue(TemplateKeys.Template_Sheet_OutputData.ToString()));
+            TableUtils.UnProtectSheet(excel, locale.GetValue(TemplateKeys.Sheet_Configuration.ToString()));
+            TableUtils.UnProtectSheet(excel, locale.GetValue(TemplateKeys.Sheet_Transporters.ToString()));
+            TableUtils.UnProtectSheet(excel, locale.GetValue(TemplateKeys.Sheet_Shipments.ToString()));
+            TableUtils.UnProtectSheet(excel, locale.GetValue(TemplateKeys.Sheet_Errors.ToString()));
+            TableUtils.UnProtectSheet(excel, locale.GetValue(TemplateKeys.Sheet_Output.ToString()));
 
 
 			if (optWrapper.OptimizationSuccess)

@@ -22,7 +22,6 @@ using Synoro.Products.TourPlanner.MapVisualization;
 using Synoro.Products.TourPlanner.MapVisualization.Data;
 using Synoro.Products.TourPlanner.Model;
 using Synoro.Products.TourPlanner.Util;
-using Synoro.Products.TourPlanner.Wrappers;
 using Microsoft.Office.Core;
 using Microsoft.Office.Interop.Excel;
 using Microsoft.Office.Tools;
@@ -37,13 +36,13 @@ using MouseKeyboardActivityMonitor;
 using TransporterAssignment = Synoro.Products.TourPlanner.Model.Output.TransporterAssignment;
 using System.Data;
 using System.Windows.Forms.VisualStyles;
-using Synoro.Products.Globalization.Wrappers;
 using Synoro.Products.TourPlanner.UI;
 using ListObject = Microsoft.Office.Tools.Excel.ListObject;
 using Workbook = Microsoft.Office.Interop.Excel.Workbook;
 using Worksheet = Microsoft.Office.Interop.Excel.Worksheet;
 using CustomTaskPane = Microsoft.Office.Tools.CustomTaskPane;
 using Validation = Synoro.Products.TourPlanner.Util.Validation;
+using TableUtils = Synoro.Products.Common.Util.TableUtils;
 
 namespace Synoro.Products.TourPlanner
 {
@@ -84,6 +83,10 @@ namespace Synoro.Products.TourPlanner
         public Dictionary<Workbook, ContainerData> WorkbookData = new Dictionary<Workbook, ContainerData>();
         private MouseKeyboardActivityMonitor.KeyboardHookListener mKeyListener;
         /// <summary>
+        /// Created when VSTO asks for the ribbon, before Startup.
+        /// </summary>
+        private TPRibbon mTPRibbon;
+        /// <summary>
         /// Captured when the add-in object is constructed, so GetDispatcher returns that thread's
         /// dispatcher from any caller.
         /// </summary>
@@ -98,19 +101,19 @@ namespace Synoro.Products.TourPlanner
             Application excel = Globals.ThisAddIn.Application;
             TemplateLocale locale = ProgramGlobals.Instance.GetCurrentLocale();
 
-            if (Application.ActiveSheet == TableUtils.GetSheet(excel, locale.GetValue(TemplateKeys.R_Transporters.ToString())))
+            if (Application.ActiveSheet == TableUtils.GetSheet(excel, locale.GetValue(TemplateKeys.Sheet_Transporters.ToString())))
             {
                 TransportersSheet_SelectionChange(Globals.ThisAddIn.Application.Selection);
             }
-            else if (Application.ActiveSheet == TableUtils.GetSheet(excel, locale.GetValue(TemplateKeys.R_Locations.ToString())))
+            else if (Application.ActiveSheet == TableUtils.GetSheet(excel, locale.GetValue(TemplateKeys.Sheet_Locations.ToString())))
             {
                 LocationsSheet_SelectionChange(Globals.ThisAddIn.Application.Selection);
             }
-            else if (Application.ActiveSheet == TableUtils.GetSheet(excel, locale.GetValue(TemplateKeys.R_Shipments.ToString())))
+            else if (Application.ActiveSheet == TableUtils.GetSheet(excel, locale.GetValue(TemplateKeys.Sheet_Shipments.ToString())))
             {
                 ShipmentsSheet_SelectionChange(Globals.ThisAddIn.Application.Selection);
             }
-            else if (Application.ActiveSheet == TableUtils.GetSheet(excel, locale.GetValue(TemplateKeys.R_InteractiveWorksheet.ToString())))
+            else if (Application.ActiveSheet == TableUtils.GetSheet(excel, locale.GetValue(TemplateKeys.Sheet_Output.ToString())))
             {
                 OutputSheet_SelectionChange(Globals.ThisAddIn.Application.Selection);
             }
@@ -121,7 +124,7 @@ namespace Synoro.Products.TourPlanner
             Application excel = Globals.ThisAddIn.Application;
             ApplicationFactory factory = Globals.Factory;
             TemplateLocale locale = ProgramGlobals.Instance.GetCurrentLocale();
-            ListObject outputTable = TableUtils.GetVstoTable(excel, factory, locale.GetValue(TemplateKeys.R_InteractiveWorksheet.ToString()), TPTable.Output.Name());
+            ListObject outputTable = TableUtils.GetVstoTable(excel, factory, locale.GetValue(TemplateKeys.Sheet_Output.ToString()), TPTable.Output.Name());
 
             // The workbook is marked dirty before the table lookup, and before
             // ChangeTextColorInOutputSheet, which does nothing unless IsDirty is set. If the order
@@ -129,7 +132,7 @@ namespace Synoro.Products.TourPlanner
             WorkbookData[Application.ActiveWorkbook].IsDirty = true;
             ChangeTextColorInOutputSheet(outputTable);
 
-            ListObject table = TableUtils.GetVstoTable(excel, factory, locale.GetValue(TemplateKeys.R_Transporters.ToString()), TPTable.Transporters.Name());
+            ListObject table = TableUtils.GetVstoTable(excel, factory, locale.GetValue(TemplateKeys.Sheet_Transporters.ToString()), TPTable.Transporters.Name());
 
             if (table == null)
             {
@@ -146,7 +149,7 @@ namespace Synoro.Products.TourPlanner
             // afterwards. The returned number shifts the previous right edge used for formatting.
             int changedColumns = ExcelTools.CheckColumns(table, ProgramGlobals.Instance.Definitions.GetTransportersHeaderList().Select(x => x.Text).ToList(), lastCol);
             lastCol = table.ListColumns.Count;
-            Validation.UpdateTransportersValidation(table, lastRow, lastCol, locale);
+            Util.Validation.UpdateTransportersValidation(table, lastRow, lastCol, locale);
 
             // Body and header start in the same column, so this comes out as the header's column
             // count. Example: start column 2 with 5 header columns gives 2 + (5 − 2) = 5.
@@ -154,7 +157,7 @@ namespace Synoro.Products.TourPlanner
             // With no data rows, this is the single empty row below the header. Example: a header
             // on row 3 and a body of 10 rows starting at row 4 give 4 + 10 − 1 = 13.
             int lastRow2 = table.DataBodyRange == null ? table.HeaderRowRange.Row + 1 : table.DataBodyRange.Row + (table.DataBodyRange.Rows.Count - 1);
-            Worksheet worksheet = TableUtils.GetSheet(excel, locale.GetValue(TemplateKeys.R_Transporters.ToString()));
+            Worksheet worksheet = TableUtils.GetSheet(excel, locale.GetValue(TemplateKeys.Sheet_Transporters.ToString()));
 
             // The previous extent is passed alongside the new one. The new one is stored
             // afterwards, so the next change compares against this call's result.
@@ -175,12 +178,12 @@ namespace Synoro.Products.TourPlanner
             TemplateLocale locale = ProgramGlobals.Instance.GetCurrentLocale();
 
 
-            ListObject outputTable = TableUtils.GetVstoTable(excel, factory, locale.GetValue(TemplateKeys.R_InteractiveWorksheet.ToString()), TPTable.Output.Name());
+            ListObject outputTable = TableUtils.GetVstoTable(excel, factory, locale.GetValue(TemplateKeys.Sheet_Output.ToString()), TPTable.Output.Name());
 
             WorkbookData[Application.ActiveWorkbook].IsDirty = true;
             ChangeTextColorInOutputSheet(outputTable);
 
-            ListObject table = TableUtils.GetVstoTable(excel, factory, locale.GetValue(TemplateKeys.R_Locations.ToString()), TPTable.Locations.Name());
+            ListObject table = TableUtils.GetVstoTable(excel, factory, locale.GetValue(TemplateKeys.Sheet_Locations.ToString()), TPTable.Locations.Name());
 
             if (table == null)
             {
@@ -192,11 +195,11 @@ namespace Synoro.Products.TourPlanner
             int lastCol = table.ListColumns.Count;
             int changedColumns = ExcelTools.CheckColumns(table, ProgramGlobals.Instance.Definitions.GetLocationsHeaderList().Select(x => x.Text).ToList(), lastCol);
             lastCol = table.ListColumns.Count;
-            Validation.UpdateLocationsValidation(table, lastRow, lastCol, locale);
+            Util.Validation.UpdateLocationsValidation(table, lastRow, lastCol, locale);
 
             int lastColumn = (table.DataBodyRange == null ? table.HeaderRowRange.Column : table.DataBodyRange.Column) + (table.HeaderRowRange.Columns.Count - table.HeaderRowRange.Column);
             int lastRow2 = table.DataBodyRange == null ? table.HeaderRowRange.Row + 1 : table.DataBodyRange.Row + (table.DataBodyRange.Rows.Count - 1);
-            Worksheet worksheet = TableUtils.GetSheet(excel, locale.GetValue(TemplateKeys.R_Locations.ToString()));
+            Worksheet worksheet = TableUtils.GetSheet(excel, locale.GetValue(TemplateKeys.Sheet_Locations.ToString()));
 
             int firstIrrelevantRow = mLastLocationsRow;
             int firstIrrelevantCol = mLastLocationsColumn + changedColumns;
@@ -215,12 +218,12 @@ namespace Synoro.Products.TourPlanner
             ApplicationFactory factory = Globals.Factory;
             TemplateLocale locale = ProgramGlobals.Instance.GetCurrentLocale();
 
-            ListObject outputTable = TableUtils.GetVstoTable(excel, factory, locale.GetValue(TemplateKeys.R_InteractiveWorksheet.ToString()), TPTable.Output.Name());
+            ListObject outputTable = TableUtils.GetVstoTable(excel, factory, locale.GetValue(TemplateKeys.Sheet_Output.ToString()), TPTable.Output.Name());
 
             WorkbookData[Application.ActiveWorkbook].IsDirty = true;
             ChangeTextColorInOutputSheet(outputTable);
 
-            ListObject table = TableUtils.GetVstoTable(excel, factory, locale.GetValue(TemplateKeys.R_Shipments.ToString()), TPTable.Shipments.Name());
+            ListObject table = TableUtils.GetVstoTable(excel, factory, locale.GetValue(TemplateKeys.Sheet_Shipments.ToString()), TPTable.Shipments.Name());
 
             if (table == null)
             {
@@ -232,11 +235,11 @@ namespace Synoro.Products.TourPlanner
             int lastCol = table.ListColumns.Count;
             int changedColumns = ExcelTools.CheckColumns(table, ProgramGlobals.Instance.Definitions.GetShipmentsHeaderList().Select(x => x.Text).ToList(), lastCol);
             lastCol = table.ListColumns.Count;
-            Validation.UpdateShipmentsValidation(table, lastRow, lastCol, locale);
+            Util.Validation.UpdateShipmentsValidation(table, lastRow, lastCol, locale);
 
             int lastColumn = (table.DataBodyRange == null ? table.HeaderRowRange.Column : table.DataBodyRange.Column) + (table.HeaderRowRange.Columns.Count - table.HeaderRowRange.Column);
             int lastRow2 = table.DataBodyRange == null ? table.HeaderRowRange.Row + 1 : table.DataBodyRange.Row + (table.DataBodyRange.Rows.Count - 1);
-            Worksheet worksheet = TableUtils.GetSheet(excel, locale.GetValue(TemplateKeys.R_Shipments.ToString()));
+            Worksheet worksheet = TableUtils.GetSheet(excel, locale.GetValue(TemplateKeys.Sheet_Shipments.ToString()));
 
             int firstIrrelevantRow = mLastShipmentsRow;
             int firstIrrelevantCol = mLastShipmentsColumn + changedColumns;
@@ -253,7 +256,7 @@ namespace Synoro.Products.TourPlanner
             {
                 Range merge = worksheet.Range[worksheet.Cells[4, 6], worksheet.Cells[4,7]] as Range;
                 merge.Merge();
-                merge.Value2 = locale.GetValue(TemplateKeys.ST_Balance.ToString());
+                merge.Value2 = locale.GetValue(TemplateKeys.Table_Shipments_TimeWindow.ToString());
                 merge.Style = "Normal";
             }
 
@@ -267,12 +270,12 @@ namespace Synoro.Products.TourPlanner
             ApplicationFactory factory = Globals.Factory;
             TemplateLocale locale = ProgramGlobals.Instance.GetCurrentLocale();
 
-            ListObject outputTable = TableUtils.GetVstoTable(excel, factory, locale.GetValue(TemplateKeys.R_InteractiveWorksheet.ToString()), TPTable.Output.Name());
+            ListObject outputTable = TableUtils.GetVstoTable(excel, factory, locale.GetValue(TemplateKeys.Sheet_Output.ToString()), TPTable.Output.Name());
 
             WorkbookData[Application.ActiveWorkbook].IsDirty = true;
             ChangeTextColorInOutputSheet(outputTable);
 
-            ListObject table = TableUtils.GetVstoTable(excel, factory, locale.GetValue(TemplateKeys.R_Config.ToString()), TPTable.Configuration.Name());
+            ListObject table = TableUtils.GetVstoTable(excel, factory, locale.GetValue(TemplateKeys.Sheet_Configuration.ToString()), TPTable.Configuration.Name());
 
             if (table == null)
             {
@@ -285,16 +288,16 @@ namespace Synoro.Products.TourPlanner
             // Both the row headings and the two columns (configuration, value) are checked. Either
             // check may change the table, so both counts are read again before validation.
             ExcelTools.CheckRows(table, ProgramGlobals.Instance.Definitions.GetConfigurationRowHeaderList(), lastRow);
-            ExcelTools.CheckColumns(table, new List<string>() { locale.GetValue(TemplateKeys.C_Configuration.ToString()), locale.GetValue(TemplateKeys.C_Value.ToString()) }, lastCol);
+            ExcelTools.CheckColumns(table, new List<string>() { locale.GetValue(TemplateKeys.Table_Configuration_Name.ToString()), locale.GetValue(TemplateKeys.Table_Configuration_Value.ToString()) }, lastCol);
             lastRow = table.ListRows.Count;
             lastCol = table.ListColumns.Count;
-            Validation.UpdateConfigurationValidation(table, lastRow, lastCol, locale);
+            Util.Validation.UpdateConfigurationValidation(table, lastRow, lastCol, locale);
 
             // Unlike the other tables, the body range is used here without a null check, so the
             // configuration table must always have data rows.
             int lastColumn = table.DataBodyRange.Column + (table.DataBodyRange.Columns.Count - table.HeaderRowRange.Column);
             int lastRow2 = table.DataBodyRange.Row + (table.DataBodyRange.Rows.Count - 1);
-            Worksheet worksheet = TableUtils.GetSheet(excel, locale.GetValue(TemplateKeys.R_Config.ToString()));
+            Worksheet worksheet = TableUtils.GetSheet(excel, locale.GetValue(TemplateKeys.Sheet_Configuration.ToString()));
 
             int firstIrrelevantRow = 100; // Large enough to stop it from formatting.
             int firstIrrelevantCol = 10;
@@ -308,8 +311,8 @@ namespace Synoro.Products.TourPlanner
             Application excel = Globals.ThisAddIn.Application;
             ApplicationFactory factory = Globals.Factory;
             TemplateLocale locale = ProgramGlobals.Instance.GetCurrentLocale();
-            ListObject table = TableUtils.GetVstoTable(excel, factory, locale.GetValue(TemplateKeys.R_InteractiveWorksheet.ToString()), TPTable.Output.Name());
-            Worksheet worksheet = TableUtils.GetSheet(excel, locale.GetValue(TemplateKeys.R_InteractiveWorksheet.ToString()));
+            ListObject table = TableUtils.GetVstoTable(excel, factory, locale.GetValue(TemplateKeys.Sheet_Output.ToString()), TPTable.Output.Name());
+            Worksheet worksheet = TableUtils.GetSheet(excel, locale.GetValue(TemplateKeys.Sheet_Output.ToString()));
             if (table == null)
             {
                 return;
@@ -372,7 +375,7 @@ namespace Synoro.Products.TourPlanner
             // from before the repair.
             int changedColumns = ExcelTools.CheckColumns(table, ProgramGlobals.Instance.Definitions.GetOutputHeaderList(), lastCol);
             lastCol = table.ListColumns.Count;
-            Validation.UpdateOutputValidation(table, lastRow, lastCol, locale);
+            Util.Validation.UpdateOutputValidation(table, lastRow, lastCol, locale);
 
             int lastColumn = (table.DataBodyRange == null ? table.HeaderRowRange.Column : table.DataBodyRange.Column) + (table.HeaderRowRange.Columns.Count - table.HeaderRowRange.Column);
             int lastRow2 = table.DataBodyRange == null ? table.HeaderRowRange.Row + 1 : table.DataBodyRange.Row + (table.DataBodyRange.Rows.Count - 1);
@@ -386,6 +389,41 @@ namespace Synoro.Products.TourPlanner
 
 
             table.Change += ChangeOutputTable;
+        }
+
+        /// <summary>
+        /// Like ChangeOutputTable, without the outdated marking: headings, validation and format of
+        /// the errors table are repaired after an edit.
+        /// </summary>
+        public void ChangeErrorsTable(Range targetRange, ListRanges changedRanges)
+        {
+            Application excel = Globals.ThisAddIn.Application;
+            ApplicationFactory factory = Globals.Factory;
+            TemplateLocale locale = ProgramGlobals.Instance.GetCurrentLocale();
+            ListObject table = TableUtils.GetVstoTable(excel, factory, locale.GetValue(TemplateKeys.Sheet_Errors.ToString()), TPTable.Errors.Name());
+            Worksheet worksheet = TableUtils.GetSheet(excel, locale.GetValue(TemplateKeys.Sheet_Errors.ToString()));
+            if (table == null)
+            {
+                return;
+            }
+
+            table.Change -= ChangeErrorsTable;
+            int lastRow = table.ListRows.Count;
+            int lastCol = table.ListColumns.Count;
+            int changedColumns = ExcelTools.CheckColumns(table, ProgramGlobals.Instance.Definitions.GetOutputErrorsHeaderList(), lastCol);
+            lastCol = table.ListColumns.Count;
+            Util.Validation.UpdateErrorsValidation(table, lastRow, lastCol, locale);
+
+            int lastColumn = (table.DataBodyRange == null ? table.HeaderRowRange.Column : table.DataBodyRange.Column) + (table.HeaderRowRange.Columns.Count - table.HeaderRowRange.Column);
+            int lastRow2 = table.DataBodyRange == null ? table.HeaderRowRange.Row + 1 : table.DataBodyRange.Row + (table.DataBodyRange.Rows.Count - 1);
+            int firstIrrelevantRow = mLastErrorsRow;
+            int firstIrrelevantCol = mLastErrorsColumn + changedColumns;
+            ExcelTools.UpdateTableFormat(Application, worksheet, table, lastRow2, lastColumn, firstIrrelevantRow, firstIrrelevantCol, lastCol, false);
+
+            mLastErrorsRow = lastRow2;
+            mLastErrorsColumn = lastColumn;
+
+            table.Change += ChangeErrorsTable;
         }
 
         /// <summary>
@@ -417,7 +455,7 @@ namespace Synoro.Products.TourPlanner
             // The selection is passed by ref and may be replaced here. KeepCellFormat below then
             // works on the adjusted range.
             ExcelTools.AdaptSelectionVertically(ref rng, table, sheet);
-            ExcelTools.KeepCellFormat(excel, factory, table, rng, WorkbookData[Application.ActiveWorkbook].IsDirty, locale.GetValue(TemplateKeys.R_InteractiveWorksheet.ToString()), TPTable.Output.Name());
+            ExcelTools.KeepCellFormat(excel, factory, table, rng, WorkbookData[Application.ActiveWorkbook].IsDirty, locale.GetValue(TemplateKeys.Sheet_Output.ToString()), TPTable.Output.Name());
 
             table.SelectionChange += tableChangeHandler;
             ev.AddEventHandler(sheet, sheetChangeHandler);
@@ -435,7 +473,7 @@ namespace Synoro.Products.TourPlanner
                 Application excel = Globals.ThisAddIn.Application;
                 ApplicationFactory factory = Globals.Factory;
                 TemplateLocale locale = ProgramGlobals.Instance.GetCurrentLocale();
-                String sheetName = locale.GetValue(TemplateKeys.R_Transporters.ToString());
+                String sheetName = locale.GetValue(TemplateKeys.Sheet_Transporters.ToString());
                 Worksheet sheet = TableUtils.GetSheet(excel, sheetName);
                 ListObject table = TableUtils.GetVstoTable(excel, factory, sheetName, TPTable.Transporters.Name());
 
@@ -456,7 +494,7 @@ namespace Synoro.Products.TourPlanner
                 ApplicationFactory factory = Globals.Factory;
 
                 TemplateLocale locale = ProgramGlobals.Instance.GetCurrentLocale();
-                String sheetName = locale.GetValue(TemplateKeys.R_Locations.ToString());
+                String sheetName = locale.GetValue(TemplateKeys.Sheet_Locations.ToString());
                 Worksheet sheet = TableUtils.GetSheet(excel, sheetName);
                 ListObject table = TableUtils.GetVstoTable(excel, factory, sheetName, TPTable.Locations.Name());
 
@@ -475,7 +513,7 @@ namespace Synoro.Products.TourPlanner
                 Application excel = Globals.ThisAddIn.Application;
                 ApplicationFactory factory = Globals.Factory;
                 TemplateLocale locale = ProgramGlobals.Instance.GetCurrentLocale();
-                String sheetName = locale.GetValue(TemplateKeys.R_Shipments.ToString());
+                String sheetName = locale.GetValue(TemplateKeys.Sheet_Shipments.ToString());
                 Worksheet sheet = TableUtils.GetSheet(excel, sheetName);
                 ListObject table = TableUtils.GetVstoTable(excel, factory, sheetName, TPTable.Shipments.Name());
 
@@ -500,7 +538,7 @@ namespace Synoro.Products.TourPlanner
                 Application excel = Globals.ThisAddIn.Application;
                 ApplicationFactory factory = Globals.Factory;
                 TemplateLocale locale = ProgramGlobals.Instance.GetCurrentLocale();
-                String sheetName = locale.GetValue(TemplateKeys.R_Config.ToString());
+                String sheetName = locale.GetValue(TemplateKeys.Sheet_Configuration.ToString());
                 Worksheet sheet = TableUtils.GetSheet(excel, sheetName);
                 ListObject table = TableUtils.GetVstoTable(excel, factory, sheetName, TPTable.Configuration.Name());
 
@@ -524,7 +562,7 @@ namespace Synoro.Products.TourPlanner
                 Application excel = Globals.ThisAddIn.Application;
                 ApplicationFactory factory = Globals.Factory;
                 TemplateLocale locale = ProgramGlobals.Instance.GetCurrentLocale();
-                String sheetName = locale.GetValue(TemplateKeys.R_Errors.ToString());
+                String sheetName = locale.GetValue(TemplateKeys.Sheet_Errors.ToString());
                 Worksheet sheet = TableUtils.GetSheet(excel, sheetName);
                 ListObject table = TableUtils.GetVstoTable(excel, factory, sheetName, TPTable.Errors.Name());
 
@@ -555,7 +593,7 @@ namespace Synoro.Products.TourPlanner
                 Application excel = Globals.ThisAddIn.Application;
                 ApplicationFactory factory = Globals.Factory;
                 TemplateLocale locale = ProgramGlobals.Instance.GetCurrentLocale();
-                String sheetName = locale.GetValue(TemplateKeys.R_InteractiveWorksheet.ToString());
+                String sheetName = locale.GetValue(TemplateKeys.Sheet_Output.ToString());
                 Worksheet sheet = TableUtils.GetSheet(excel, sheetName);
                 ListObject table = TableUtils.GetVstoTable(excel, factory, sheetName, TPTable.Output.Name());
 
@@ -594,7 +632,7 @@ namespace Synoro.Products.TourPlanner
             int tintAndShade = 0;
 
             TemplateLocale locale = ProgramGlobals.Instance.GetCurrentLocale();
-            Worksheet worksheet = TableUtils.GetSheet(Globals.ThisAddIn.Application, locale.GetValue(TemplateKeys.R_InteractiveWorksheet.ToString()));
+            Worksheet worksheet = TableUtils.GetSheet(Globals.ThisAddIn.Application, locale.GetValue(TemplateKeys.Sheet_Output.ToString()));
             Range costCell = worksheet.Cells[3, 5] as Range;
 
             if(table == null)
@@ -607,7 +645,7 @@ namespace Synoro.Products.TourPlanner
             if (!mUpdate)
             {
                 mUpdate = true;
-                costCell.MergeArea.Value2 = locale.GetValue(TemplateKeys.T_Outdated.ToString());
+                costCell.MergeArea.Value2 = locale.GetValue(TemplateKeys.Table_Output_TextInvalidOutput.ToString());
                 costCell.MergeArea.Font.Color = red;
                 costCell.MergeArea.Font.TintAndShade = tintAndShade;
             }
@@ -631,7 +669,7 @@ namespace Synoro.Products.TourPlanner
             ApplicationFactory factory = Globals.Factory;
             ContainerData data = WorkbookData[Globals.ThisAddIn.Application.ActiveWorkbook];
             TemplateLocale locale = ProgramGlobals.Instance.GetCurrentLocale();
-            ListObject table = TableUtils.GetVstoTable(excel, factory, locale.GetValue(TemplateKeys.R_Locations.ToString()), TPTable.Locations.Name());
+            ListObject table = TableUtils.GetVstoTable(excel, factory, locale.GetValue(TemplateKeys.Sheet_Locations.ToString()), TPTable.Locations.Name());
 
             List<Tuple<string, string>> locationsList = new List<Tuple<string, string>>();
             if (table.DataBodyRange != null)
@@ -684,13 +722,13 @@ namespace Synoro.Products.TourPlanner
             Application excel = Globals.ThisAddIn.Application;
             ApplicationFactory factory = Globals.Factory;
             TemplateLocale locale = ProgramGlobals.Instance.GetCurrentLocale();
-            TableUtils.UnProtectSheet(excel, locale.GetValue(TemplateKeys.R_InteractiveWorksheet.ToString()));
+            TableUtils.UnProtectSheet(excel, locale.GetValue(TemplateKeys.Sheet_Output.ToString()));
 
             int black = -16777216;
             int tintAndShade = 0;
 
-            Worksheet worksheet = TableUtils.GetSheet(excel, locale.GetValue(TemplateKeys.R_InteractiveWorksheet.ToString()));
-            ListObject table = TableUtils.GetVstoTable(excel, factory, locale.GetValue(TemplateKeys.R_InteractiveWorksheet.ToString()), TPTable.Output.Name());
+            Worksheet worksheet = TableUtils.GetSheet(excel, locale.GetValue(TemplateKeys.Sheet_Output.ToString()));
+            ListObject table = TableUtils.GetVstoTable(excel, factory, locale.GetValue(TemplateKeys.Sheet_Output.ToString()), TPTable.Output.Name());
             table.Change -= ChangeOutputTable;
             
 
@@ -703,7 +741,7 @@ namespace Synoro.Products.TourPlanner
             costCell.MergeArea.ClearContents();
 
             table.Change += ChangeOutputTable;
-            TableUtils.ProtectSheet(excel, locale.GetValue(TemplateKeys.R_InteractiveWorksheet.ToString()));
+            TableUtils.ProtectSheet(excel, locale.GetValue(TemplateKeys.Sheet_Output.ToString()));
         }
 
         /// <summary>
@@ -712,13 +750,13 @@ namespace Synoro.Products.TourPlanner
         /// </summary>
         internal void AttachOutputTableChange(Workbook wb)
         {
-            ListObject table = TableUtils.GetVstoTable(wb, Globals.Factory, ProgramGlobals.Instance.GetCurrentLocale().GetValue(TemplateKeys.R_InteractiveWorksheet.ToString()), TPTable.Output.Name());
+            ListObject table = TableUtils.GetVstoTable(wb, Globals.Factory, ProgramGlobals.Instance.GetCurrentLocale().GetValue(TemplateKeys.Sheet_Output.ToString()), TPTable.Output.Name());
             table.Change += ChangeOutputTable;
         }
 
         internal void DetachOutputTableChange(Workbook wb)
         {
-            ListObject table = TableUtils.GetVstoTable(wb, Globals.Factory, ProgramGlobals.Instance.GetCurrentLocale().GetValue(TemplateKeys.R_InteractiveWorksheet.ToString()), TPTable.Output.Name());
+            ListObject table = TableUtils.GetVstoTable(wb, Globals.Factory, ProgramGlobals.Instance.GetCurrentLocale().GetValue(TemplateKeys.Sheet_Output.ToString()), TPTable.Output.Name());
             table.Change -= ChangeOutputTable;
         }
 
@@ -771,7 +809,7 @@ namespace Synoro.Products.TourPlanner
         /// </summary>
         private void Application_WorkbookDeactivate(global::Microsoft.Office.Interop.Excel.Workbook Wb)
         {
-            if (WorkbookData.Count > 0 & Validation.IsValidWorkbook(Wb))
+            if (WorkbookData.Count > 0 & Util.Validation.IsValidWorkbook(Wb))
             {
                 if (WorkbookData.ContainsKey(Wb))
                 {
@@ -788,7 +826,7 @@ namespace Synoro.Products.TourPlanner
         {
             if (e.KeyCode == Keys.Delete)
             {
-                if (Validation.IsValidWorkbook(Application.ActiveWorkbook))
+                if (Util.Validation.IsValidWorkbook(Application.ActiveWorkbook))
                 {
                     string sheetName = (Application.ActiveSheet as Worksheet).Name;
                     String internalSheetName;
@@ -827,6 +865,69 @@ namespace Synoro.Products.TourPlanner
         private void Application_WorkbookOpen(global::Microsoft.Office.Interop.Excel.Workbook Wb)
         {
             CheckWorkbookOpened(Wb);
+        }
+
+        /// <summary>
+        /// A workbook laid out for the add-in gets its panels, settings and objectives in
+        /// WorkbookData, and the handlers of its sheets, tables and panels; then it is checked as
+        /// the active workbook. Other workbooks, and workbooks already known, are left alone.
+        /// </summary>
+        private void CheckWorkbookOpened(Workbook workbook)
+        {
+            if (WorkbookData.ContainsKey(workbook) || !Util.Validation.IsValidWorkbook(workbook))
+            {
+                return;
+            }
+            TemplateLocale locale = ProgramGlobals.Instance.GetCurrentLocale();
+
+            ContainerData data = new ContainerData(new PlannerSettings());
+            data.Workbook = workbook;
+            WorkbookData.Add(workbook, data);
+            data.VisualizationPanel.VisibleChanged += VisualizationPanel_VisibleChanged;
+            data.DistancesPanel.VisibleChanged += DistancesPanel_VisibleChanged;
+
+            workbook.SheetActivate += Workbook_SheetActivate;
+            AttachTableHandlers(workbook, locale.GetValue(TemplateKeys.Sheet_Transporters.ToString()), TPTable.Transporters, ChangeTransportersTable, TransportersSheet_SelectionChange);
+            AttachTableHandlers(workbook, locale.GetValue(TemplateKeys.Sheet_Locations.ToString()), TPTable.Locations, ChangeLocationsTable, LocationsSheet_SelectionChange);
+            AttachTableHandlers(workbook, locale.GetValue(TemplateKeys.Sheet_Shipments.ToString()), TPTable.Shipments, ChangeShipmentsTable, ShipmentsSheet_SelectionChange);
+            AttachTableHandlers(workbook, locale.GetValue(TemplateKeys.Sheet_Configuration.ToString()), TPTable.Configuration, ChangeConfigurationTable, ConfigurationSheet_SelectionChange);
+            AttachTableHandlers(workbook, locale.GetValue(TemplateKeys.Sheet_Output.ToString()), TPTable.Output, ChangeOutputTable, OutputSheet_SelectionChange);
+            AttachTableHandlers(workbook, locale.GetValue(TemplateKeys.Sheet_Errors.ToString()), TPTable.Errors, ChangeErrorsTable, ErrorsSheet_SelectionChange);
+
+            CheckWorkbookChanged(workbook);
+        }
+
+        /// <summary>
+        /// Attaches a table's Change handler, its sheet's SelectionChange handler and a table
+        /// SelectionChange handler that runs the shared pass OnTableSelectionChange with both.
+        /// </summary>
+        private void AttachTableHandlers(Workbook workbook, string sheetName, TPTable tableKey, ListObjectChangeHandler changeHandler, DocEvents_SelectionChangeEventHandler sheetHandler)
+        {
+            Worksheet sheet = TableUtils.GetSheet(workbook, sheetName);
+            ListObject table = TableUtils.GetVstoTable(workbook, Globals.Factory, sheetName, tableKey.Name());
+
+            table.Change += changeHandler;
+            new ComAwareEventInfo(typeof(DocEvents_Event), "SelectionChange").AddEventHandler(sheet, sheetHandler);
+            DocEvents_SelectionChangeEventHandler tableHandler = null;
+            // The sheet's current name is read on each event, as a locale change renames it.
+            tableHandler = rng => OnTableSelectionChange(rng, sheet.Name, tableKey.Name(), tableHandler, sheetHandler);
+            table.SelectionChange += tableHandler;
+        }
+
+        /// <summary>
+        /// Runs once from Startup, when the ribbon exists: attaches the application's workbook
+        /// events and the Delete-key listener.
+        /// </summary>
+        private void OnRibbonLoaded()
+        {
+            Application.WorkbookOpen += Application_WorkbookOpen;
+            Application.WorkbookActivate += Application_WorkbookActivate;
+            Application.WorkbookDeactivate += Application_WorkbookDeactivate;
+            Application.WorkbookBeforeClose += Application_WorkbookBeforeClose;
+
+            mKeyListener = new KeyboardHookListener(new GlobalHooker());
+            mKeyListener.KeyDown += mKeyListener_KeyDown;
+            mKeyListener.Enabled = true;
         }
 
         private static void ActivateinolaTab(TPRibbon ribbon)
@@ -888,7 +989,7 @@ namespace Synoro.Products.TourPlanner
             {
                 TPRibbon ribbon = GetTPRibbon();
 
-                if (Validation.IsValidWorkbook(workbook))
+                if (Util.Validation.IsValidWorkbook(workbook))
                 {
                     ribbon.SetSettingsEnabled(true);
                     ribbon.SetObjectivesEnabled(true);
@@ -917,11 +1018,11 @@ namespace Synoro.Products.TourPlanner
                         // The mLast* extents are single fields shared by every workbook. They must
                         // be reloaded from the newly active workbook before any Change handler
                         // compares against them.
-                        TableUtils.SetTableDimension(excel, factory, locale.GetValue(TemplateKeys.R_Transporters.ToString()), TPTable.Transporters.Name(), ref mLastTransportersRow, ref mLastTransportersColumn);
-                        TableUtils.SetTableDimension(excel, factory, locale.GetValue(TemplateKeys.R_Locations.ToString()), TPTable.Locations.Name(), ref mLastLocationsRow, ref mLastLocationsColumn);
-                        TableUtils.SetTableDimension(excel, factory, locale.GetValue(TemplateKeys.R_Shipments.ToString()), TPTable.Shipments.Name(), ref mLastShipmentsRow, ref mLastShipmentsColumn);
-                        TableUtils.SetTableDimension(excel, factory, locale.GetValue(TemplateKeys.R_InteractiveWorksheet.ToString()), TPTable.Output.Name(), ref mLastOutputRow, ref mLastOutputColumn);
-                        TableUtils.SetTableDimension(excel, factory, locale.GetValue(TemplateKeys.R_Errors.ToString()), TPTable.Errors.Name(), ref mLastErrorsRow, ref mLastErrorsColumn);
+                        TableUtils.SetTableDimension(excel, factory, locale.GetValue(TemplateKeys.Sheet_Transporters.ToString()), TPTable.Transporters.Name(), out mLastTransportersRow, out mLastTransportersColumn);
+                        TableUtils.SetTableDimension(excel, factory, locale.GetValue(TemplateKeys.Sheet_Locations.ToString()), TPTable.Locations.Name(), out mLastLocationsRow, out mLastLocationsColumn);
+                        TableUtils.SetTableDimension(excel, factory, locale.GetValue(TemplateKeys.Sheet_Shipments.ToString()), TPTable.Shipments.Name(), out mLastShipmentsRow, out mLastShipmentsColumn);
+                        TableUtils.SetTableDimension(excel, factory, locale.GetValue(TemplateKeys.Sheet_Output.ToString()), TPTable.Output.Name(), out mLastOutputRow, out mLastOutputColumn);
+                        TableUtils.SetTableDimension(excel, factory, locale.GetValue(TemplateKeys.Sheet_Errors.ToString()), TPTable.Errors.Name(), out mLastErrorsRow, out mLastErrorsColumn);
                     }
                 }
                 else
@@ -1080,7 +1181,7 @@ namespace Synoro.Products.TourPlanner
                         Shipment s = new Shipment()
                         {
                             Id = assignment.Shipment.ID,
-                            Type = assignment.Shipment.Type == Model.Input.ShipmentType.Load ? MapVisualization.Data.ShipmentType.Unload : MapVisualization.Data.ShipmentType.Load,
+                            Type = assignment.Shipment.Type == Model.Input.ShipmentType.Pickup ? MapVisualization.Data.ShipmentType.Pickup : MapVisualization.Data.ShipmentType.Delivery,
                             RelativeStartingDate = (assignment.DeliveryStartDate - data.ReferenceDate).TotalSeconds,
                             RelativeArrivalDate = (assignment.DeliveryArrivalDate - data.ReferenceDate).TotalSeconds,
                             RelativeCompletionDate = (assignment.DeliveryEndDate - data.ReferenceDate).TotalSeconds,
@@ -1118,7 +1219,7 @@ namespace Synoro.Products.TourPlanner
         /// </summary>
         internal void UpdateOutputRowCount(Workbook wb, TemplateLocale loc)
         {
-            ListObject outputTable = TableUtils.GetVstoTable(wb, Globals.Factory, loc.GetValue(TemplateKeys.R_InteractiveWorksheet.ToString()), TPTable.Output.Name());
+            ListObject outputTable = TableUtils.GetVstoTable(wb, Globals.Factory, loc.GetValue(TemplateKeys.Sheet_Output.ToString()), TPTable.Output.Name());
             var redundantRanged = outputTable.DataBodyRange;
             mLastOutputRow = redundantRanged == null ? outputTable.HeaderRowRange.Row + 1 : redundantRanged.Row + redundantRanged.Rows.Count -1;
         }

@@ -48,17 +48,17 @@ namespace Synoro.Products.TourPlanner
             CorrectReferences(output);
             
             var loc = ProgramGlobals.Instance.GetCurrentLocale();
-            var sheet = wb.GetSheet(loc.GetValue(TemplateKeys.ResultsSheetName.ToString()));
+            var sheet = TableUtils.GetSheet(wb, loc.GetValue(TemplateKeys.Sheet_Output.ToString()));
             if (sheet == null)
                 return null;
-            var TableOutput = wb.GetVstoTable(factory, loc.GetValue(TemplateKeys.ResultsSheetName.ToString()), TPTable.Output.Name());
+            var TableOutput = TableUtils.GetVstoTable(wb, factory, loc.GetValue(TemplateKeys.Sheet_Output.ToString()), TPTable.Output.Name());
             if (TableOutput == null)
                 return null;
 
             ((Worksheet)sheet).Unprotect("<sheet-password>");
             // Old rows are removed before the new block is written, so rows from a longer earlier
             // result don't linger below it.
-            wb.DeleteDataInOutputTable();
+            Util.TableUtils.DeleteDataInOutputTable(wb);
 
             Globals.ThisAddIn.DetachOutputTableChange(wb);
 
@@ -218,15 +218,15 @@ namespace Synoro.Products.TourPlanner
             var loc = ProgramGlobals.Instance.GetCurrentLocale();
             // Same early-exit rule as for the result sheet. Nothing is changed if the error sheet
             // or table is missing.
-            var sheet = wb.GetSheet(loc.GetValue(TemplateKeys.SheetNameErrors.ToString()));
+            var sheet = TableUtils.GetSheet(wb, loc.GetValue(TemplateKeys.Sheet_Errors.ToString()));
             if (sheet == null)
                 return;
-            var TableOutput = wb.GetVstoTable(factory, loc.GetValue(TemplateKeys.SheetNameErrors.ToString()), TPTable.Errors.Name());
+            var TableOutput = TableUtils.GetVstoTable(wb, factory, loc.GetValue(TemplateKeys.Sheet_Errors.ToString()), TPTable.Errors.Name());
             if (TableOutput == null)
                 return;
 
             ((Worksheet)sheet).Unprotect("<sheet-password>");
-            wb.DeleteDataInErrorsTable();
+            Util.TableUtils.DeleteDataInErrorsTable(wb);
 
             List<TourViolationInformation> violations = new List<TourViolationInformation>();
             foreach (var v in output.Violations)
@@ -279,7 +279,7 @@ namespace Synoro.Products.TourPlanner
             if (sheet.Visible != XlSheetVisibility.xlSheetVisible)
             {
                 wb.Unprotect("<sheet-password>");
-                PExcelObject results = new PExcelObject(wb.GetSheet(loc.GetValue(TemplateKeys.SheetNameErrors.ToString())));
+                PExcelObject results = new PExcelObject(TableUtils.GetSheet(wb, loc.GetValue(TemplateKeys.Sheet_Errors.ToString())));
                 results["Visible"] = XlSheetVisibility.xlSheetVisible;
                 wb.Protect("<sheet-password>", true, false);
             }
@@ -287,21 +287,21 @@ namespace Synoro.Products.TourPlanner
 
         private string GetBoolString(bool flag, TemplateLocale loc)
         {
-            return loc.GetValue(flag ? TemplateKeys.Yes.ToString() : TemplateKeys.No.ToString());
+            return loc.GetValue(flag ? TemplateKeys.x_x_x_Yes.ToString() : TemplateKeys.x_x_x_No.ToString());
         }
 
         private string GetViolationString(ViolationType type, TemplateLocale loc)
         {
             switch (type)
             {
-                case ViolationType.Unknown:
-                    return loc.GetValue(TemplateKeys.Optimizer_Violation_Unknown.ToString());
-                case ViolationType.TransportCapacity:
-                    return loc.GetValue(TemplateKeys.Optimizer_Violation_TransportCapacity.ToString());
-                case ViolationType.DeliveryConstraint:
-                    return loc.GetValue(TemplateKeys.Optimizer_Violation_DeliveryConstraint.ToString());
-                case ViolationType.ShipmentNotValid:
-                    return loc.GetValue(TemplateKeys.Optimizer_Violation_ShipmentNotValid.ToString());
+                case ViolationType.Internal:
+                    return loc.GetValue(TemplateKeys.Table_Errors_ErrorType_Internal.ToString());
+                case ViolationType.AmountCapacity:
+                    return loc.GetValue(TemplateKeys.Table_Errors_ErrorType_AmountCapacity.ToString());
+                case ViolationType.Overnight:
+                    return loc.GetValue(TemplateKeys.Table_Errors_ErrorType_Overnight.ToString());
+                case ViolationType.Unplannable:
+                    return loc.GetValue(TemplateKeys.Table_Errors_ErrorType_Unplannable.ToString());
             }
             // Violation types without a case produce an empty cell text.
             return "";
@@ -381,7 +381,7 @@ namespace Synoro.Products.TourPlanner
             if (!AllRoutesValid(distCtrl, addresses, input, out tableName, out row, out col, out errorMessage))
                 return null;
 
-            if (!input.IsValid(loc, ref tableName, ref row, ref col, ref errorMessage))
+            if (!input.IsValid(loc, out tableName, out row, out col, out errorMessage))
             {
                 return null;
             }
@@ -389,7 +389,7 @@ namespace Synoro.Products.TourPlanner
             SetLocationIds(distCtrl, input);
             SetDistanceMatrix(distCtrl, input);
 
-            if (!input.CheckDistances(ref tableName, ref row, ref col, ref errorMessage))
+            if (!input.CheckDistances(out tableName, out row, out col, out errorMessage))
                 return null;
 
             // Objective items are taken by position. Index 0 to 3 map to used transporters,
@@ -506,7 +506,7 @@ namespace Synoro.Products.TourPlanner
 
         private void ExtractConfig(InputData input, TemplateLocale loc)
         {
-            var table = TableUtils.GetVstoTable(Globals.ThisAddIn.Application, Globals.Factory, loc.GetValue(TemplateKeys.ConfigurationSheetName.ToString()), TPTable.Config.Name());
+            var table = TableUtils.GetVstoTable(Globals.ThisAddIn.Application, Globals.Factory, loc.GetValue(TemplateKeys.Sheet_Configuration.ToString()), TPTable.Configuration.Name());
             // Without a config table the input keeps whatever configuration it had when created.
             if (table != null)
             {
@@ -517,7 +517,7 @@ namespace Synoro.Products.TourPlanner
 
         private void ExtractTransporters(InputData input, TemplateLocale loc)
         {
-            var table = TableUtils.GetVstoTable(Globals.ThisAddIn.Application, Globals.Factory, loc.GetValue(TemplateKeys.TransportersSheetName.ToString()), TPTable.Transporters.Name());
+            var table = TableUtils.GetVstoTable(Globals.ThisAddIn.Application, Globals.Factory, loc.GetValue(TemplateKeys.Sheet_Transporters.ToString()), TPTable.Transporters.Name());
             // DataBodyRange is null for a table with no data rows, so empty tables add nothing.
             // Lines are 1-based within the data body.
             if (table != null && table.DataBodyRange != null)
@@ -533,7 +533,7 @@ namespace Synoro.Products.TourPlanner
 
         private void ExtractLocations(InputData input, TemplateLocale loc)
         {
-            var table = TableUtils.GetVstoTable(Globals.ThisAddIn.Application, Globals.Factory, loc.GetValue(TemplateKeys.LocationsSheetName.ToString()), TPTable.Locations.Name());
+            var table = TableUtils.GetVstoTable(Globals.ThisAddIn.Application, Globals.Factory, loc.GetValue(TemplateKeys.Sheet_Locations.ToString()), TPTable.Locations.Name());
             if (table != null && table.DataBodyRange != null)
             {
                 //read in line by line
@@ -547,7 +547,7 @@ namespace Synoro.Products.TourPlanner
 
         private void ExtractShipments(InputData input, TemplateLocale loc)
         {
-            var table = TableUtils.GetVstoTable(Globals.ThisAddIn.Application, Globals.Factory, loc.GetValue(TemplateKeys.ShipmentsSheetName.ToString()), TPTable.Shipments.Name());
+            var table = TableUtils.GetVstoTable(Globals.ThisAddIn.Application, Globals.Factory, loc.GetValue(TemplateKeys.Sheet_Shipments.ToString()), TPTable.Shipments.Name());
             if (table != null && table.DataBodyRange != null)
             {
                 //read in line by line

@@ -7,7 +7,7 @@ using Microsoft.Office.Core;
 
 namespace Microsoft.Office.Interop.Excel
 {
-    public class Application
+    public partial class Application
     {
         public Application()
         {
@@ -22,11 +22,13 @@ namespace Microsoft.Office.Interop.Excel
         public Workbooks Workbooks { get; private set; }
         public Workbook ActiveWorkbook { get; internal set; }
         public object ActiveSheet { get { return ActiveWorkbook == null ? null : ActiveWorkbook.ActiveSheet; } }
-        public object Selection { get; internal set; }
+        public dynamic Selection { get; internal set; }
         public bool ScreenUpdating { get; set; }
         public bool EnableEvents { get; set; }
         public bool DisplayAlerts { get; set; }
         public bool Visible { get; set; }
+        public bool Interactive { get; set; } = true;
+        public Window ActiveWindow { get { return ActiveWorkbook == null ? null : ActiveWorkbook.Window; } }
         public object StatusBar { get; set; }
         public LanguageSettings LanguageSettings { get; private set; }
         public COMAddIns COMAddIns { get; private set; }
@@ -97,7 +99,7 @@ namespace Microsoft.Office.Interop.Excel
         }
     }
 
-    public class Workbook
+    public partial class Workbook
     {
         internal Workbook(Application app, string name)
         {
@@ -116,11 +118,15 @@ namespace Microsoft.Office.Interop.Excel
 
         public void Activate()
         {
+            Workbook previous = Application.ActiveWorkbook;
             Application.ActiveWorkbook = this;
+            Application.OnWorkbookActivate(previous, this);
         }
 
         public void Close(object SaveChanges = null, object Filename = null, object RouteWorkbook = null)
         {
+            if (!Application.OnWorkbookBeforeClose(this))
+                return;
             Application.Workbooks.Remove(this);
         }
     }

@@ -8,7 +8,7 @@ using System.Text.RegularExpressions;
 
 namespace Microsoft.Office.Interop.Excel
 {
-    public class Range : IEnumerable
+    public partial class Range : IEnumerable
     {
         private enum Unit { Cells, Rows, Columns }
 
@@ -148,6 +148,7 @@ namespace Microsoft.Office.Interop.Excel
                     else
                         Worksheet.Values[k] = v;
                 }
+                Worksheet.OnChange(this);
             }
         }
 
@@ -214,7 +215,7 @@ namespace Microsoft.Office.Interop.Excel
             }
         }
 
-        public object MergeCells
+        public dynamic MergeCells
         {
             get { return Worksheet.Merged.Exists(m => m.Intersect(this) != null); }
             set
@@ -268,6 +269,7 @@ namespace Microsoft.Office.Interop.Excel
         {
             Worksheet.Activate();
             Worksheet.Application.Selection = this;
+            Worksheet.OnSelectionChange(this);
             return true;
         }
 

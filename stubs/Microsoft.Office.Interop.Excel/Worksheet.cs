@@ -6,7 +6,7 @@ using System.Linq;
 
 namespace Microsoft.Office.Interop.Excel
 {
-    public class Worksheet
+    public partial class Worksheet
     {
         internal const int MaxRows = 1048576;
         internal const int MaxColumns = 16384;
@@ -72,8 +72,11 @@ namespace Microsoft.Office.Interop.Excel
 
         public void Activate()
         {
+            bool changed = Parent.ActiveSheet != this;
             Parent.ActiveSheet = this;
             Parent.Activate();
+            if (changed)
+                Parent.OnSheetActivate(this);
         }
 
         public void Select(object Replace = null)

@@ -1,16 +1,35 @@
 // Stand-in for Microsoft.Office.Tools.Excel (VSTO): the host object over an Excel table, and the
-// factory that hands it out. It reads and writes through the Excel table it wraps.
+// factory that hands it out. It reads and writes through the Excel table it wraps, and raises
+// Change and SelectionChange when its worksheet reports a change or selection that touches the
+// table.
+using System;
 using System.Runtime.CompilerServices;
 using XL = Microsoft.Office.Interop.Excel;
 
 namespace Microsoft.Office.Tools.Excel
 {
+    /// <summary>The parts of a table that a change touched.</summary>
+    [Flags]
+    public enum ListRanges
+    {
+        None = 0,
+        HeaderRowRange = 1,
+        DataBodyRange = 2
+    }
+
+    public delegate void ListObjectChangeHandler(XL.Range targetRange, ListRanges changedRanges);
+
     public class ListObject
     {
         internal ListObject(XL.ListObject inner)
         {
             InnerObject = inner;
+            ((XL.DocEvents_Event)inner.Parent).Change += OnSheetChange;
+            ((XL.DocEvents_Event)inner.Parent).SelectionChange += OnSheetSelectionChange;
         }
+
+        public event ListObjectChangeHandler Change;
+        public event XL.DocEvents_SelectionChangeEventHandler SelectionChange;
 
         public XL.ListObject InnerObject { get; private set; }
         public string Name { get { return InnerObject.Name; } set { InnerObject.Name = value; } }
@@ -26,16 +45,47 @@ namespace Microsoft.Office.Tools.Excel
         {
             InnerObject.Resize(range);
         }
+
+        private void OnSheetChange(XL.Range target)
+        {
+            XL.Range changed = target.Application.Intersect(target, Range);
+            if (changed == null || Change == null)
+                return;
+            ListRanges parts = ListRanges.None;
+            if (target.Application.Intersect(changed, HeaderRowRange) != null)
+                parts |= ListRanges.HeaderRowRange;
+            if (DataBodyRange != null && target.Application.Intersect(changed, DataBodyRange) != null)
+                parts |= ListRanges.DataBodyRange;
+            Change(changed, parts);
+        }
+
+        private void OnSheetSelectionChange(XL.Range target)
+        {
+            if (SelectionChange != null && target.Application.Intersect(target, Range) != null)
+                SelectionChange(target);
+        }
     }
 
     /// <summary>Hands out the host objects; one per Excel table, so what is attached to it stays.</summary>
-    public class ApplicationFactory
+    public class ApplicationFactory : Factory
     {
         private readonly ConditionalWeakTable<XL.ListObject, ListObject> mTables = new ConditionalWeakTable<XL.ListObject, ListObject>();
 
         public ListObject GetVstoObject(XL.ListObject listObject)
         {
             return mTables.GetValue(listObject, l => new ListObject(l));
+        }
+    }
+}
+
+namespace Microsoft.Office.Tools.Excel.Extensions
+{
+    public static class ListObjectExtensions
+    {
+        /// <summary>The host object of an Excel table, made by the add-in's factory.</summary>
+        public static ListObject GetVstoObject(this XL.ListObject listObject, ApplicationFactory factory)
+        {
+            return factory.GetVstoObject(listObject);
         }
     }
 }

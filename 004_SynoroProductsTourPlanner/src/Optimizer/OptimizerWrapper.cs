@@ -1,5 +1,4 @@
 using System.Windows.Forms;
-using Synoro.Common;
 using Synoro.Products.Common.Optimizer;
 using Synoro.Products.Common.UI;
 using Synoro.Products.TourPlanner.Model;

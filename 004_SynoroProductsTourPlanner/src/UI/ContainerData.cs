@@ -25,12 +25,14 @@ namespace Synoro.Products.TourPlanner.UI
 		public UserControl VisUserCtrlHost { get; set; }
 		public ElementHost VisHost { get; private set; }
 		public MapCtrl MapView { get; private set; }
+		public CustomTaskPane VisualizationPanel { get; private set; }
 		public bool TBVisualizationVisibility { get; set; }
 	
 		public UserControl DistUserCtrlHost { get; set; }
 		public ElementHost DistHost { get; private set; }
 		public bool TBDistancesVisibility { get; set; }
 		public DistanceMatrixCtrl DistancesCtrl { get; set; }
+		public CustomTaskPane DistancesPanel { get; private set; }
 		public ObjectivesContainer Objectives;
 
 
@@ -135,10 +137,10 @@ namespace Synoro.Products.TourPlanner.UI
 		internal void UpdateObjectives()
 		{
 			Objectives = new ObjectivesContainer();
-			Objectives.Items.Add(new ObjectiveItem { Importance = 1.0, ObjectiveName = TemplateKeys.TOURPLANNER_OBJECTIVE_NORM_TIME.ToString() });
-			Objectives.Items.Add(new ObjectiveItem { Importance = 1.0, ObjectiveName = TemplateKeys.TOURPLANNER_OBJECTIVE_NORM_COSTS.ToString() });
-			Objectives.Items.Add(new ObjectiveItem { Importance = 1.0, ObjectiveName = TemplateKeys.TOURPLANNER_OBJECTIVE_NORM_PARAM11.ToString() });
-			Objectives.Items.Add(new ObjectiveItem { Importance = 1.0, ObjectiveName = TemplateKeys.TOURPLANNER_OBJECTIVE_NORM_PARAM12.ToString() });
+			Objectives.Items.Add(new ObjectiveItem { Importance = 1.0, ObjectiveName = TemplateKeys.Objectives_UsedTransporters.ToString() });
+			Objectives.Items.Add(new ObjectiveItem { Importance = 1.0, ObjectiveName = TemplateKeys.Objectives_TransportationTime.ToString() });
+			Objectives.Items.Add(new ObjectiveItem { Importance = 1.0, ObjectiveName = TemplateKeys.Objectives_StandingTime.ToString() });
+			Objectives.Items.Add(new ObjectiveItem { Importance = 1.0, ObjectiveName = TemplateKeys.Objectives_Duration.ToString() });
 
 		}
 

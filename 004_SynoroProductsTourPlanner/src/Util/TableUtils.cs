@@ -10,7 +10,7 @@ namespace Synoro.Products.TourPlanner.Util
     /// A utility class containing miscellaneous utility methods that work on <i>Microsoft Excel</i> tables and
     /// ranges.
     /// </summary>
-    internal class TableUtils : Common.Util.TableUtils
+    internal class TableUtils : Synoro.Products.Common.Util.TableUtils
     {
         /// <summary>
         /// Removes all result rows but keeps the table and its header. Nothing happens if the table
@@ -18,7 +18,7 @@ namespace Synoro.Products.TourPlanner.Util
         /// </summary>
         public static void DeleteDataInOutputTable(Workbook wb)
         {
-            ListObject table = GetTable(wb, ProgramGlobals.Instance.GetCurrentLocale().GetValue(TemplateKeys.Template_Sheet_OutputData.ToString()), TPTable.RESULTS_TABLE.Name());
+            ListObject table = GetTable(wb, ProgramGlobals.Instance.GetCurrentLocale().GetValue(TemplateKeys.Sheet_Output.ToString()), TPTable.Output.Name());
             if (table == null)
             {
                 return;
@@ -44,7 +44,7 @@ namespace Synoro.Products.TourPlanner.Util
         /// </summary>
         internal static void DeleteDataInErrorsTable(Workbook wb)
         {
-            ListObject table = GetTable(wb, ProgramGlobals.Instance.GetCurrentLocale().GetValue(TemplateKeys.Template_Sheet_Errors.ToString()), TPTable.ERRORS_TABLE.Name());
+            ListObject table = GetTable(wb, ProgramGlobals.Instance.GetCurrentLocale().GetValue(TemplateKeys.Sheet_Errors.ToString()), TPTable.Errors.Name());
             if (table == null)
             {
                 return;

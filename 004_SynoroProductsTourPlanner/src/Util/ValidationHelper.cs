@@ -1,8 +1,6 @@
 using Synoro.Products.TourPlanner.Model;
 using Microsoft.Office.Interop.Excel;
 using Synoro.Products.Common.Util;
-using Synoro.Products.Common.Main;
-using Synoro.Products.Model;
 using System;
 using System.IO;
 using Synoro.Products.Globalization;
@@ -77,12 +75,12 @@ namespace Synoro.Products.TourPlanner.Util {
             // is checked against, e.g. 7 for shipments, matching the seven columns
             // UpdateShipmentsValidation configures.
             if (
-                    ! ExcelTools.IsTableValid(app, locale.GetValue(TemplateKeys.TableName_OptimizationData.ToString()), TPTable.OptimizationData.Name(), 2, ref message)
-                    || ! ExcelTools.IsTableValid(app, locale.GetValue(TemplateKeys.TableName_Locations.ToString()), TPTable.Locations.Name(), 4, ref message)
-                    || ! ExcelTools.IsTableValid(app, locale.GetValue(TemplateKeys.TableName_Transporters.ToString()), TPTable.Transporters.Name(), 2, ref message)
-                    || ! ExcelTools.IsTableValid(app, locale.GetValue(TemplateKeys.TableName_Shipments.ToString()), TPTable.Shipments.Name(), 7, ref message)
-                    || ! ExcelTools.IsTableValid(app, locale.GetValue(TemplateKeys.TableName_Errors.ToString()), TPTable.Errors.Name(), 3, ref message)
-                    || ! ExcelTools.IsTableValid(app, locale.GetValue(TemplateKeys.TableName_Output.ToString()), TPTable.Output.Name(), 6, ref message)
+                    ! ExcelTools.IsTableValid(app, locale.GetValue(TemplateKeys.Sheet_Configuration.ToString()), TPTable.Configuration.Name(), 2, ref message)
+                    || ! ExcelTools.IsTableValid(app, locale.GetValue(TemplateKeys.Sheet_Locations.ToString()), TPTable.Locations.Name(), 2, ref message)
+                    || ! ExcelTools.IsTableValid(app, locale.GetValue(TemplateKeys.Sheet_Transporters.ToString()), TPTable.Transporters.Name(), 4, ref message)
+                    || ! ExcelTools.IsTableValid(app, locale.GetValue(TemplateKeys.Sheet_Shipments.ToString()), TPTable.Shipments.Name(), 7, ref message)
+                    || ! ExcelTools.IsTableValid(app, locale.GetValue(TemplateKeys.Sheet_Errors.ToString()), TPTable.Errors.Name(), 3, ref message)
+                    || ! ExcelTools.IsTableValid(app, locale.GetValue(TemplateKeys.Sheet_Output.ToString()), TPTable.Output.Name(), 6, ref message)
                ) {
                 return false;
             }
@@ -104,7 +102,7 @@ namespace Synoro.Products.TourPlanner.Util {
                 message = Resources.MsgBox_LocaleSheetMissing_Text;
                 return false;
             } else {
-                TPExcelTools.GetLocale<Range>(ref locale, ref message, localeSheet.Cells);
+                TPExcelTools.GetLocale<Range>(out locale, out message, localeSheet.Cells, 1, 1);
                 // An empty result counts as failure even if the reader left message unset.
                 return locale != "";
             }
@@ -123,8 +121,8 @@ namespace Synoro.Products.TourPlanner.Util {
                 Excel.Range r = table.DataBodyRange.Columns[3] as Excel.Range;
                 // Existing values are checked before the rule is attached, so cells entered before
                 // the rule existed are covered too.
-                RangeValidation.ValidateNumberValue(r, NumberType.Decimal, true, System.Decimal.Zero, false, System.Decimal.MaxValue);
-                RangeValidation.AddNumberValidation(r, NumberType.Decimal, true, System.Decimal.Zero, false, System.Decimal.MaxValue);
+                RangeValidation.ValidateNumberValue(r, NumberType.Double, true, System.Decimal.Zero, false, System.Decimal.MaxValue);
+                RangeValidation.AddNumberValidation(r, NumberType.Double, true, System.Decimal.Zero, false, System.Decimal.MaxValue);
 
                 r = table.DataBodyRange.Columns[4] as Excel.Range;
                 RangeValidation.ValidateNumberValue(r, NumberType.Integer, true, System.Decimal.Zero, false, System.Decimal.MaxValue);
@@ -151,8 +149,8 @@ namespace Synoro.Products.TourPlanner.Util {
                 r = table.DataBodyRange.Columns[2] as Excel.Range;
                 RangeValidation.RemoveValidation(r);
                 r = table.DataBodyRange.Columns[3] as Excel.Range;
-                RangeValidation.ValidateNumberValue(r, NumberType.Decimal, true, System.Decimal.Zero, false, System.Decimal.MaxValue);
-                RangeValidation.AddNumberValidation(r, NumberType.Decimal, true, System.Decimal.Zero, false, System.Decimal.MaxValue);
+                RangeValidation.ValidateNumberValue(r, NumberType.Double, true, System.Decimal.Zero, false, System.Decimal.MaxValue);
+                RangeValidation.AddNumberValidation(r, NumberType.Double, true, System.Decimal.Zero, false, System.Decimal.MaxValue);
                 r = table.DataBodyRange.Columns[4] as Excel.Range;
                 RangeValidation.ValidateStringValues(r, new string[] {"D", "P"}, false, true);
                 RangeValidation.AddStringValuesValidation(r, new string[] { "D", "P" }, false, true);
@@ -180,26 +178,26 @@ namespace Synoro.Products.TourPlanner.Util {
                 RangeValidation.RemoveValidation(r);
                 r = table.DataBodyRange.Cells[2, 2] as Excel.Range;
                 // Uses the "[hh]" format so a duration beyond 24 hours is not wrapped around.
-                RangeValidation.ValidateTimeValue(r, "HH:mm", "[hh]:mm;@");
+                RangeValidation.ValidateTimeValue(r, "HH:mm", "[hh]:mm;@", false);
                 RangeValidation.AddTimeValidation(r, "HH:mm");
                 r = table.DataBodyRange.Cells[3, 2] as Excel.Range;
-                RangeValidation.ValidateTimeValue(r, "HH:mm", "[hh]:mm;@");
+                RangeValidation.ValidateTimeValue(r, "HH:mm", "[hh]:mm;@", false);
                 RangeValidation.AddTimeValidation(r, "HH:mm");
                 r = table.DataBodyRange.Cells[4, 2] as Excel.Range;
-                RangeValidation.ValidateNumberValue(r, NumberType.Decimal, false, System.Decimal.Zero, false, System.Decimal.MaxValue);
-                RangeValidation.AddNumberValidation(r, NumberType.Decimal, false, System.Decimal.Zero, false, System.Decimal.MaxValue);
+                RangeValidation.ValidateNumberValue(r, NumberType.Double, false, System.Decimal.Zero, false, System.Decimal.MaxValue);
+                RangeValidation.AddNumberValidation(r, NumberType.Double, false, System.Decimal.Zero, false, System.Decimal.MaxValue);
                 r = table.DataBodyRange.Cells[5, 2] as Excel.Range;
-                RangeValidation.ValidateNumberValue(r, NumberType.Decimal, false, System.Decimal.Zero, false, System.Decimal.MaxValue);
-                RangeValidation.AddNumberValidation(r, NumberType.Decimal, false, System.Decimal.Zero, false, System.Decimal.MaxValue);
+                RangeValidation.ValidateNumberValue(r, NumberType.Double, false, System.Decimal.Zero, false, System.Decimal.MaxValue);
+                RangeValidation.AddNumberValidation(r, NumberType.Double, false, System.Decimal.Zero, false, System.Decimal.MaxValue);
                 r = table.DataBodyRange.Cells[6, 2] as Excel.Range;
                 // The allowed unit names come from the locale, so the accepted texts change with
                 // the workbook language; the same list must be built for the check and for the
                 // rule.
-                RangeValidation.ValidateStringValues(r, new string[] { loc.GetValue(TemplateKeys.ConfigLabel_Meter.ToString()), loc.GetValue(TemplateKeys.ConfigLabel_Minutes.ToString()), loc.GetValue(TemplateKeys.ConfigLabel_Seconds.ToString()) }, false, false);
-                RangeValidation.AddStringValuesValidation(r, new string[] { loc.GetValue(TemplateKeys.ConfigLabel_Meter.ToString()), loc.GetValue(TemplateKeys.ConfigLabel_Minutes.ToString()), loc.GetValue(TemplateKeys.ConfigLabel_Seconds.ToString())}, false, false);
+                RangeValidation.ValidateStringValues(r, new string[] { loc.GetValue(TemplateKeys.Table_Configuration_OvernightAllowed_Yes.ToString()), loc.GetValue(TemplateKeys.Table_Configuration_OvernightAllowed_Limited.ToString()), loc.GetValue(TemplateKeys.Table_Configuration_OvernightAllowed_No.ToString()) }, false, false);
+                RangeValidation.AddStringValuesValidation(r, new string[] { loc.GetValue(TemplateKeys.Table_Configuration_OvernightAllowed_Yes.ToString()), loc.GetValue(TemplateKeys.Table_Configuration_OvernightAllowed_Limited.ToString()), loc.GetValue(TemplateKeys.Table_Configuration_OvernightAllowed_No.ToString())}, false, false);
                 r = table.DataBodyRange.Cells[7, 2] as Excel.Range;
-                RangeValidation.ValidateNumberValue(r, NumberType.Decimal, true, System.Decimal.Zero, false, System.Decimal.MaxValue);
-                RangeValidation.AddNumberValidation(r, NumberType.Decimal, true, System.Decimal.Zero, false, System.Decimal.MaxValue);
+                RangeValidation.ValidateNumberValue(r, NumberType.Double, true, System.Decimal.Zero, false, System.Decimal.MaxValue);
+                RangeValidation.AddNumberValidation(r, NumberType.Double, true, System.Decimal.Zero, false, System.Decimal.MaxValue);
             }
         }
 
@@ -213,8 +211,8 @@ namespace Synoro.Products.TourPlanner.Util {
                 RangeValidation.RemoveValidation(table.DataBodyRange.Columns[2] as Excel.Range);
                 RangeValidation.RemoveValidation(table.DataBodyRange.Columns[3] as Excel.Range);
                 Excel.Range r = table.DataBodyRange.Columns[4] as Excel.Range;
-                RangeValidation.ValidateNumberValue(r, NumberType.Decimal, false, System.Decimal.Zero, false, System.Decimal.MaxValue);
-                RangeValidation.AddNumberValidation(r, NumberType.Decimal, false, System.Decimal.Zero, false, System.Decimal.MaxValue);
+                RangeValidation.ValidateNumberValue(r, NumberType.Double, false, System.Decimal.Zero, false, System.Decimal.MaxValue);
+                RangeValidation.AddNumberValidation(r, NumberType.Double, false, System.Decimal.Zero, false, System.Decimal.MaxValue);
                 RangeValidation.RemoveValidation(table.DataBodyRange.Columns[5] as Excel.Range);
                 RangeValidation.RemoveValidation(table.DataBodyRange.Columns[6] as Excel.Range);
             }

@@ -1,0 +1,137 @@
+// Stand-in for Microsoft.Office.Interop.Excel: what an add-in uses beside the cells. The events
+// Excel raises: cell writes raise the sheet's Change and selecting raises SelectionChange, while
+// EnableEvents is on; the workbook events are raised by activating and closing, and WorkbookOpen by
+// the host once it has opened one. The workbook's window and protection, and the range members
+// that delete cells and clear filters.
+namespace Microsoft.Office.Interop.Excel
+{
+    public delegate void DocEvents_ChangeEventHandler(Range Target);
+    public delegate void DocEvents_SelectionChangeEventHandler(Range Target);
+    public delegate void WorkbookEvents_SheetActivateEventHandler(object Sh);
+    public delegate void AppEvents_WorkbookOpenEventHandler(Workbook Wb);
+    public delegate void AppEvents_WorkbookActivateEventHandler(Workbook Wb);
+    public delegate void AppEvents_WorkbookDeactivateEventHandler(Workbook Wb);
+    public delegate void AppEvents_WorkbookBeforeCloseEventHandler(Workbook Wb, ref bool Cancel);
+
+    /// <summary>The events of a worksheet.</summary>
+    public interface DocEvents_Event
+    {
+        event DocEvents_ChangeEventHandler Change;
+        event DocEvents_SelectionChangeEventHandler SelectionChange;
+    }
+
+    public partial class Worksheet : DocEvents_Event
+    {
+        public event DocEvents_ChangeEventHandler Change;
+        public event DocEvents_SelectionChangeEventHandler SelectionChange;
+
+        internal void OnChange(Range target)
+        {
+            if (Change != null && Application.EnableEvents)
+                Change(target);
+        }
+
+        internal void OnSelectionChange(Range target)
+        {
+            if (SelectionChange != null && Application.EnableEvents)
+                SelectionChange(target);
+        }
+    }
+
+    public partial class Workbook
+    {
+        private Window mWindow;
+
+        public event WorkbookEvents_SheetActivateEventHandler SheetActivate;
+
+        public Window Window { get { return mWindow ?? (mWindow = new Window(this)); } }
+        public bool ProtectStructure { get; private set; }
+
+        public void Protect(object Password = null, object Structure = null, object Windows = null)
+        {
+            ProtectStructure = Structure == null || System.Convert.ToBoolean(Structure);
+        }
+
+        public void Unprotect(object Password = null)
+        {
+            ProtectStructure = false;
+        }
+
+        internal void OnSheetActivate(Worksheet sheet)
+        {
+            if (SheetActivate != null && Application.EnableEvents)
+                SheetActivate(sheet);
+        }
+    }
+
+    public partial class Application
+    {
+        public event AppEvents_WorkbookOpenEventHandler WorkbookOpen;
+        public event AppEvents_WorkbookActivateEventHandler WorkbookActivate;
+        public event AppEvents_WorkbookDeactivateEventHandler WorkbookDeactivate;
+        public event AppEvents_WorkbookBeforeCloseEventHandler WorkbookBeforeClose;
+
+        /// <summary>Raises WorkbookOpen, as Excel does once it has opened a workbook.</summary>
+        public void OnWorkbookOpen(Workbook wb)
+        {
+            if (WorkbookOpen != null && EnableEvents)
+                WorkbookOpen(wb);
+        }
+
+        internal void OnWorkbookActivate(Workbook previous, Workbook wb)
+        {
+            if (!EnableEvents || previous == wb)
+                return;
+            if (previous != null && WorkbookDeactivate != null)
+                WorkbookDeactivate(previous);
+            if (wb != null && WorkbookActivate != null)
+                WorkbookActivate(wb);
+        }
+
+        /// <summary>False when the handlers cancel the close.</summary>
+        internal bool OnWorkbookBeforeClose(Workbook wb)
+        {
+            bool cancel = false;
+            if (WorkbookBeforeClose != null && EnableEvents)
+                WorkbookBeforeClose(wb, ref cancel);
+            return !cancel;
+        }
+    }
+
+    /// <summary>The window a workbook is shown in.</summary>
+    public class Window
+    {
+        internal Window(Workbook workbook)
+        {
+            Parent = workbook;
+        }
+
+        public Workbook Parent { get; private set; }
+    }
+
+    public partial class Range
+    {
+        public object Style { get { return GetFormat("Style") ?? "Normal"; } set { SetFormat("Style", value); } }
+
+        /// <summary>No filter is kept, so there is none to set or clear: the whole table stays visible.</summary>
+        public object AutoFilter(object Field = null, object Criteria1 = null, XlAutoFilterOperator Operator = XlAutoFilterOperator.xlAnd,
+            object Criteria2 = null, object VisibleDropDown = null)
+        {
+            return true;
+        }
+
+        /// <summary>Removes the cells; the cells below move up, and a table holding them loses those rows.</summary>
+        public object Delete(object Shift = null)
+        {
+            Clear();
+            foreach (ListObject table in Worksheet.ListObjects)
+            {
+                int first = System.Math.Max(Row, table.Top + 1), last = System.Math.Min(Row + RowsCount - 1, table.Top + table.BodyRows);
+                if (last >= first && Column <= table.Left && Column + ColumnsCount >= table.Left + table.Width)
+                    table.BodyRows -= last - first + 1;
+            }
+            Worksheet.ShiftRows(Row + RowsCount, Column, Column + ColumnsCount - 1, -RowsCount);
+            return true;
+        }
+    }
+}

@@ -1,0 +1,17 @@
+// Stand-in for Microsoft.VisualStudio.Tools.Applications.Runtime (VSTO runtime): the attribute
+// that marks the add-in's entry class.
+using System;
+
+namespace Microsoft.VisualStudio.Tools.Applications.Runtime
+{
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class StartupObjectAttribute : Attribute
+    {
+        public StartupObjectAttribute(int index)
+        {
+            Index = index;
+        }
+
+        public int Index { get; private set; }
+    }
+}

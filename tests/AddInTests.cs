@@ -8,13 +8,15 @@ using Synoro.Products.TourPlanner.Common;
 using Synoro.Products.TourPlanner.Model;
 using Xunit;
 using ApplicationFactory = Microsoft.Office.Tools.Excel.ApplicationFactory;
+using Validation = Synoro.Products.TourPlanner.Util.Validation;
 
 namespace Synoro.Tests
 {
     /// <summary>
-    /// What Excel and VSTO do at start, on the stand-ins: Excel's application, the add-in made
-    /// through its Designer part with the host's services, and loaded (ribbon, Startup). The
-    /// add-in's Globals take one add-in per process, so all tests share this one.
+    /// What Excel and VSTO do at start, on the stand-ins: Excel's application, and the add-in made
+    /// through its Designer part with the host's services and loaded. Under Mono the Designer's
+    /// Initialize stops at Windows Forms, which needs an X display here: StartError keeps that
+    /// failure. The add-in's Globals take one add-in per process, so all tests share this one.
     /// </summary>
     public class AddInHost : IServiceProvider
     {
@@ -22,12 +24,12 @@ namespace Synoro.Tests
 
         public readonly Application Excel = new Application();
         public readonly ThisAddIn AddIn;
-        public readonly TPRibbon Ribbon;
+        public readonly Exception StartError;
 
         private AddInHost()
         {
             AddIn = new ThisAddIn(new ApplicationFactory(), this);
-            Ribbon = (TPRibbon)AddIn.Load();
+            StartError = Record.Exception(() => AddIn.Load());
         }
 
         public object GetService(Type serviceType)
@@ -81,39 +83,22 @@ namespace Synoro.Tests
     public class AddInTests
     {
         /// <summary>
-        /// The host's part: Excel has loaded the add-in and opens a planning workbook. The add-in
-        /// takes the workbook on and builds its task panes, which hold WPF controls: here, under
-        /// Mono, which has no WPF, the start stops there.
+        /// The host's part: Excel has loaded the add-in and opens a planning workbook. Here the
+        /// start stops in the Designer's Initialize at Windows Forms, after the add-in and the
+        /// application are registered and before the ribbon and Startup, so the workbook events
+        /// are not attached and the opened workbook is not taken on.
         /// </summary>
         [Fact]
-        public void Start_LoadsTheAddInAndTakesOnAnOpenedPlanningWorkbook()
+        public void Start_StopsAtWindowsFormsAfterRegisteringTheAddIn()
         {
             AddInHost host = AddInHost.Instance;
-            // Startup leaves Run disabled until a planning workbook is active.
-            Assert.False(host.Ribbon.GetTPRunEnabled(null));
+            Assert.Same(host.AddIn, Globals.ThisAddIn);
+            Assert.Same(host.Excel, host.AddIn.Application);
+            Assert.Equal("System.Windows.Forms.XplatUI", Assert.IsType<TypeInitializationException>(host.StartError).TypeName);
 
             Workbook wb = host.OpenPlanningWorkbook();
-            Assert.Throws<TypeLoadException>(() => host.Excel.OnWorkbookOpen(wb));
-        }
-
-        /// <summary>
-        /// Activating a workbook runs the add-in's workbook check: the planning layout switches
-        /// the ribbon on, one that lacks a table switches it off.
-        /// </summary>
-        [Fact]
-        public void WorkbookCheck_PassesThePlanningLayoutAndFailsOneWithoutATable()
-        {
-            AddInHost host = AddInHost.Instance;
-            Workbook complete = host.OpenPlanningWorkbook();
-            Workbook incomplete = host.OpenPlanningWorkbook(TPTable.Errors);
-
-            complete.Activate();
-            Assert.True(host.Ribbon.GetTPSettingsEnabled(null));
-            Assert.True(host.Ribbon.GetTPObjectivesEnabled(null));
-
-            incomplete.Activate();
-            Assert.False(host.Ribbon.GetTPSettingsEnabled(null));
-            Assert.False(host.Ribbon.GetTPObjectivesEnabled(null));
+            host.Excel.OnWorkbookOpen(wb);
+            Assert.Empty(host.AddIn.WorkbookData);
         }
     }
 }

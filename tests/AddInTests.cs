@@ -100,5 +100,20 @@ namespace Synoro.Tests
             host.Excel.OnWorkbookOpen(wb);
             Assert.Empty(host.AddIn.WorkbookData);
         }
+
+        /// <summary>
+        /// The add-in's workbook check, run when a workbook is activated: the active workbook
+        /// passes with the Locale sheet and the six tables, and fails when a table is missing.
+        /// </summary>
+        [Fact]
+        public void WorkbookCheck_PassesThePlanningLayoutAndFailsOneWithoutATable()
+        {
+            AddInHost host = AddInHost.Instance;
+            Workbook complete = host.OpenPlanningWorkbook();
+            Assert.True(Validation.IsValidWorkbook(complete));
+
+            Workbook incomplete = host.OpenPlanningWorkbook(TPTable.Errors);
+            Assert.False(Validation.IsValidWorkbook(incomplete));
+        }
     }
 }

@@ -117,7 +117,7 @@ namespace Synoro.Products.TourPlanner
 			if (update)
 			{
 				var wb = Globals.ThisAddIn.Application.ActiveWorkbook;
-				Globals.ThisAddIn.WorkbookData[wb].UpdateObjectives();
+				UpdateObjectives(wb);
 
 				var app = Globals.ThisAddIn.Application;
 				var factory = Globals.Factory;
@@ -241,6 +241,15 @@ namespace Synoro.Products.TourPlanner
 
 				wb.Protect("WORKBOOK_PASSWORD_PLACEHOLDER");
 			}
+		}
+
+		/// <summary>
+		/// Kept apart from SetCurrentLocale: the workbook's data holds WPF panels, so only this
+		/// method needs WPF, and SetCurrentLocale(loc, false) also runs where there is none.
+		/// </summary>
+		private static void UpdateObjectives(Workbook wb)
+		{
+			Globals.ThisAddIn.WorkbookData[wb].UpdateObjectives();
 		}
 
 		public TemplateLocale GetLocaleByUI()

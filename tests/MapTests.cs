@@ -191,7 +191,8 @@ namespace Synoro.Tests
             var core = new GISCore("Tour Planner");
             var linz = core.GetLocation(Linz).Result;
             var wels = core.GetLocation(Wels).Result;
-            string now = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
+            var time = DateTime.Now;
+            string now = time.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
             Execute("WITH RECURSIVE n(x) AS (SELECT 1 UNION ALL SELECT x + 1 FROM n WHERE x < " + (GISCore.MaxRouteRequestsPerHour - 1) + ") " +
                     "INSERT INTO Routes (StartId, EndId, Distance, InsertionDate) SELECT 0, 0, 0, '" + now + "' FROM n");
 
@@ -201,7 +202,8 @@ namespace Synoro.Tests
             Assert.True(last.Success);
             Assert.False(refused.Success);
             Assert.StartsWith(string.Format(MapResources.GISCore_Error_TooManyRouteQueries, GISCore.MaxRouteRequestsPerHour), refused.ErrorMessage);
-            Assert.Contains(DateTime.Now.AddHours(1).ToString("HH:"), refused.ErrorMessage);
+            // The oldest of the last 400 requests, one hour on.
+            Assert.EndsWith(string.Format(MapResources.GISCore_Error_RouteRequestMinutesToWait, time.AddHours(1).ToString("HH:mm:ss")), refused.ErrorMessage);
         }
 
         [Fact]

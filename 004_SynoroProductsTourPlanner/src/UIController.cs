@@ -582,7 +582,7 @@ namespace Synoro.Products.TourPlanner
         {
             range.Font.Color = -16777216;
             range.Font.TintAndShade = 0;
-            range.HorizontalAlignment = Microsoft.Office.Core.XlHAlign.xlHAlignCenter;
+            range.HorizontalAlignment = Microsoft.Office.Interop.Excel.XlHAlign.xlHAlignCenter;
             range.NumberFormat = "General";
         }
 
@@ -590,7 +590,7 @@ namespace Synoro.Products.TourPlanner
         {
             range.Font.Color = -16777216;
             range.Font.TintAndShade = 0;
-            range.HorizontalAlignment = Microsoft.Office.Core.XlHAlign.xlHAlignCenter;
+            range.HorizontalAlignment = Microsoft.Office.Interop.Excel.XlHAlign.xlHAlignCenter;
             // Shows amounts as whole numbers without decimals.
             range.NumberFormat = "0";
         }
@@ -599,7 +599,7 @@ namespace Synoro.Products.TourPlanner
         {
             range.Font.Color = -16777216;
             range.Font.TintAndShade = 0;
-            range.HorizontalAlignment = Microsoft.Office.Core.XlHAlign.xlHAlignCenter;
+            range.HorizontalAlignment = Microsoft.Office.Interop.Excel.XlHAlign.xlHAlignCenter;
             // The section after ";" is the text section, so text in these cells is shown as
             // entered.
             range.NumberFormat = "dd/mm/yyyy hh:mm:ss;@";

@@ -3,6 +3,8 @@ namespace Microsoft.Office.Interop.Excel
 {
     public enum XlSortOrder { xlAscending = 1, xlDescending = 2 }
 
+    public enum XlHAlign { xlHAlignCenter = -4108 }
+
     public enum XlSortOn { xlSortOnValues = 0, xlSortOnCellColor = 1, xlSortOnFontColor = 2, xlSortOnIcon = 3 }
 
     public enum XlDVType

@@ -56,18 +56,3 @@ namespace Microsoft.Office.Core
         }
     }
 }
-
-namespace Microsoft.Office.Core
-{
-    public enum XlHAlign
-    {
-        xlHAlignCenter = -4108,
-        xlHAlignCenterAcrossSelection = 7,
-        xlHAlignDistributed = -4117,
-        xlHAlignFill = 5,
-        xlHAlignGeneral = 1,
-        xlHAlignJustify = -4130,
-        xlHAlignLeft = -4131,
-        xlHAlignRight = -4152
-    }
-}

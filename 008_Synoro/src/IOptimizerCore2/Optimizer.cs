@@ -160,6 +160,7 @@ namespace IOptimizerCore2
                 mRunStart = Elapsed;
                 mNextSecond = mRunStart + 1;
                 mRunIterations = mNrIterations;
+                mCapacity = 0;
                 mCpuStart = Process.GetCurrentProcess().TotalProcessorTime;
                 mGate.Set();
                 mClock.Start();
@@ -328,8 +329,8 @@ namespace IOptimizerCore2
         }
 
         /// <summary>
-        /// Roulette over the active units on their weights (divided by their average runtime with
-        /// UseRuntimeForScores, except in deterministic mode).
+        /// Roulette over the active units on their weights (with UseRuntimeForScores, except in
+        /// deterministic mode, scaled by the average runtime of all calls over the unit's own).
         /// </summary>
         SolvingUnit PickUnit(Random random)
         {
@@ -357,7 +358,7 @@ namespace IOptimizerCore2
             if (!su.Active)
                 return 0;
             if (mUseRuntimeForScores && !mDeterministic && su.AvgRuntime > 0)
-                return su.Weight / su.AvgRuntime;
+                return su.Weight * mUnitRuntime / mNrCalls / su.AvgRuntime;
             return su.Weight;
         }
 

@@ -114,6 +114,41 @@ namespace Synoro.Tests
         }
 
         [Fact]
+        public void TailingOff_StopsNotBeforeMinNrIterations()
+        {
+            TestOptimizer opt = new TestOptimizer(new StepUnit { Rejecting = true });
+            opt.ValueTailingOffTermination = true;
+            opt.ValueTailingOffTerminationReference = TailingOffTerminationReference.Iterations;
+            opt.ValueTailingOffTerminationSteps = 5;
+            opt.MinNrIterations = 20;
+            Assert.True(opt.Run());
+            Assert.Equal(TerminationReason.ValueTailingOff, opt.TerminationReason);
+            Assert.Equal(20, opt.NrIterations);
+        }
+
+        [Fact]
+        public void PauseResumeAndStop_FromAnotherThread()
+        {
+            TestOptimizer opt = new TestOptimizer(new StepUnit { Rejecting = true });
+            System.Threading.Thread run = new System.Threading.Thread(() => opt.Run());
+            run.Start();
+            while (opt.NrIterations == 0)
+                System.Threading.Thread.Sleep(10);
+            opt.Pause();
+            System.Threading.Thread.Sleep(50);
+            long paused = opt.NrIterations;
+            System.Threading.Thread.Sleep(100);
+            Assert.Equal(paused, opt.NrIterations);
+            opt.Resume();
+            System.Threading.Thread.Sleep(50);
+            Assert.True(opt.NrIterations > paused);
+            opt.Stop();
+            Assert.True(run.Join(2000));
+            Assert.Equal(TerminationReason.Stopped, opt.TerminationReason);
+            Assert.True(opt.IsFinished);
+        }
+
+        [Fact]
         public void UnitException_StopsTheRunOrIsCountedWhenIgnored()
         {
             TestOptimizer opt = new TestOptimizer(new StepUnit { Throwing = true });

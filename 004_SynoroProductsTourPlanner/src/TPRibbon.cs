@@ -538,6 +538,9 @@ namespace Synoro.Products.TourPlanner
 					UIController ctrl = new UIController();
 					string displayMessage;
 					Output output = ctrl.DisplayOptimizerOutput(wbdata.Workbook, wbdata.Files.OutputFileName, optWrapper.Input, infeasability, out displayMessage);
+					// Without the result sheet or its table nothing was written and nothing is shown.
+					if (output == null)
+						return;
 					// Attaches the input to the output before the map view is updated from it.
 					output.Input = optWrapper.Input;
 					// Map in der Visualisierung aktualisieren

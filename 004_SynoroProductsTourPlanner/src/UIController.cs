@@ -68,7 +68,10 @@ namespace Synoro.Products.TourPlanner
                 foreach (ReadOnlyTour availableTour in tourAssignment.Tours)
                 {
                     // Each tour takes one row per assignment plus one row for its return trip. For
-                    // example, tours with 3 and 2 assignments give 4 + 3 = 7 rows.
+                    // example, tours with 3 and 2 assignments give 4 + 3 = 7 rows. Tours without
+                    // assignments are not written below, so they take no rows.
+                    if (availableTour.NrAssignments == 0)
+                        continue;
                     numOutputLines += availableTour.NrAssignments + 1;
                 }
             }
@@ -196,7 +199,7 @@ namespace Synoro.Products.TourPlanner
             if (isInvalidSolution)
             {
                 errorMessage = Resources.MsgBox_InvalidSolution;
-                System.Windows.MessageBox.Show(errorMessage, @"synoro Tour Planner", MessageBoxButton.OK, MessageBoxImage.Warning);
+                ShowWarning(errorMessage);
             }
 
             // Cleared after the warning box, so the out value is always empty when this method
@@ -208,6 +211,14 @@ namespace Synoro.Products.TourPlanner
             Globals.ThisAddIn.AttachOutputTableChange(wb);
 
             return output;
+        }
+
+        /// <summary>
+        /// Kept apart from DisplayOptimizerOutput, so that only showing the box needs WPF.
+        /// </summary>
+        private static void ShowWarning(string message)
+        {
+            System.Windows.MessageBox.Show(message, @"synoro Tour Planner", MessageBoxButton.OK, MessageBoxImage.Warning);
         }
 
         private void DisplayOutputErrors(Workbook wb, Output output)

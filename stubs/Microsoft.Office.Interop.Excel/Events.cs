@@ -2,7 +2,7 @@
 // Excel raises: cell writes raise the sheet's Change and selecting raises SelectionChange, while
 // EnableEvents is on; the workbook events are raised by activating and closing, and WorkbookOpen by
 // the host once it has opened one. The workbook's window and protection, and the range members
-// that delete cells and clear filters.
+// that delete cells and clear filters; values written right below a table extend it, as in Excel.
 namespace Microsoft.Office.Interop.Excel
 {
     public delegate void DocEvents_ChangeEventHandler(Range Target);
@@ -24,6 +24,20 @@ namespace Microsoft.Office.Interop.Excel
     {
         public event DocEvents_ChangeEventHandler Change;
         public event DocEvents_SelectionChangeEventHandler SelectionChange;
+
+        /// <summary>
+        /// Excel's table auto-expansion: values written from the row right below a table, within
+        /// its columns, join the table as new rows.
+        /// </summary>
+        internal void ExpandTables(Range written)
+        {
+            foreach (ListObject table in ListObjects)
+            {
+                if (written.Row == table.Top + table.BodyRows + 1 && written.Column >= table.Left
+                    && written.Column + written.ColumnsCount <= table.Left + table.Width)
+                    table.BodyRows += written.RowsCount;
+            }
+        }
 
         internal void OnChange(Range target)
         {

@@ -148,6 +148,8 @@ namespace Microsoft.Office.Interop.Excel
                     else
                         Worksheet.Values[k] = v;
                 }
+                if (value != null)
+                    Worksheet.ExpandTables(this);
                 Worksheet.OnChange(this);
             }
         }

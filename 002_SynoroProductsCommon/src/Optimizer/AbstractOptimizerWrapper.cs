@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Diagnostics;
+using System.IO;
 using System.Text;
 using System.Threading;
 using Synoro.Products.Common.Properties;
@@ -92,8 +93,10 @@ namespace Synoro.Products.Common.Optimizer
             {
                 StartInfo =
                 {
-                    FileName = mPlannerSettings.GetOptimizerExe(),
-                    Arguments = ComposeCommandLine(),
+                    // The settings and data files build paths with backslashes; where the separator
+                    // is another one (Mono on Linux), program and file paths are given in its form.
+                    FileName = mPlannerSettings.GetOptimizerExe().Replace('\\', Path.DirectorySeparatorChar),
+                    Arguments = ComposeCommandLine().Replace('\\', Path.DirectorySeparatorChar),
                     UseShellExecute = false,
                     RedirectStandardOutput = true,
                     WindowStyle = ProcessWindowStyle.Hidden,

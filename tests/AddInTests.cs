@@ -248,5 +248,36 @@ namespace Synoro.Tests
             var stops = Enumerable.Range(1, table.ListRows.Count).Select(r => Convert.ToString(table.DataBodyRange.Cells[r, 3].Value2)).ToList();
             Assert.Equal(new[] { "S1", "S2", "S3" }, stops.Where(x => x.StartsWith("S")).OrderBy(x => x));
         }
+
+        /// <summary>
+        /// Run, Distances and Visualize ask the optimiser for its licence first; it never reports
+        /// a valid one, and the check comes back rather than waiting for ever.
+        /// </summary>
+        [Fact]
+        public void LicenceCheck_ReportsNoValidLicenceAndReturns()
+        {
+            bool licenseOk = true;
+            string output = null;
+            var check = System.Threading.Tasks.Task.Run(() => output = new UIController().CheckOptimizerLicense(new PlannerSettings(), out licenseOk));
+            Assert.True(check.Wait(TimeSpan.FromMinutes(1)), "the licence check did not return");
+            Assert.False(licenseOk);
+            Assert.DoesNotContain("License is valid", output);
+        }
+
+        /// <summary>
+        /// An input the optimiser cannot read ends the run as failed, with its message in the
+        /// output, instead of hanging.
+        /// </summary>
+        [Fact]
+        public void Run_EndsAsFailedWhenTheOptimiserRejectsTheInput()
+        {
+            var files = new DataFiles();
+            System.IO.File.WriteAllText(files.InputFileName, "not an input");
+
+            OptimizerWrapper wrapper = RunOptimizer(files, null);
+            Assert.False(wrapper.OptimizationSuccess);
+            Assert.False(wrapper.IsOptimizerRunning);
+            Assert.Contains("No Solution available", wrapper.ProcessOutput);
+        }
     }
 }

@@ -205,14 +205,14 @@ namespace Synoro.Products.TourPlanner
 					loc.GetValue(TemplateKeys.Table_Configuration_Value.ToString())
 				}, 2);
 				{
-					var header = Definitions.GetConfigurationHeaderList(loc);
+					var header = Definitions.GetConfigurationRowHeaderList(loc);
 					tbConfig.CheckRows(header, header.Count, false);
 					var dr = tbConfig.DataBodyRange;
 
-					// rows changed: overnight allowed
-					dr.UpdateCell(loc.GetTranslationDictionary("Table_Configuration_OvernightAllowed_", oldLocale), 6, 2);
 					if (dr != null)
 					{
+						// rows changed: overnight allowed
+						dr.UpdateCell(loc.GetTranslationDictionary("Table_Configuration_OvernightAllowed_", oldLocale), 6, 2);
 						Util.Validation.UpdateConfigurationValidation(tbConfig, header.Count, 2, loc);
 					}
 				}

@@ -151,9 +151,10 @@ namespace Synoro.Products.TourPlanner
             lastCol = table.ListColumns.Count;
             Util.Validation.UpdateTransportersValidation(table, lastRow, lastCol, locale);
 
-            // Body and header start in the same column, so this comes out as the header's column
-            // count. Example: start column 2 with 5 header columns gives 2 + (5 − 2) = 5.
-            int lastColumn = (table.DataBodyRange == null ? table.HeaderRowRange.Column : table.DataBodyRange.Column) + (table.HeaderRowRange.Columns.Count - table.HeaderRowRange.Column);
+            // Body and header start in the same column, so this comes out as the table's last sheet
+            // column, as SetTableDimension stores it. Example: start column 2 with 5 header columns
+            // gives 2 + 5 − 1 = 6.
+            int lastColumn = (table.DataBodyRange == null ? table.HeaderRowRange.Column : table.DataBodyRange.Column) + table.HeaderRowRange.Columns.Count - 1;
             // With no data rows, this is the single empty row below the header. Example: a header
             // on row 3 and a body of 10 rows starting at row 4 give 4 + 10 − 1 = 13.
             int lastRow2 = table.DataBodyRange == null ? table.HeaderRowRange.Row + 1 : table.DataBodyRange.Row + (table.DataBodyRange.Rows.Count - 1);
@@ -197,7 +198,7 @@ namespace Synoro.Products.TourPlanner
             lastCol = table.ListColumns.Count;
             Util.Validation.UpdateLocationsValidation(table, lastRow, lastCol, locale);
 
-            int lastColumn = (table.DataBodyRange == null ? table.HeaderRowRange.Column : table.DataBodyRange.Column) + (table.HeaderRowRange.Columns.Count - table.HeaderRowRange.Column);
+            int lastColumn = (table.DataBodyRange == null ? table.HeaderRowRange.Column : table.DataBodyRange.Column) + table.HeaderRowRange.Columns.Count - 1;
             int lastRow2 = table.DataBodyRange == null ? table.HeaderRowRange.Row + 1 : table.DataBodyRange.Row + (table.DataBodyRange.Rows.Count - 1);
             Worksheet worksheet = TableUtils.GetSheet(excel, locale.GetValue(TemplateKeys.Sheet_Locations.ToString()));
 
@@ -237,7 +238,7 @@ namespace Synoro.Products.TourPlanner
             lastCol = table.ListColumns.Count;
             Util.Validation.UpdateShipmentsValidation(table, lastRow, lastCol, locale);
 
-            int lastColumn = (table.DataBodyRange == null ? table.HeaderRowRange.Column : table.DataBodyRange.Column) + (table.HeaderRowRange.Columns.Count - table.HeaderRowRange.Column);
+            int lastColumn = (table.DataBodyRange == null ? table.HeaderRowRange.Column : table.DataBodyRange.Column) + table.HeaderRowRange.Columns.Count - 1;
             int lastRow2 = table.DataBodyRange == null ? table.HeaderRowRange.Row + 1 : table.DataBodyRange.Row + (table.DataBodyRange.Rows.Count - 1);
             Worksheet worksheet = TableUtils.GetSheet(excel, locale.GetValue(TemplateKeys.Sheet_Shipments.ToString()));
 
@@ -295,7 +296,7 @@ namespace Synoro.Products.TourPlanner
 
             // Unlike the other tables, the body range is used here without a null check, so the
             // configuration table must always have data rows.
-            int lastColumn = table.DataBodyRange.Column + (table.DataBodyRange.Columns.Count - table.HeaderRowRange.Column);
+            int lastColumn = table.DataBodyRange.Column + table.DataBodyRange.Columns.Count - 1;
             int lastRow2 = table.DataBodyRange.Row + (table.DataBodyRange.Rows.Count - 1);
             Worksheet worksheet = TableUtils.GetSheet(excel, locale.GetValue(TemplateKeys.Sheet_Configuration.ToString()));
 
@@ -377,7 +378,7 @@ namespace Synoro.Products.TourPlanner
             lastCol = table.ListColumns.Count;
             Util.Validation.UpdateOutputValidation(table, lastRow, lastCol, locale);
 
-            int lastColumn = (table.DataBodyRange == null ? table.HeaderRowRange.Column : table.DataBodyRange.Column) + (table.HeaderRowRange.Columns.Count - table.HeaderRowRange.Column);
+            int lastColumn = (table.DataBodyRange == null ? table.HeaderRowRange.Column : table.DataBodyRange.Column) + table.HeaderRowRange.Columns.Count - 1;
             int lastRow2 = table.DataBodyRange == null ? table.HeaderRowRange.Row + 1 : table.DataBodyRange.Row + (table.DataBodyRange.Rows.Count - 1);
             lastCol = table.ListColumns.Count;
             int firstIrrelevantRow = mLastOutputRow;
@@ -414,7 +415,7 @@ namespace Synoro.Products.TourPlanner
             lastCol = table.ListColumns.Count;
             Util.Validation.UpdateErrorsValidation(table, lastRow, lastCol, locale);
 
-            int lastColumn = (table.DataBodyRange == null ? table.HeaderRowRange.Column : table.DataBodyRange.Column) + (table.HeaderRowRange.Columns.Count - table.HeaderRowRange.Column);
+            int lastColumn = (table.DataBodyRange == null ? table.HeaderRowRange.Column : table.DataBodyRange.Column) + table.HeaderRowRange.Columns.Count - 1;
             int lastRow2 = table.DataBodyRange == null ? table.HeaderRowRange.Row + 1 : table.DataBodyRange.Row + (table.DataBodyRange.Rows.Count - 1);
             int firstIrrelevantRow = mLastErrorsRow;
             int firstIrrelevantCol = mLastErrorsColumn + changedColumns;
@@ -804,8 +805,8 @@ namespace Synoro.Products.TourPlanner
         }
 
         /// <summary>
-        /// Stores whether the visualization panel was open, so the panel can be restored when this
-        /// workbook is activated again.
+        /// Stores whether the visualization and distances panels were open, so the panels can be
+        /// restored when this workbook is activated again.
         /// </summary>
         private void Application_WorkbookDeactivate(global::Microsoft.Office.Interop.Excel.Workbook Wb)
         {
@@ -814,6 +815,7 @@ namespace Synoro.Products.TourPlanner
                 if (WorkbookData.ContainsKey(Wb))
                 {
                     WorkbookData[Wb].TBVisualizationVisibility = WorkbookData[Wb].VisualizationPanel.Visible;
+                    WorkbookData[Wb].TBDistancesVisibility = WorkbookData[Wb].DistancesPanel.Visible;
                 }
             }
         }
@@ -831,7 +833,7 @@ namespace Synoro.Products.TourPlanner
                     string sheetName = (Application.ActiveSheet as Worksheet).Name;
                     String internalSheetName;
                     var t = ProgramGlobals.Instance.GetCurrentLocale().GetKey("Sheet", sheetName, out internalSheetName);
-                    ShowErrorMessage(sheetName, TPExcelTools.GetTableName(t), e);
+                    ShowErrorMessage(sheetName, TPExcelTools.GetTableName(internalSheetName), e);
                 }
             }
         }
@@ -1000,7 +1002,7 @@ namespace Synoro.Products.TourPlanner
 
                     foreach (CustomTaskPane p in Globals.ThisAddIn.CustomTaskPanes)
                     {
-                        if (p != workbookData.VisualizationPanel || p != workbookData.DistancesPanel)
+                        if (p != workbookData.VisualizationPanel && p != workbookData.DistancesPanel)
                         {
                             p.Visible = false;
                         }
@@ -1008,11 +1010,11 @@ namespace Synoro.Products.TourPlanner
 
                     workbookData.VisualizationPanel.Visible = workbookData.TBVisualizationVisibility;
                     workbookData.DistancesPanel.Visible = workbookData.TBDistancesVisibility;
-                    ribbon.SetVisualizationPressed(workbookData.TBVisualizationVisibility);
-                    ribbon.SetDistancesPressed(workbookData.TBDistancesVisibility);
 
                     if (ribbon != null)
                     {
+                        ribbon.SetVisualizationPressed(workbookData.TBVisualizationVisibility);
+                        ribbon.SetDistancesPressed(workbookData.TBDistancesVisibility);
                         ribbon.SetActive(true);
                         TemplateLocale locale = ProgramGlobals.Instance.GetCurrentLocale();
                         // The mLast* extents are single fields shared by every workbook. They must

@@ -117,7 +117,6 @@ namespace Synoro.Products.TourPlanner
 			if (update)
 			{
 				var wb = Globals.ThisAddIn.Application.ActiveWorkbook;
-				UpdateObjectives(wb);
 
 				var app = Globals.ThisAddIn.Application;
 				var factory = Globals.Factory;
@@ -240,12 +239,14 @@ namespace Synoro.Products.TourPlanner
 				(tbLocale.Cells[1, 1] as Range).Value2 = loc.Name;
 
 				wb.Protect("WORKBOOK_PASSWORD_PLACEHOLDER");
+				UpdateObjectives(wb);
 			}
 		}
 
 		/// <summary>
-		/// Kept apart from SetCurrentLocale: the workbook's data holds WPF panels, so only this
-		/// method needs WPF, and SetCurrentLocale(loc, false) also runs where there is none.
+		/// Kept apart from SetCurrentLocale and called last: the workbook's data holds WPF panels,
+		/// so only this method needs WPF, and where there is none the workbook is renamed and
+		/// translated before it fails; SetCurrentLocale(loc, false) runs without it.
 		/// </summary>
 		private static void UpdateObjectives(Workbook wb)
 		{

@@ -99,11 +99,12 @@ namespace Synoro.Products.Common.Util
         }
 
         /// <summary>
-        /// UpdateCell for every cell of the range's column col.
+        /// UpdateCell for every cell of the range's column col; an empty table's missing body
+        /// (null) has none.
         /// </summary>
         public static void UpdateColumns(this Excel.Range range, Dictionary<string, string> translation, int col)
         {
-            for (int row = 1; row <= range.Rows.Count; row++)
+            for (int row = 1; range != null && row <= range.Rows.Count; row++)
             {
                 UpdateCell(range, translation, row, col);
             }

@@ -96,6 +96,7 @@ namespace Synoro.Tests
         }
     }
 
+    [Collection("AddIn")]
     public class AddInTests
     {
         private static readonly Dictionary<TPTable, object[][]> NoData = new Dictionary<TPTable, object[][]>();

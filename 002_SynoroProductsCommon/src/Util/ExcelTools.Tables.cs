@@ -85,14 +85,14 @@ namespace Synoro.Products.Common.Util
         }
 
         /// <summary>
-        /// Replaces the cell's text by its translation, where the dictionary has one.
+        /// Replaces the cell's text by its translation, where there is a dictionary and it has one.
         /// </summary>
         public static void UpdateCell(this Excel.Range range, Dictionary<string, string> translation, int row, int col)
         {
             Excel.Range cell = range.Cells[row, col] as Excel.Range;
             string text = Convert.ToString(cell.Value2);
             string translated;
-            if (translation.TryGetValue(text, out translated))
+            if (translation != null && translation.TryGetValue(text, out translated))
             {
                 cell.Value2 = translated;
             }

@@ -117,6 +117,29 @@ namespace Synoro.Tests
         }
 
         /// <summary>
+        /// The configuration sheet's selection rule: a setting's name is locked, so selecting one
+        /// moves the selection to the first value; a value stays selected.
+        /// </summary>
+        [Fact]
+        public void ConfigurationSelection_MovesOffTheLockedNamesIntoTheValues()
+        {
+            AddInHost host = AddInHost.Instance;
+            Workbook wb = host.OpenPlanningWorkbook(NoData);
+            Assert.True(Validation.IsValidWorkbook(wb));
+            ListObject config = Table(wb, TemplateKeys.Sheet_Configuration, TPTable.Configuration);
+            MethodInfo selectionChange = typeof(ThisAddIn).GetMethod("ConfigurationSheet_SelectionChange", BindingFlags.Instance | BindingFlags.NonPublic);
+
+            selectionChange.Invoke(host.AddIn, new object[] { Cell(config, 4, 1) });
+            Range selection = (Range)(object)host.Excel.Selection;
+            Assert.Equal(new[] { 6, 2 }, new[] { selection.Row, selection.Column });
+
+            Cell(config, 4, 2).Select();
+            selectionChange.Invoke(host.AddIn, new object[] { Cell(config, 4, 2) });
+            selection = (Range)(object)host.Excel.Selection;
+            Assert.Equal(new[] { 8, 2 }, new[] { selection.Row, selection.Column });
+        }
+
+        /// <summary>
         /// Mono cannot load the workbook's data (its WPF panels): the first call fails to load the
         /// type, later ones find no data for the workbook, as none could be made at its opening.
         /// </summary>

@@ -223,7 +223,8 @@ namespace Synoro.Tests
 
         /// <summary>
         /// Run's path behind the licence check: the plan goes through the real optimiser program,
-        /// and its tours come back into the Output table, one row per stop and one per return.
+        /// and its tours come back into the Output table, one row per stop and one per return,
+        /// none for an empty tour.
         /// </summary>
         [Fact]
         public void Run_PlansTheWorkbooksToursIntoTheOutputTable()
@@ -238,6 +239,11 @@ namespace Synoro.Tests
             OptimizerWrapper wrapper = RunOptimizer(files, input);
             Assert.True(wrapper.OptimizationSuccess, wrapper.ProcessOutput);
             Assert.False(wrapper.LicenseError);
+
+            // A tour left without stops, as a transporter's plan may hold, takes no rows.
+            Output planned = Output.Deserialize(files.OutputFileName);
+            planned.TransporterAssignments[0].MutableTours.Add(new Tour(planned.Input, planned.TransporterAssignments[0].Transporter));
+            planned.SerializeData(files.OutputFileName);
 
             string message;
             Output output = new UIController().DisplayOptimizerOutput(wb, files.OutputFileName, input, false, out message);

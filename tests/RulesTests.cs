@@ -140,6 +140,25 @@ namespace Synoro.Tests
         }
 
         /// <summary>
+        /// A rejected input points at its cell: the table named "sheet|table" by the input's
+        /// checks is found and the cell selected before the message (a WPF box) is shown.
+        /// </summary>
+        [Fact]
+        public void ViewErrorMessage_SelectsTheBadCell()
+        {
+            AddInHost host = AddInHost.Instance;
+            Workbook wb = host.OpenPlanningWorkbook(NoData);
+            Assert.True(Validation.IsValidWorkbook(wb));
+            TemplateLocale loc = ProgramGlobals.Instance.GetCurrentLocale();
+            string table = loc.GetValue(TemplateKeys.Sheet_Configuration.ToString()) + "|" + TPTable.Configuration.Name();
+
+            Record.Exception(() => ExcelTools.ViewErrorMessage(host.Excel, Globals.Factory, "synoro Tour Planner", table, "bad", 3, 2));
+            Range selection = (Range)(object)host.Excel.Selection;
+            Assert.Equal(loc.GetValue(TemplateKeys.Sheet_Configuration.ToString()), selection.Worksheet.Name);
+            Assert.Equal(new[] { 8, 2 }, new[] { selection.Row, selection.Column });
+        }
+
+        /// <summary>
         /// Mono cannot load the workbook's data (its WPF panels): the first call fails to load the
         /// type, later ones find no data for the workbook, as none could be made at its opening.
         /// </summary>

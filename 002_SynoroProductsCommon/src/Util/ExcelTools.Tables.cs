@@ -208,24 +208,25 @@ namespace Synoro.Products.Common.Util
         }
 
         /// <summary>
-        /// Shows the message and, when the table is found in the active workbook, selects its
-        /// cell (row and col counted within the table's data).
+        /// Selects the cell of the table named "sheet|table" (row and col counted within the
+        /// table's data) when the active workbook has it, then shows the message.
         /// </summary>
         public static void ViewErrorMessage(Excel.Application app, Tools.ApplicationFactory factory, string caption, string tableName, string message, int row, int col)
         {
-            if (app.ActiveWorkbook != null)
+            string[] names = (tableName ?? "").Split('|');
+            Tools.ListObject table = names.Length == 2 ? TableUtils.GetVstoTable(app, factory, names[0], names[1]) : null;
+            if (table != null && table.DataBodyRange != null && row > 0 && col > 0)
             {
-                foreach (Excel.Worksheet sheet in app.ActiveWorkbook.Worksheets)
-                {
-                    Tools.ListObject table = TableUtils.GetVstoTable(app, factory, sheet.Name, tableName);
-                    if (table != null && table.DataBodyRange != null && row > 0 && col > 0)
-                    {
-                        sheet.Activate();
-                        (table.DataBodyRange.Cells[row, col] as Excel.Range).Select();
-                        break;
-                    }
-                }
+                (table.DataBodyRange.Cells[row, col] as Excel.Range).Select();
             }
+            ShowWarning(message, caption);
+        }
+
+        /// <summary>
+        /// A method of its own, so that the cell is selected where WPF cannot be loaded.
+        /// </summary>
+        private static void ShowWarning(string message, string caption)
+        {
             MessageBox.Show(message, caption, MessageBoxButton.OK, MessageBoxImage.Warning);
         }
     }

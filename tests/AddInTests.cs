@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Microsoft.Office.Core;
 using Microsoft.Office.Interop.Excel;
 using Synoro.Products.TourPlanner;
 using Synoro.Products.TourPlanner.Common;
+using ResultData = Synoro.Products.TourPlanner.MapVisualization.Data.ResultData;
 using Synoro.Products.TourPlanner.Model;
 using System.Threading;
 using Synoro.Products.Common.Optimizer;
@@ -254,6 +256,15 @@ namespace Synoro.Tests
             Assert.Equal(3 + tours.Count, table.ListRows.Count);
             var stops = Enumerable.Range(1, table.ListRows.Count).Select(r => Convert.ToString(table.DataBodyRange.Cells[r, 3].Value2)).ToList();
             Assert.Equal(new[] { "S1", "S2", "S3" }, stops.Where(x => x.StartsWith("S")).OrderBy(x => x));
+
+            // The result handed to the map, of the planned tours: each tour's first leg runs from
+            // the depot, and its return leg back to it.
+            output.TransporterAssignments[0].MutableTours.RemoveAll(t => t.NrAssignments == 0);
+            var map = (ResultData)typeof(ThisAddIn).GetMethod("ConvertData", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(host.AddIn, new object[] { output });
+            var mapTours = map.Transporters.SelectMany(t => t.Tours).ToList();
+            Assert.Equal(tours.Select(t => t.ID), mapTours.Select(t => t.Id));
+            Assert.Equal(tours.Select(t => distances[0][t.Assignments[0].Shipment.Location.Index] / 1000m), mapTours.Select(t => t.Shipments[0].DistanceKM));
+            Assert.Equal(tours.Select(t => distances[t.Assignments.Last().Shipment.Location.Index][0] / 1000m), mapTours.Select(t => t.ReturnDistanceKM));
         }
 
         /// <summary>

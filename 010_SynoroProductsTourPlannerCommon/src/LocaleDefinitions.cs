@@ -210,7 +210,7 @@ namespace Synoro.Products.TourPlanner.Common
                     // Shipment Type
                     new ColumnDescription("type",loc.GetValue(TemplateKeys.Table_Shipments_Type.ToString()),"string" ) 
                     {
-                        // The ids 0 and 1 are the stored pallet type values, so they must not be
+                        // The ids 0 and 1 are the stored shipment type values, so they must not be
                         // renumbered when choices are added.
                         IsSelector = true,
                         SelectorValues = new List<SelectorEntry>

@@ -190,7 +190,7 @@ namespace Synoro.Products.TourPlanner.Util {
                 RangeValidation.ValidateNumberValue(r, NumberType.Double, false, System.Decimal.Zero, false, System.Decimal.MaxValue);
                 RangeValidation.AddNumberValidation(r, NumberType.Double, false, System.Decimal.Zero, false, System.Decimal.MaxValue);
                 r = table.DataBodyRange.Cells[6, 2] as Excel.Range;
-                // The allowed unit names come from the locale, so the accepted texts change with
+                // The allowed overnight choices come from the locale, so the accepted texts change with
                 // the workbook language; the same list must be built for the check and for the
                 // rule.
                 RangeValidation.ValidateStringValues(r, new string[] { loc.GetValue(TemplateKeys.Table_Configuration_OvernightAllowed_Yes.ToString()), loc.GetValue(TemplateKeys.Table_Configuration_OvernightAllowed_Limited.ToString()), loc.GetValue(TemplateKeys.Table_Configuration_OvernightAllowed_No.ToString()) }, false, false);

@@ -7,9 +7,6 @@ namespace Synoro.Products.TourPlanner.MapVisualization.Data
   public enum ShipmentType
   {
     Delivery = 0,
-    Pickup,
-    // The add-in's names: goods are unloaded at a delivery and loaded at a pickup.
-    Unload = Delivery,
-    Load = Pickup
+    Pickup
   }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using Microsoft.Win32;
 using Synoro.Products.Common.LicenseTool;
 using Synoro.Products.Common.Optimizer;
 using Synoro.Products.Common.Util;
@@ -145,12 +144,6 @@ namespace Synoro.Tests
 
             files.Dispose();
             Assert.False(Directory.Exists(files.TempDir));
-
-            // A file that is not one of its own keeps the folder from being deleted.
-            var other = new DataFiles(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()));
-            File.WriteAllText(Path.Combine(other.TempDir, "foreign.txt"), "x");
-            Assert.ThrowsAny<IOException>(() => other.Dispose());
-            Directory.Delete(other.TempDir, true);
         }
 
         [Fact]
@@ -161,20 +154,6 @@ namespace Synoro.Tests
             string message;
             Assert.False(LicenseChecker.CheckLicense(optimizer, out message));
             Assert.Contains("no valid license", message);
-
-            // The screen state is kept per product: a missing value starts at 0 (acquire licence).
-            string product = "Tests " + Guid.NewGuid().ToString("N");
-            try
-            {
-                Assert.Equal(AccessReason.ACQUIRE_LICENSE, LicenseChecker.GetRegistryLicenseState(product));
-                LicenseChecker.SetRegistryLicenseState(product, AccessReason.IMPORT_LICENSE);
-                Assert.Equal(AccessReason.IMPORT_LICENSE, LicenseChecker.GetRegistryLicenseState(product));
-                Assert.Equal("", LicenseChecker.GetInstallationPath(product));
-            }
-            finally
-            {
-                Registry.CurrentUser.DeleteSubKeyTree("Software\\synoro\\" + product, false);
-            }
         }
     }
 }

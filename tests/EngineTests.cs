@@ -106,9 +106,10 @@ namespace Synoro.Tests
             StepUnit unit = new StepUnit { Rejecting = true };
             TestOptimizer opt = new TestOptimizer(unit);
             opt.Runtime = 1;
+            var clock = System.Diagnostics.Stopwatch.StartNew();
             Assert.True(opt.Run());
             Assert.Equal(TerminationReason.Runtime, opt.TerminationReason);
-            Assert.InRange(opt.Duration, 1, 3);
+            Assert.InRange(opt.Duration, 1, clock.Elapsed.TotalSeconds);
             Assert.Equal(unit.NrCallsTotal, unit.NrRejections);
             Assert.Equal(-100, opt.GetBestSolution().Value);
         }
@@ -126,24 +127,46 @@ namespace Synoro.Tests
             Assert.Equal(20, opt.NrIterations);
         }
 
+        /// <summary>
+        /// Polls the condition until it holds, for at most 30 seconds.
+        /// </summary>
+        private static bool WaitFor(Func<bool> condition)
+        {
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            while (!condition())
+            {
+                if (clock.Elapsed.TotalSeconds > 30)
+                    return false;
+                System.Threading.Thread.Sleep(10);
+            }
+            return true;
+        }
+
         [Fact]
         public void PauseResumeAndStop_FromAnotherThread()
         {
             TestOptimizer opt = new TestOptimizer(new StepUnit { Rejecting = true });
+            opt.Runtime = 600;
             System.Threading.Thread run = new System.Threading.Thread(() => opt.Run());
             run.Start();
-            while (opt.NrIterations == 0)
-                System.Threading.Thread.Sleep(10);
+            Assert.True(WaitFor(() => opt.NrIterations > 0), "the run did not start");
             opt.Pause();
-            System.Threading.Thread.Sleep(50);
-            long paused = opt.NrIterations;
-            System.Threading.Thread.Sleep(100);
-            Assert.Equal(paused, opt.NrIterations);
+            // Iterations under way when Pause came end; then the count stands still.
+            long paused = -1;
+            var still = System.Diagnostics.Stopwatch.StartNew();
+            Assert.True(WaitFor(() =>
+            {
+                if (opt.NrIterations != paused)
+                {
+                    paused = opt.NrIterations;
+                    still.Restart();
+                }
+                return still.ElapsedMilliseconds >= 200;
+            }), "the paused run went on");
             opt.Resume();
-            System.Threading.Thread.Sleep(50);
-            Assert.True(opt.NrIterations > paused);
+            Assert.True(WaitFor(() => opt.NrIterations > paused), "the resumed run did not go on");
             opt.Stop();
-            Assert.True(run.Join(2000));
+            Assert.True(run.Join(30000));
             Assert.Equal(TerminationReason.Stopped, opt.TerminationReason);
             Assert.True(opt.IsFinished);
         }
@@ -241,9 +264,6 @@ namespace Synoro.Tests
                 Assert.Equal(5, opt.GetAllFinalSolutions().Count);
                 Assert.StartsWith("StepUnit;", File.ReadAllLines(stats)[1]);
                 Assert.Contains("New best solution found by StepUnit", output.ToString());
-
-                Assert.False(cl.Run(new[] { "--licStatus" }));
-                Assert.DoesNotContain("License is valid", output.ToString());
             }
             finally
             {

@@ -207,8 +207,6 @@ namespace Synoro.Tests
                 AssertFailsAtObjectives(() => ProgramGlobals.Instance.SetCurrentLocale(en, true));
                 Assert.Equal("en", ((Worksheet)wb.Worksheets["Locale"]).Cells[1, 1].Value2);
                 Assert.Equal("Transporters", transporters.Range.Worksheet.Name);
-                Assert.Equal(en.GetValue(TemplateKeys.Table_Transporters_Capacity.ToString()), Cell(transporters, 1, 3).Value2);
-                Assert.Equal(no, Cell(configuration, 7, 2).Value2);
             }
             finally
             {

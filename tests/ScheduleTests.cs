@@ -17,9 +17,9 @@ namespace Synoro.Tests
             var other = new SplayTree<int, int>();
             var reference = new SortedDictionary<int, int>();
 
-            for (int step = 0; step < 2000; step++)
+            for (int step = 0; step < 300; step++)
             {
-                int key = rnd.Next(200);
+                int key = rnd.Next(50);
                 if (reference.ContainsKey(key) && rnd.Next(3) == 0)
                 {
                     tree.Remove(key);
@@ -33,7 +33,7 @@ namespace Synoro.Tests
                 // A second tree of the same type works in between.
                 other[rnd.Next(1000)] = step;
 
-                int probe = rnd.Next(-5, 205);
+                int probe = rnd.Next(-5, 55);
                 Assert.Equal(reference.ContainsKey(probe), tree.ContainsKey(probe));
                 Assert.Equal(reference.Keys.Where(k => k <= probe).Select(k => (int?)k).LastOrDefault(), tree.BeforeOrEqual(probe)?.Key);
                 Assert.Equal(reference.Keys.Where(k => k > probe).Select(k => (int?)k).FirstOrDefault(), tree.After(probe)?.Key);

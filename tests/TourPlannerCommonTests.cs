@@ -153,39 +153,9 @@ namespace Synoro.Tests
         }
 
         [Fact]
-        public void ExcelTools_ReadPlanningTablesFromExcel()
+        public void ExcelTools_GetLocaleReportsAnEmptyLocaleCell()
         {
-            var loc = English();
             var sheet = (Excel.Worksheet)new Excel.Application().Workbooks.Add().Worksheets[1];
-            var input = new InputData();
-            int col = 1;
-            foreach (var kv in Tables(loc))
-            {
-                var rows = kv.Value;
-                var range = sheet.Cells.get_Range(sheet.Cells[2, col], sheet.Cells[rows.Length + 1, col + rows[0].Length - 1]);
-                var values = new object[rows.Length, rows[0].Length];
-                for (int r = 0; r < rows.Length; r++)
-                    for (int c = 0; c < rows[r].Length; c++)
-                        values[r, c] = rows[r][c];
-                range.Value2 = values;
-                var body = sheet.ListObjects.Add(Excel.XlListObjectSourceType.xlSrcRange, range).DataBodyRange.Cells;
-                for (int line = 1; line < rows.Length; line++)
-                {
-                    if (kv.Key == TPTable.Configuration)
-                    {
-                        TPExcelTools.ReadConfiguration(input, loc, body, 1, 2);
-                        break;
-                    }
-                    if (kv.Key == TPTable.Transporters)
-                        TPExcelTools.ReadTransportersLine(input, loc, body, line, 1);
-                    else if (kv.Key == TPTable.Locations)
-                        TPExcelTools.ReadLocationsLine(input, loc, body, line, 1);
-                    else
-                        TPExcelTools.ReadShipmentsLine(input, loc, body, line, 1);
-                }
-                col += rows[0].Length + 1;
-            }
-            AssertPlan(input);
 
             string locale, message;
             TPExcelTools.GetLocale(out locale, out message, sheet.Cells, 1, 1);

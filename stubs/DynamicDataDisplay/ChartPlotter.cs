@@ -1,6 +1,5 @@
 // Stand-in for DynamicDataDisplay (Microsoft.Research.DynamicDataDisplay): the chart control. A plain
-// panel that lays its children over the whole chart; axes and their labels are not drawn.
-using System;
+// border over a grid holding its children; the chart, its axes and its shapes are not drawn.
 using System.Windows;
 using System.Windows.Controls;
 using Microsoft.Research.DynamicDataDisplay.Charts;
@@ -11,14 +10,12 @@ namespace Microsoft.Research.DynamicDataDisplay
 {
     public class ChartPlotter : Border
     {
-        private readonly PlotterPanel mPanel = new PlotterPanel();
+        private readonly Grid mPanel = new Grid();
 
         public ChartPlotter()
         {
             Viewport = new Viewport2D();
-            Viewport.Changed += (s, e) => Redraw();
             Child = mPanel;
-            mPanel.SizeChanged += (s, e) => Redraw();
             DefaultContextMenu = new FrameworkElement();
             MouseNavigation = new FrameworkElement();
             KeyboardNavigation = new FrameworkElement();
@@ -52,7 +49,7 @@ namespace Microsoft.Research.DynamicDataDisplay
         public AxisNavigation HorizontalAxisNavigation { get; set; }
 
         /// <summary>The mapping of the visible rectangle onto the chart's area.</summary>
-        public CoordinateTransform Transform
+        internal CoordinateTransform Transform
         {
             get { return new CoordinateTransform(Visible, mPanel.RenderSize); }
         }
@@ -62,33 +59,6 @@ namespace Microsoft.Research.DynamicDataDisplay
         {
             var panel = element.Parent as FrameworkElement;
             return panel == null ? null : panel.Parent as ChartPlotter;
-        }
-
-        private void Redraw()
-        {
-            foreach (UIElement child in mPanel.Children)
-            {
-                child.InvalidateMeasure();
-                child.InvalidateVisual();
-            }
-        }
-
-        /// <summary>Gives every child the plotter's whole area.</summary>
-        private class PlotterPanel : Panel
-        {
-            protected override Size MeasureOverride(Size availableSize)
-            {
-                foreach (UIElement child in InternalChildren)
-                    child.Measure(availableSize);
-                return new Size(0, 0);
-            }
-
-            protected override Size ArrangeOverride(Size finalSize)
-            {
-                foreach (UIElement child in InternalChildren)
-                    child.Arrange(new Rect(finalSize));
-                return finalSize;
-            }
         }
     }
 }

@@ -23,8 +23,8 @@ namespace Microsoft.Research.DynamicDataDisplay
         public double YMin { get; set; }
         public double XMax { get; set; }
         public double YMax { get; set; }
-        public double Width { get { return XMax - XMin; } }
-        public double Height { get { return YMax - YMin; } }
+        internal double Width { get { return XMax - XMin; } }
+        internal double Height { get { return YMax - YMin; } }
 
         public static bool operator ==(DataRect a, DataRect b)
         {

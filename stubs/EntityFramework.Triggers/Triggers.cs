@@ -11,22 +11,20 @@ namespace EntityFramework.Triggers
     public interface IInsertingEntry<out TEntity> where TEntity : class
     {
         TEntity Entity { get; }
-        DbContext Context { get; }
     }
 
     public static class Triggers<TEntity> where TEntity : class
     {
         public static event Action<IInsertingEntry<TEntity>> Inserting;
 
-        internal static void RaiseInserting(DbContext context, TEntity entity)
+        internal static void RaiseInserting(TEntity entity)
         {
-            Inserting?.Invoke(new InsertingEntry { Entity = entity, Context = context });
+            Inserting?.Invoke(new InsertingEntry { Entity = entity });
         }
 
         private class InsertingEntry : IInsertingEntry<TEntity>
         {
             public TEntity Entity { get; set; }
-            public DbContext Context { get; set; }
         }
     }
 
@@ -42,7 +40,7 @@ namespace EntityFramework.Triggers
             {
                 var type = ObjectContext.GetObjectType(entry.Entity.GetType());
                 typeof(Triggers<>).MakeGenericType(type).GetMethod("RaiseInserting", BindingFlags.NonPublic | BindingFlags.Static)
-                    .Invoke(null, new[] { context, entry.Entity });
+                    .Invoke(null, new[] { entry.Entity });
             }
             return baseSaveChanges();
         }

@@ -3,8 +3,6 @@ namespace GMap.NET
 {
     public enum AccessMode
     {
-        ServerAndCache,
-        ServerOnly,
         CacheOnly
     }
 

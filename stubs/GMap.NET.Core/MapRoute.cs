@@ -44,13 +44,13 @@ namespace GMap.NET
 
     public enum GeoCoderStatusCode
     {
-        Unknow = -1,
-        G_GEO_SUCCESS = 200,
-        G_GEO_SERVER_ERROR = 500,
-        G_GEO_UNKNOWN_ADDRESS = 602,
-        G_GEO_UNAVAILABLE_ADDRESS = 603,
-        G_GEO_BAD_KEY = 610,
-        G_GEO_TOO_MANY_QUERIES = 620
+        Unknow,
+        G_GEO_SUCCESS,
+        G_GEO_SERVER_ERROR,
+        G_GEO_UNKNOWN_ADDRESS,
+        G_GEO_UNAVAILABLE_ADDRESS,
+        G_GEO_BAD_KEY,
+        G_GEO_TOO_MANY_QUERIES
     }
 
     public interface RoutingProvider
@@ -72,7 +72,7 @@ namespace GMap.NET
         internal static readonly PureProjection Sphere = new PureProjection();
 
         /// <summary>Mean earth radius in km.</summary>
-        public const double EarthRadiusKm = 6371.0;
+        internal const double EarthRadiusKm = 6371.0;
 
         /// <summary>
         /// Great-circle distance in km (haversine formula).

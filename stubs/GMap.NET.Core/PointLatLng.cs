@@ -53,6 +53,7 @@ namespace GMap.NET
 
     /// <summary>
     /// A rectangle given by its top-left corner, its width in longitude and its height in latitude.
+    /// It is only handed back to the map control, which does not zoom to it, so nothing of it is kept.
     /// </summary>
     public struct RectLatLng
     {
@@ -60,20 +61,6 @@ namespace GMap.NET
 
         public RectLatLng(double lat, double lng, double widthLng, double heightLat)
         {
-            Lat = lat;
-            Lng = lng;
-            WidthLng = widthLng;
-            HeightLat = heightLat;
-        }
-
-        public double Lat { get; set; }
-        public double Lng { get; set; }
-        public double WidthLng { get; set; }
-        public double HeightLat { get; set; }
-
-        public PointLatLng LocationMiddle
-        {
-            get { return new PointLatLng(Lat - HeightLat / 2, Lng + WidthLng / 2); }
         }
     }
 }

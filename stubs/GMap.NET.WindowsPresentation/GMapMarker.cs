@@ -1,9 +1,9 @@
-// Stand-in for GMap.NET.WindowsPresentation: markers and routes drawn on the map control.
+// Stand-in for GMap.NET.WindowsPresentation: markers and routes of the map control. They keep their
+// position, shape and points; nothing is drawn.
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows;
-using System.Windows.Media;
 using System.Windows.Shapes;
 
 namespace GMap.NET.WindowsPresentation
@@ -14,7 +14,6 @@ namespace GMap.NET.WindowsPresentation
     public class GMapMarker : INotifyPropertyChanged
     {
         private PointLatLng mPosition;
-        private UIElement mShape;
 
         public GMapMarker(PointLatLng pos)
         {
@@ -23,19 +22,13 @@ namespace GMap.NET.WindowsPresentation
 
         public event PropertyChangedEventHandler PropertyChanged;
 
-        public GMapControl Map { get; internal set; }
-
         public PointLatLng Position
         {
             get { return mPosition; }
             set { mPosition = value; OnPropertyChanged("Position"); }
         }
 
-        public UIElement Shape
-        {
-            get { return mShape; }
-            set { mShape = value; OnPropertyChanged("Shape"); }
-        }
+        public UIElement Shape { get; set; }
 
         public Point Offset { get; set; }
 
@@ -44,13 +37,11 @@ namespace GMap.NET.WindowsPresentation
         protected void OnPropertyChanged(string name)
         {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
-            if (Map != null && (name == "Shape" || name == "Position"))
-                Map.Arrange();
         }
     }
 
     /// <summary>
-    /// A polyline through Points; RegenerateShape draws it as a Path, relative to its first point.
+    /// A polyline through Points; RegenerateShape gives it an empty Path, as its geometry is not drawn here.
     /// </summary>
     public class GMapRoute : GMapMarker
     {
@@ -64,18 +55,7 @@ namespace GMap.NET.WindowsPresentation
 
         public virtual void RegenerateShape(GMapControl map)
         {
-            if (Points.Count > 0)
-                Position = Points[0];
-            var origin = map.FromLatLngToLocal(Position);
-            var figure = new PathFigure { StartPoint = new Point(0, 0) };
-            foreach (var p in Points.Skip(1))
-            {
-                var local = map.FromLatLngToLocal(p);
-                figure.Segments.Add(new LineSegment(new Point(local.X - origin.X, local.Y - origin.Y), true));
-            }
-            var geometry = new PathGeometry();
-            geometry.Figures.Add(figure);
-            Shape = new Path { Data = geometry, StrokeThickness = 3, Stroke = Brushes.Blue };
+            Shape = new Path();
         }
     }
 }

@@ -15,8 +15,6 @@ namespace Microsoft.Office.Interop.Excel
             LanguageSettings = new LanguageSettings();
             COMAddIns = new COMAddIns();
             ScreenUpdating = true;
-            EnableEvents = true;
-            DisplayAlerts = true;
         }
 
         public Workbooks Workbooks { get; private set; }
@@ -24,12 +22,8 @@ namespace Microsoft.Office.Interop.Excel
         public object ActiveSheet { get { return ActiveWorkbook == null ? null : ActiveWorkbook.ActiveSheet; } }
         public dynamic Selection { get; internal set; }
         public bool ScreenUpdating { get; set; }
-        public bool EnableEvents { get; set; }
-        public bool DisplayAlerts { get; set; }
-        public bool Visible { get; set; }
         public bool Interactive { get; set; } = true;
         public Window ActiveWindow { get { return ActiveWorkbook == null ? null : ActiveWorkbook.Window; } }
-        public object StatusBar { get; set; }
         public LanguageSettings LanguageSettings { get; private set; }
         public COMAddIns COMAddIns { get; private set; }
 
@@ -50,12 +44,6 @@ namespace Microsoft.Office.Interop.Excel
                     res = res.Intersect(r);
             }
             return res;
-        }
-
-        public void Quit()
-        {
-            while (Workbooks.Count > 0)
-                Workbooks[1].Close();
         }
     }
 
@@ -86,13 +74,6 @@ namespace Microsoft.Office.Interop.Excel
             return wb;
         }
 
-        internal void Remove(Workbook wb)
-        {
-            mItems.Remove(wb);
-            if (mApp.ActiveWorkbook == wb)
-                mApp.ActiveWorkbook = mItems.Count > 0 ? mItems[mItems.Count - 1] : null;
-        }
-
         public IEnumerator GetEnumerator()
         {
             return mItems.ToArray().GetEnumerator();
@@ -110,24 +91,15 @@ namespace Microsoft.Office.Interop.Excel
 
         public Application Application { get; private set; }
         public string Name { get; set; }
-        public string FullName { get { return Name; } }
         public Sheets Worksheets { get; private set; }
         public Sheets Sheets { get { return Worksheets; } }
         public object ActiveSheet { get; internal set; }
-        public bool Saved { get; set; }
 
         public void Activate()
         {
             Workbook previous = Application.ActiveWorkbook;
             Application.ActiveWorkbook = this;
             Application.OnWorkbookActivate(previous, this);
-        }
-
-        public void Close(object SaveChanges = null, object Filename = null, object RouteWorkbook = null)
-        {
-            if (!Application.OnWorkbookBeforeClose(this))
-                return;
-            Application.Workbooks.Remove(this);
         }
     }
 

@@ -1,7 +1,7 @@
 // Stand-in for Microsoft.Office.Interop.Excel: what an add-in uses beside the cells. The events
-// Excel raises: cell writes raise the sheet's Change and selecting raises SelectionChange, while
-// EnableEvents is on; the workbook events are raised by activating and closing, and WorkbookOpen by
-// the host once it has opened one. The workbook's window and protection, and the range members
+// Excel raises: cell writes raise the sheet's Change and selecting raises SelectionChange; the
+// workbook events are raised by activating, and WorkbookOpen by the host once it has opened one;
+// nothing closes a workbook here. The workbook's window and protection (not kept), and the range members
 // that delete cells and clear filters; values written right below a table extend it, as in Excel.
 namespace Microsoft.Office.Interop.Excel
 {
@@ -41,13 +41,13 @@ namespace Microsoft.Office.Interop.Excel
 
         internal void OnChange(Range target)
         {
-            if (Change != null && Application.EnableEvents)
+            if (Change != null)
                 Change(target);
         }
 
         internal void OnSelectionChange(Range target)
         {
-            if (SelectionChange != null && Application.EnableEvents)
+            if (SelectionChange != null)
                 SelectionChange(target);
         }
     }
@@ -59,21 +59,18 @@ namespace Microsoft.Office.Interop.Excel
         public event WorkbookEvents_SheetActivateEventHandler SheetActivate;
 
         public Window Window { get { return mWindow ?? (mWindow = new Window(this)); } }
-        public bool ProtectStructure { get; private set; }
 
         public void Protect(object Password = null, object Structure = null, object Windows = null)
         {
-            ProtectStructure = Structure == null || System.Convert.ToBoolean(Structure);
         }
 
         public void Unprotect(object Password = null)
         {
-            ProtectStructure = false;
         }
 
         internal void OnSheetActivate(Worksheet sheet)
         {
-            if (SheetActivate != null && Application.EnableEvents)
+            if (SheetActivate != null)
                 SheetActivate(sheet);
         }
     }
@@ -88,27 +85,18 @@ namespace Microsoft.Office.Interop.Excel
         /// <summary>Raises WorkbookOpen, as Excel does once it has opened a workbook.</summary>
         public void OnWorkbookOpen(Workbook wb)
         {
-            if (WorkbookOpen != null && EnableEvents)
+            if (WorkbookOpen != null)
                 WorkbookOpen(wb);
         }
 
         internal void OnWorkbookActivate(Workbook previous, Workbook wb)
         {
-            if (!EnableEvents || previous == wb)
+            if (previous == wb)
                 return;
             if (previous != null && WorkbookDeactivate != null)
                 WorkbookDeactivate(previous);
             if (wb != null && WorkbookActivate != null)
                 WorkbookActivate(wb);
-        }
-
-        /// <summary>False when the handlers cancel the close.</summary>
-        internal bool OnWorkbookBeforeClose(Workbook wb)
-        {
-            bool cancel = false;
-            if (WorkbookBeforeClose != null && EnableEvents)
-                WorkbookBeforeClose(wb, ref cancel);
-            return !cancel;
         }
     }
 

@@ -1,4 +1,4 @@
-// Stand-in for Microsoft.Office.Interop.Excel: the font, fill and data validation of a range,
+// Stand-in for Microsoft.Office.Interop.Excel: the font colour and data validation of a range,
 // kept on its cells.
 using System;
 
@@ -13,25 +13,8 @@ namespace Microsoft.Office.Interop.Excel
             mRange = range;
         }
 
-        public object Bold { get { return mRange.GetFormat("Font.Bold") ?? false; } set { mRange.SetFormat("Font.Bold", value); } }
-        public object Italic { get { return mRange.GetFormat("Font.Italic") ?? false; } set { mRange.SetFormat("Font.Italic", value); } }
         public object Color { get { return mRange.GetFormat("Font.Color") ?? 0.0; } set { mRange.SetFormat("Font.Color", value); } }
         public object TintAndShade { get { return mRange.GetFormat("Font.TintAndShade") ?? 0.0; } set { mRange.SetFormat("Font.TintAndShade", value); } }
-        public object Size { get { return mRange.GetFormat("Font.Size") ?? 11.0; } set { mRange.SetFormat("Font.Size", value); } }
-        public object Name { get { return mRange.GetFormat("Font.Name") ?? "Calibri"; } set { mRange.SetFormat("Font.Name", value); } }
-    }
-
-    public class Interior
-    {
-        private readonly Range mRange;
-
-        internal Interior(Range range)
-        {
-            mRange = range;
-        }
-
-        public object Color { get { return mRange.GetFormat("Interior.Color") ?? 16777215.0; } set { mRange.SetFormat("Interior.Color", value); } }
-        public object TintAndShade { get { return mRange.GetFormat("Interior.TintAndShade") ?? 0.0; } set { mRange.SetFormat("Interior.TintAndShade", value); } }
     }
 
     /// <summary>A range's validation rule. Excel itself checks typed input against it; here it is only kept.</summary>
@@ -46,10 +29,7 @@ namespace Microsoft.Office.Interop.Excel
 
         /// <summary>The rule's XlDVType, or -1 when the range has none.</summary>
         public int Type { get { var t = mRange.GetFormat("Validation.Type"); return t == null ? -1 : (int)t; } }
-        public int AlertStyle { get { return Convert.ToInt32(mRange.GetFormat("Validation.AlertStyle")); } }
-        public int Operator { get { return Convert.ToInt32(mRange.GetFormat("Validation.Operator")); } }
         public string Formula1 { get { return Convert.ToString(mRange.GetFormat("Validation.Formula1")); } }
-        public string Formula2 { get { return Convert.ToString(mRange.GetFormat("Validation.Formula2")); } }
         public bool IgnoreBlank { get { return Get("IgnoreBlank", true); } set { mRange.SetFormat("Validation.IgnoreBlank", value); } }
         public bool InCellDropdown { get { return Get("InCellDropdown", true); } set { mRange.SetFormat("Validation.InCellDropdown", value); } }
         public bool ShowError { get { return Get("ShowError", true); } set { mRange.SetFormat("Validation.ShowError", value); } }
@@ -67,10 +47,7 @@ namespace Microsoft.Office.Interop.Excel
             if (this.Type != -1)
                 throw new InvalidOperationException("The range already has a validation rule.");
             mRange.SetFormat("Validation.Type", (int)Type);
-            mRange.SetFormat("Validation.AlertStyle", AlertStyle == null ? (int)XlDVAlertStyle.xlValidAlertStop : Convert.ToInt32(AlertStyle));
-            mRange.SetFormat("Validation.Operator", Operator == null ? 0 : Convert.ToInt32(Operator));
             mRange.SetFormat("Validation.Formula1", AsFormula(Formula1));
-            mRange.SetFormat("Validation.Formula2", AsFormula(Formula2));
         }
 
         private static string AsFormula(object value)
@@ -83,7 +60,7 @@ namespace Microsoft.Office.Interop.Excel
 
         public void Delete()
         {
-            foreach (var name in new[] { "Type", "AlertStyle", "Operator", "Formula1", "Formula2", "IgnoreBlank", "InCellDropdown", "ShowError", "ErrorTitle", "ErrorMessage" })
+            foreach (var name in new[] { "Type", "Formula1", "IgnoreBlank", "InCellDropdown", "ShowError", "ErrorTitle", "ErrorMessage" })
                 mRange.SetFormat("Validation." + name, null);
         }
     }

@@ -47,8 +47,6 @@ namespace Microsoft.Office.Interop.Excel
         public Range Rows { get { return new Range(Worksheet, Row, Column, RowsCount, ColumnsCount, Unit.Rows); } }
         public Range Columns { get { return new Range(Worksheet, Row, Column, RowsCount, ColumnsCount, Unit.Columns); } }
         public Range Cells { get { return new Range(Worksheet, Row, Column, RowsCount, ColumnsCount, Unit.Cells); } }
-        public Range EntireRow { get { return new Range(Worksheet, Row, 1, RowsCount, Worksheet.MaxColumns, Unit.Rows); } }
-        public Range EntireColumn { get { return new Range(Worksheet, 1, Column, Worksheet.MaxRows, ColumnsCount, Unit.Columns); } }
 
         /// <summary>
         /// [row, column] gives a cell counted from this range's top-left (1-based); [n] gives the n-th
@@ -193,7 +191,6 @@ namespace Microsoft.Office.Interop.Excel
         public object HorizontalAlignment { get { return GetFormat("HorizontalAlignment"); } set { SetFormat("HorizontalAlignment", value); } }
         public object WrapText { get { return GetFormat("WrapText") ?? false; } set { SetFormat("WrapText", value); } }
         public Font Font { get { return new Font(this); } }
-        public Interior Interior { get { return new Interior(this); } }
         public Validation Validation { get { return new Validation(this); } }
 
         public ListObject ListObject
@@ -273,11 +270,6 @@ namespace Microsoft.Office.Interop.Excel
             Worksheet.Application.Selection = this;
             Worksheet.OnSelectionChange(this);
             return true;
-        }
-
-        public object Activate()
-        {
-            return Select();
         }
 
         /// <summary>Column widths and row heights are not kept: nothing to fit.</summary>

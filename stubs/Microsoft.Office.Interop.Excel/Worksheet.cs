@@ -1,5 +1,5 @@
 // Stand-in for Microsoft.Office.Interop.Excel: a worksheet holding its cells in memory, each with a
-// value and the formats set on it (number format, lock, font, fill, alignment, validation).
+// value and the formats set on it (number format, lock, font, alignment, validation).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -28,7 +28,6 @@ namespace Microsoft.Office.Interop.Excel
         public Application Application { get { return Parent.Application; } }
         public int Index { get { return Parent.Worksheets.IndexOf(this); } }
         public XlSheetVisibility Visible { get; set; }
-        public bool ProtectContents { get; private set; }
         public ListObjects ListObjects { get; private set; }
 
         public Range Cells { get { return new Range(this, 1, 1, MaxRows, MaxColumns); } }
@@ -38,36 +37,14 @@ namespace Microsoft.Office.Interop.Excel
         /// <summary>Indexed like Excel's Range property: Range["A1"], Range["A1", "C3"].</summary>
         public Range Range { get { return Cells; } }
 
-        /// <summary>The smallest range holding every cell with a value.</summary>
-        public Range UsedRange
-        {
-            get
-            {
-                var keys = Values.Where(kv => kv.Value != null).Select(kv => kv.Key).ToList();
-                if (keys.Count == 0)
-                    return new Range(this, 1, 1, 1, 1);
-                int r1 = keys.Min(k => k.Item1), c1 = keys.Min(k => k.Item2);
-                return new Range(this, r1, c1, keys.Max(k => k.Item1) - r1 + 1, keys.Max(k => k.Item2) - c1 + 1);
-            }
-        }
-
         public Range get_Range(object Cell1, object Cell2 = null)
         {
             return Cells.get_Range(Cell1, Cell2);
         }
 
-        public void Protect(object Password = null, object DrawingObjects = null, object Contents = null, object Scenarios = null,
-            object UserInterfaceOnly = null, object AllowFormattingCells = null, object AllowFormattingColumns = null,
-            object AllowFormattingRows = null, object AllowInsertingColumns = null, object AllowInsertingRows = null,
-            object AllowInsertingHyperlinks = null, object AllowDeletingColumns = null, object AllowDeletingRows = null,
-            object AllowSorting = null, object AllowFiltering = null, object AllowUsingPivotTables = null)
-        {
-            ProtectContents = true;
-        }
-
+        /// <summary>Sheet protection is not kept: there is nothing to lift.</summary>
         public void Unprotect(object Password = null)
         {
-            ProtectContents = false;
         }
 
         public void Activate()

@@ -39,7 +39,6 @@ namespace Microsoft.Office.Tools.Excel
         public XL.ListRows ListRows { get { return InnerObject.ListRows; } }
         public XL.ListColumns ListColumns { get { return InnerObject.ListColumns; } }
         public XL.Sort Sort { get { return InnerObject.Sort; } }
-        public bool ShowAutoFilter { get { return InnerObject.ShowAutoFilter; } set { InnerObject.ShowAutoFilter = value; } }
 
         public void Resize(XL.Range range)
         {
@@ -80,12 +79,8 @@ namespace Microsoft.Office.Tools.Excel
 
 namespace Microsoft.Office.Tools.Excel.Extensions
 {
+    /// <summary>Holds no member: the add-in reaches its tables through the factory, and only names this namespace.</summary>
     public static class ListObjectExtensions
     {
-        /// <summary>The host object of an Excel table, made by the add-in's factory.</summary>
-        public static ListObject GetVstoObject(this XL.ListObject listObject, ApplicationFactory factory)
-        {
-            return factory.GetVstoObject(listObject);
-        }
     }
 }

@@ -1,7 +1,7 @@
 // Stand-in for VSTO's Microsoft.Office.Tools: the base of an application add-in. The host creates
 // the add-in with a factory and a service provider that hands out its objects, then calls Load,
-// which runs the add-in's initialization, asks for its ribbon and raises Startup; Unload raises
-// Shutdown.
+// which runs the add-in's initialization, asks for its ribbon and raises Startup. Nothing unloads
+// it here, so Shutdown is not raised.
 using System;
 using Microsoft.Office.Core;
 
@@ -41,14 +41,6 @@ namespace Microsoft.Office.Tools
             IRibbonExtensibility ribbon = CreateRibbonExtensibilityObject();
             FinishInitialization();
             return ribbon;
-        }
-
-        /// <summary>
-        /// Unloads the add-in as the host does when it closes.
-        /// </summary>
-        public void Unload()
-        {
-            OnShutdown();
         }
 
         /// <summary>

@@ -1,5 +1,5 @@
 // Stand-in for VSTO's Microsoft.Office.Tools: task panes beside a host window, each holding a
-// Windows Forms control. Nothing is drawn; a pane keeps its control, title, window, size and
+// Windows Forms control. Nothing is drawn; a pane keeps its control, size and
 // visibility, and tells when its visibility changes.
 using System;
 using System.Collections;
@@ -12,11 +12,9 @@ namespace Microsoft.Office.Tools
     {
         private bool mVisible;
 
-        internal CustomTaskPane(UserControl control, string title, object window)
+        internal CustomTaskPane(UserControl control)
         {
             Control = control;
-            Title = title;
-            Window = window;
         }
 
         public event EventHandler VisibleChanged;
@@ -24,10 +22,6 @@ namespace Microsoft.Office.Tools
         public event EventHandler DockPositionChanged;
 
         public UserControl Control { get; private set; }
-
-        public string Title { get; private set; }
-
-        public object Window { get; private set; }
 
         public int Height { get; set; }
 
@@ -69,7 +63,7 @@ namespace Microsoft.Office.Tools
         /// </summary>
         public CustomTaskPane Add(UserControl control, string title, object window)
         {
-            CustomTaskPane pane = new CustomTaskPane(control, title, window);
+            CustomTaskPane pane = new CustomTaskPane(control);
             mPanes.Add(pane);
             return pane;
         }

@@ -1,24 +1,9 @@
-// Stand-in for MouseKeyboardActivityMonitor's hookers (the source of key events). Here the
-// host hands key presses to Press, as the system hook would.
-using System;
-using System.Windows.Forms;
-
+// Stand-in for MouseKeyboardActivityMonitor's hookers (the source of key events). No system hook
+// is installed here, so a hooker hands out no key.
 namespace MouseKeyboardActivityMonitor.WinApi
 {
     public abstract class Hooker
     {
-        internal event Action<KeyEventArgs> KeyPressed;
-
-        /// <summary>
-        /// Delivers a key press to the listeners of this hooker.
-        /// </summary>
-        public void Press(Keys key)
-        {
-            if (KeyPressed != null)
-            {
-                KeyPressed(new KeyEventArgs(key));
-            }
-        }
     }
 
     /// <summary>

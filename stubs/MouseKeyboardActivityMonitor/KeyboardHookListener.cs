@@ -1,5 +1,5 @@
 // Stand-in for MouseKeyboardActivityMonitor (global keyboard hook library): no system hook is
-// installed here. The listener raises KeyDown for the keys handed to it while it is enabled.
+// installed here, so KeyDown never fires.
 using System.Windows.Forms;
 using MouseKeyboardActivityMonitor.WinApi;
 
@@ -7,24 +7,12 @@ namespace MouseKeyboardActivityMonitor
 {
     public class KeyboardHookListener
     {
-        private readonly Hooker mHooker;
-
         public KeyboardHookListener(Hooker hooker)
         {
-            mHooker = hooker;
-            mHooker.KeyPressed += OnKeyPressed;
         }
 
         public bool Enabled { get; set; }
 
         public event KeyEventHandler KeyDown;
-
-        private void OnKeyPressed(KeyEventArgs e)
-        {
-            if (Enabled && KeyDown != null)
-            {
-                KeyDown(this, e);
-            }
-        }
     }
 }

@@ -1,5 +1,5 @@
-// Stand-in for the Office core interop assembly (office.dll): the connected add-ins list, the
-// language settings and the enums the code names.
+// Stand-in for the Office core interop assembly (office.dll): the host's add-ins list (empty here:
+// no other add-in is loaded), the language settings and the enum the code names.
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
@@ -10,22 +10,13 @@ namespace Microsoft.Office.Core
     public class COMAddIn
     {
         public string Description { get; set; }
-        public string ProgId { get; set; }
         public bool Connect { get; set; }
-        public object Object { get; set; }
     }
 
     /// <summary>The host's add-ins.</summary>
     public class COMAddIns : IEnumerable
     {
         private readonly List<COMAddIn> mItems = new List<COMAddIn>();
-
-        public int Count { get { return mItems.Count; } }
-
-        public void Add(COMAddIn addIn)
-        {
-            mItems.Add(addIn);
-        }
 
         public IEnumerator GetEnumerator()
         {
@@ -35,11 +26,7 @@ namespace Microsoft.Office.Core
 
     public enum MsoAppLanguageID
     {
-        msoLanguageIDInstall = 1,
-        msoLanguageIDUI = 2,
-        msoLanguageIDHelp = 3,
-        msoLanguageIDExeMode = 4,
-        msoLanguageIDUIPrevious = 5
+        msoLanguageIDUI
     }
 
     /// <summary>The host's languages: all are the culture this process runs in.</summary>

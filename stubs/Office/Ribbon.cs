@@ -12,8 +12,6 @@ namespace Microsoft.Office.Core
     public interface IRibbonUI
     {
         void Invalidate();
-        void InvalidateControl(string ControlID);
-        void ActivateTab(string ControlID);
         void ActivateTabQ(string ControlID, string Namespace);
     }
 
@@ -21,7 +19,5 @@ namespace Microsoft.Office.Core
     public interface IRibbonControl
     {
         string Id { get; }
-        object Context { get; }
-        string Tag { get; }
     }
 }

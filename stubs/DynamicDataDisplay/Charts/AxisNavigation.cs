@@ -2,7 +2,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using System.Windows.Media;
 
 namespace Microsoft.Research.DynamicDataDisplay.Charts.Navigation
 {
@@ -45,12 +44,6 @@ namespace Microsoft.Research.DynamicDataDisplay.Charts.Navigation
             lmbPressed = false;
             ReleaseMouseCapture();
             Cursor = Cursors.Arrow;
-        }
-
-        protected override void OnRender(DrawingContext dc)
-        {
-            // A transparent fill makes the whole area take the mouse.
-            dc.DrawRectangle(Brushes.Transparent, null, new Rect(RenderSize));
         }
     }
 }

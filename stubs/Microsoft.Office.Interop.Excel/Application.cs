@@ -47,7 +47,7 @@ namespace Microsoft.Office.Interop.Excel
         }
     }
 
-    public class Workbooks : IEnumerable
+    public class Workbooks
     {
         private readonly List<Workbook> mItems = new List<Workbook>();
         private readonly Application mApp;
@@ -55,13 +55,6 @@ namespace Microsoft.Office.Interop.Excel
         internal Workbooks(Application app)
         {
             mApp = app;
-        }
-
-        public int Count { get { return mItems.Count; } }
-
-        public Workbook this[object index]
-        {
-            get { return index is string ? mItems.Find(w => w.Name == (string)index) : mItems[Convert.ToInt32(index) - 1]; }
         }
 
         /// <summary>A new workbook with one sheet; it becomes the active one.</summary>
@@ -72,11 +65,6 @@ namespace Microsoft.Office.Interop.Excel
             wb.Worksheets.Add();
             mApp.ActiveWorkbook = wb;
             return wb;
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            return mItems.ToArray().GetEnumerator();
         }
     }
 
@@ -92,7 +80,6 @@ namespace Microsoft.Office.Interop.Excel
         public Application Application { get; private set; }
         public string Name { get; set; }
         public Sheets Worksheets { get; private set; }
-        public Sheets Sheets { get { return Worksheets; } }
         public object ActiveSheet { get; internal set; }
 
         public void Activate()
@@ -114,17 +101,10 @@ namespace Microsoft.Office.Interop.Excel
             mBook = book;
         }
 
-        public int Count { get { return mItems.Count; } }
-
         /// <summary>A sheet by its 1-based position or its name.</summary>
         public object this[object index]
         {
             get { return index is string ? mItems.Find(s => s.Name == (string)index) : mItems[Convert.ToInt32(index) - 1]; }
-        }
-
-        internal int IndexOf(Worksheet sheet)
-        {
-            return mItems.IndexOf(sheet) + 1;
         }
 
         /// <summary>Adds a sheet before Before, after After, or else before the active sheet; it becomes active.</summary>

@@ -58,7 +58,7 @@ namespace Microsoft.Office.Interop.Excel
 
         public event WorkbookEvents_SheetActivateEventHandler SheetActivate;
 
-        public Window Window { get { return mWindow ?? (mWindow = new Window(this)); } }
+        internal Window Window { get { return mWindow ?? (mWindow = new Window()); } }
 
         public void Protect(object Password = null, object Structure = null, object Windows = null)
         {
@@ -103,12 +103,9 @@ namespace Microsoft.Office.Interop.Excel
     /// <summary>The window a workbook is shown in.</summary>
     public class Window
     {
-        internal Window(Workbook workbook)
+        internal Window()
         {
-            Parent = workbook;
         }
-
-        public Workbook Parent { get; private set; }
     }
 
     public partial class Range

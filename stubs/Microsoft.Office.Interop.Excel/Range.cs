@@ -33,7 +33,6 @@ namespace Microsoft.Office.Interop.Excel
         internal int ColumnsCount { get; private set; }
 
         public Worksheet Worksheet { get; private set; }
-        public Worksheet Parent { get { return Worksheet; } }
         public Application Application { get { return Worksheet.Application; } }
         public int Row { get; private set; }
         public int Column { get; private set; }
@@ -236,7 +235,7 @@ namespace Microsoft.Office.Interop.Excel
             Worksheet.Merged.Add(new Range(Worksheet, Row, Column, RowsCount, ColumnsCount));
         }
 
-        public void UnMerge()
+        private void UnMerge()
         {
             Worksheet.Merged.RemoveAll(m => m.Intersect(this) != null);
         }

@@ -26,7 +26,6 @@ namespace Microsoft.Office.Interop.Excel
         public string Name { get; set; }
         public Workbook Parent { get; private set; }
         public Application Application { get { return Parent.Application; } }
-        public int Index { get { return Parent.Worksheets.IndexOf(this); } }
         public XlSheetVisibility Visible { get; set; }
         public ListObjects ListObjects { get; private set; }
 

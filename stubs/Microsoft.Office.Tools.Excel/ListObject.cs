@@ -31,7 +31,7 @@ namespace Microsoft.Office.Tools.Excel
         public event ListObjectChangeHandler Change;
         public event XL.DocEvents_SelectionChangeEventHandler SelectionChange;
 
-        public XL.ListObject InnerObject { get; private set; }
+        private XL.ListObject InnerObject { get; set; }
         public string Name { get { return InnerObject.Name; } set { InnerObject.Name = value; } }
         public XL.Range Range { get { return InnerObject.Range; } }
         public XL.Range HeaderRowRange { get { return InnerObject.HeaderRowRange; } }

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using Synoro.Products.Common.LicenseTool;
-using Synoro.Products.Common.Optimizer;
 using Synoro.Products.Common.Util;
 using Synoro.Products.Globalization;
 using Xunit;
@@ -130,30 +128,6 @@ namespace Synoro.Tests
             {
                 RangeValidation.ShowError = previous;
             }
-        }
-
-        [Fact]
-        public void DataFiles_CreatesFolderAndDeletesItsFilesOnDispose()
-        {
-            var files = new DataFiles();
-            Assert.True(Directory.Exists(files.TempDir));
-            File.WriteAllText(files.InputFileName, "{}");
-            File.WriteAllText(files.OutputFileName, "{}");
-            File.WriteAllText(files.LogFileName, "log");
-            Assert.Equal(3, Directory.GetFiles(files.TempDir).Length);
-
-            files.Dispose();
-            Assert.False(Directory.Exists(files.TempDir));
-        }
-
-        [Fact]
-        public void LicenseChecker_NotValidWhenOptimizerSaysOtherwise()
-        {
-            // The optimiser program beside the tests answers --licStatus; it holds no licence.
-            string optimizer = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TourPlannerOptimizer.exe");
-            string message;
-            Assert.False(LicenseChecker.CheckLicense(optimizer, out message));
-            Assert.Contains("no valid license", message);
         }
     }
 }

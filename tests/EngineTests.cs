@@ -56,6 +56,8 @@ namespace Synoro.Tests
 
             public StepUnit() : base(ParallelizationType.Normal) { }
 
+            protected StepUnit(ParallelizationType type) : base(type) { }
+
             public override bool Work(TestSolution s)
             {
                 if (InactivateAtOnce)
@@ -85,6 +87,30 @@ namespace Synoro.Tests
             protected override TestInput CreateInputData() { return new TestInput { Target = Target }; }
             protected override TestSolution CreateInitialSolution() { return new TestSolution(Input, 0); }
             public override IEnumerable CreateSolvingUnits() { return Units; }
+            public override bool HasInvalidSolutions() { return true; }
+        }
+
+        /// <summary>
+        /// Keeps its working state in a field, as the optimiser's InParallel units do: two workers
+        /// in one instance at once make it throw.
+        /// </summary>
+        public class StatefulUnit : StepUnit
+        {
+            int mBusy;
+
+            public StatefulUnit() : base(ParallelizationType.InParallel) { }
+
+            public override bool Work(TestSolution s)
+            {
+                if (System.Threading.Interlocked.Exchange(ref mBusy, 1) == 1)
+                    throw new InvalidOperationException("called by two workers at once");
+                System.Threading.Thread.Sleep(1);
+                s.X++;
+                mBusy = 0;
+                return true;
+            }
+
+            public override SolvingUnit<TestSolution, TestInput> Copy() { return new StatefulUnit(); }
         }
 
         [Fact]
@@ -98,6 +124,17 @@ namespace Synoro.Tests
             Assert.True(opt.GetBestSolution().Value > -100);
             Assert.Equal(opt.GetBestSolution().Value, opt.Bests[opt.Bests.Count - 1]);
             Assert.True(opt.GetAllFinalSolutions().Count <= opt.PoolSize);
+        }
+
+        [Fact]
+        public void ParallelWorkers_EachCallAnInParallelUnitOfTheirOwn()
+        {
+            TestOptimizer opt = new TestOptimizer(new StatefulUnit());
+            opt.NrParallelOptimizers = 4;
+            opt.NrParallelSolvingUnits = 4;
+            opt.NrMaxIterations = 400;
+            opt.Run();
+            Assert.Equal(TerminationReason.MaxIterations, opt.TerminationReason);
         }
 
         [Fact]

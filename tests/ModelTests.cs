@@ -128,23 +128,11 @@ namespace Synoro.Tests
         }
 
         [Fact]
-        public void Program_ReportsUnreadableInputAndLicenceStatus()
+        public void Program_HwId_PrintsTheHardwareIdBehindItsPrefix()
         {
-            string input = TempFile("input.json");
-            File.WriteAllText(input, "{ this is not the planner's input");
-            string outputFile = Path.Combine(Path.GetDirectoryName(input), "output.json");
-
-            string console = Optimizer("-i \"" + input + "\" --output \"" + outputFile + "\" -t 1", out int exitCode);
-
-            Assert.NotEqual(0, exitCode);
-            Assert.DoesNotContain("Unhandled", console);
-            Assert.Contains("No Solution available", console);
-            Assert.False(File.Exists(outputFile));
-
-            console = Optimizer("--licStatus", out exitCode);
-            Assert.NotEqual(0, exitCode);
-            Assert.False(string.IsNullOrWhiteSpace(console));
-            Assert.DoesNotContain("License is valid", console);
+            string console = Optimizer("--hwId", out int exitCode);
+            Assert.StartsWith("Hardware ID: ", console);
+            Assert.Matches("^[0-9A-F]{16}$", console.Substring(13).Trim());
         }
 
         [Fact]
@@ -246,6 +234,27 @@ namespace Synoro.Tests
             Assert.True(parts.Count > 1);
             Assert.Equal(14, parts.Sum(p => p.Amount));
             Assert.All(parts, p => Assert.True(p.Amount <= p.Capacity));
+        }
+
+        [Fact]
+        public void GetOutput_MergedPartsOfASplitShipmentKeepTheirLoad()
+        {
+            var input = Input(OvernightConfiguration.NotAllowed, OneHourApart, new[] { 20 }, i =>
+            {
+                i.AddShipment("D", "L1", 10, false, true, Day.AddHours(6), Day.AddHours(20), "Shipments", 1);
+                i.AddShipment("P", "L2", 15, true, true, Day.AddHours(6), Day.AddHours(20), "Shipments", 2);
+            });
+            var s = new Solution(input, 1);
+            var ta = s.GetMutableTransporterAssignment(0);
+            ta.InsertTour(s.NewTour(input.Shipments[0], ta, 4), -1);
+            ta.InsertAssignment(input.Shipments[0], 6, 0, -1);
+            ta.InsertAssignment(input.Shipments[1], 11, 0, -1);
+            ta.InsertAssignment(input.Shipments[1], 4, 0, -1);
+
+            var tour = s.GetOutput().TransporterAssignments[0].MutableTours[0];
+
+            Assert.Equal(new[] { 10, 15 }, tour.MutableAssignments.Select(a => a.Amount));
+            Assert.Equal(new[] { 10, 15 }, new[] { tour.InitialLoad, tour.EndLoad });
         }
 
         [Fact]

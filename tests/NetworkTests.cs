@@ -50,6 +50,31 @@ namespace Synoro.Tests
         }
 
         [Fact]
+        public void Receiver_TakesSolutionsThatArriveBeforeItsRun()
+        {
+            TestOptimizer receiver = new TestOptimizer(new StepUnit { Rejecting = true });
+            receiver.Runtime = 1;
+            TestOptimizer sender = new TestOptimizer(new StepUnit());
+            sender.Runtime = 1;
+            int port = FreePort();
+            try
+            {
+                Assert.True(receiver.SetOptimizerConnectionPort(port));
+                Assert.True(sender.ConnectToOptimizer("127.0.0.1", port));
+                sender.Run();
+                Thread.Sleep(500);
+                Assert.True(receiver.Run());
+                Assert.True(receiver.GetBestSolution().Value > -100);
+                Assert.Contains(receiver.GetBestSolution().Value, sender.Bests);
+            }
+            finally
+            {
+                receiver.Dispose();
+                sender.Dispose();
+            }
+        }
+
+        [Fact]
         public void Consumer_StartsFromTheOthersInputAndSolution()
         {
             TestOptimizer provider = new TestOptimizer(new StepUnit()) { Target = 42 };

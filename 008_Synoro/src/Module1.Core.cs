@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Synoro.Core.Internal;
 
 /// <summary>
@@ -49,12 +50,21 @@ internal partial class Module1
     internal static bool bel(int flag) => false;
 
     /// <summary>
-    /// No hardware id is known to the core: an empty, null-terminated buffer.
+    /// The machine's hardware id, a null-terminated buffer: 16 hex digits of a hash of the machine's
+    /// name and its network adapters' addresses.
     /// </summary>
     internal static unsafe char* beo()
     {
         if (sHardwareId == null)
-            sHardwareId = (char*)NativeHeap.Allocate(sizeof(char));
+        {
+            string machine = Environment.MachineName + string.Join(",", System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces()
+                .Select(n => n.GetPhysicalAddress().ToString()).OrderBy(a => a));
+            byte[] hash = System.Security.Cryptography.SHA256.Create().ComputeHash(System.Text.Encoding.UTF8.GetBytes(machine));
+            string id = BitConverter.ToString(hash, 0, 8).Replace("-", "");
+            sHardwareId = (char*)NativeHeap.Allocate((id.Length + 1) * sizeof(char));
+            for (int i = 0; i <= id.Length; i++)
+                sHardwareId[i] = i < id.Length ? id[i] : '\0';
+        }
         return sHardwareId;
     }
 }

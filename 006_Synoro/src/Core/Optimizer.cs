@@ -272,15 +272,6 @@ namespace Synoro.Core
         /// </summary>
         protected abstract SolutionType CreateInitialSolution();
 
-        /// <summary>
-        /// Tells the engine whether invalid solutions are kept in the pool (after the valid ones).
-        /// Override it to return false where every invalid result is to be discarded.
-        /// </summary>
-        public override bool HasInvalidSolutions()
-        {
-            return true;
-        }
-
         #endregion
         public new SolutionType GetBestSolution()
         {

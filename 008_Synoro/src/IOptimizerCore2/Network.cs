@@ -39,7 +39,7 @@ namespace IOptimizerCore2
         TcpListener mListener;
         readonly List<Connection> mConnections = new List<Connection>();
         readonly List<TcpClient> mServed = new List<TcpClient>();
-        readonly List<ManagedSolution> mReceived = new List<ManagedSolution>();
+        readonly List<byte[]> mReceived = new List<byte[]>();
         double mNextDistribution, mNextExchange;
         ManagedSolution mLastSent;
 
@@ -118,12 +118,9 @@ namespace IOptimizerCore2
                             Send(stream, SolutionFrame, Serialize(null, GetFirst(false)));
                         else if (type == SolutionFrame && mExchangeMode != SolutionExchangeMode.OnlyLocalDB && mExchangeInterval > 0)
                         {
-                            ManagedSolution s = mOwner.internalDeserializeSolution(new MemoryStream(payload));
-                            if (s != null)
-                            {
-                                lock (mReceived)
-                                    mReceived.Add(s);
-                            }
+                            // kept as received: Distribute reads it against the input of the run
+                            lock (mReceived)
+                                mReceived.Add(payload);
                         }
                     }
                 }
@@ -218,7 +215,7 @@ namespace IOptimizerCore2
             if (!last && (mExchangeInterval <= 0 || time < mNextExchange))
                 return;
             mNextExchange = time + mExchangeInterval;
-            ManagedSolution[] received;
+            byte[][] received;
             lock (mReceived)
             {
                 received = mReceived.ToArray();
@@ -226,8 +223,11 @@ namespace IOptimizerCore2
             }
             lock (mLock)
             {
-                foreach (ManagedSolution s in received)
+                foreach (byte[] payload in received)
                 {
+                    ManagedSolution s = mOwner.internalDeserializeSolution(new MemoryStream(payload));
+                    if (s == null)
+                        continue;
                     if (mExchangeMode == SolutionExchangeMode.ReplaceWorst && mPool.Count >= mCapacity && mPool.Count > 1)
                     {
                         Entry worst = mPool[mPool.Count - 1];

@@ -225,8 +225,8 @@ namespace IOptimizerCore2
         }
 
         /// <summary>
-        /// Gives each worker its instance of the unit: its own copy for Multiple units, else the
-        /// unit itself. Optimizer.IgnoreSolvingUnitExceptions reaches every instance here.
+        /// Gives each worker its instance of the unit: its own copy for Multiple and InParallel units,
+        /// else the unit itself. Optimizer.IgnoreSolvingUnitExceptions reaches every instance here.
         /// </summary>
         void SetInstances(SolvingUnit su, int workers)
         {
@@ -235,7 +235,7 @@ namespace IOptimizerCore2
             {
                 if (su.Instances != null && w < su.Instances.Length)
                     instances[w] = su.Instances[w];
-                else if (w > 0 && su.ParType == Synoro.Core.ParallelizationType.Multiple)
+                else if (w > 0 && (su.ParType == Synoro.Core.ParallelizationType.Multiple || su.ParType == Synoro.Core.ParallelizationType.InParallel))
                 {
                     instances[w] = su.Unit.CopyInternal();
                     instances[w].getSolvingUnit()->Share(su.Unit.getSolvingUnit());

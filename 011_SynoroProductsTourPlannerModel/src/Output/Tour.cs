@@ -1273,6 +1273,8 @@ namespace Synoro.Products.TourPlanner.Model.Output
 				if (last.Shipment == cur.Shipment)
 				{
 					last.Amount += cur.Amount;
+					// the merged amount stays in the tour's load when the part is removed
+					cur.Amount = 0;
 					toDelete.Add(cur);
 				}
 				else

@@ -1,8 +1,8 @@
 namespace Synoro.Core
 {
     /// <summary>
-    /// How the engine's workers may call a solving unit. Normal and InParallel units are called by
-    /// any number of workers at once; Exclusive and NotParallel by one worker at a time; Multiple
+    /// How the engine's workers may call a solving unit. Normal units are called by any number of
+    /// workers at once; Exclusive and NotParallel by one worker at a time; Multiple and InParallel
     /// units are copied once per worker; Sequential, Intra, RequiresParallelizationInThreads and
     /// UseManyThreadsWithSyncOutput units run alone while every other worker waits (they may use
     /// threads of their own).

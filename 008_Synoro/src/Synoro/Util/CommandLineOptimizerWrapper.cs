@@ -89,6 +89,11 @@ namespace Synoro.Util
                     Console.WriteLine("License status: " + ManagedOptimizer.GetLicenseStatus() + " (no valid license)");
                     return false;
                 }
+                else if (arg == "--hwId")
+                {
+                    Console.WriteLine("Hardware ID: " + GlobalFunctions.GetHardwareId());
+                    return false;
+                }
                 else if (arg == "-h" || arg == "--help")
                 {
                     PrintUsage(s);
@@ -250,7 +255,7 @@ namespace Synoro.Util
         {
             Console.WriteLine("Options: -i/--input file, --output file, -t/--runtime seconds, --poolSize n, --maxPoolSize n,");
             Console.WriteLine("  --parallelOptimizers n, --parallelSolvingUnits n, --seed n, --verbose,");
-            Console.WriteLine("  --useUserLocale, --logSolvingUnitStatistics file, --licStatus, -h/--help");
+            Console.WriteLine("  --useUserLocale, --logSolvingUnitStatistics file, --licStatus, --hwId, -h/--help");
             foreach (Parameter p in s.Parameters)
                 Console.WriteLine("  [" + p.Group + "] --" + p.Name + (p.ShortName != 0 ? ", -" + p.ShortName : "") + ": " + p.Description
                     + (p.Mandatory ? " (mandatory)" : ""));

@@ -15,34 +15,21 @@ using Synoro.Products.TourPlanner.Model.Output;
 using Synoro.Products.TourPlanner.Optimizer;
 using Xunit;
 using TableUtils = Synoro.Products.Common.Util.TableUtils;
-using ApplicationFactory = Microsoft.Office.Tools.Excel.ApplicationFactory;
 using Validation = Synoro.Products.TourPlanner.Util.Validation;
 
 namespace Synoro.Tests
 {
     /// <summary>
-    /// What Excel and VSTO do at start, on the stand-ins: Excel's application, and the add-in made
-    /// through its Designer part with the host's services and loaded. Under Mono the Designer's
-    /// Initialize stops at Windows Forms, which needs an X display here: StartError keeps that
-    /// failure. The add-in's Globals take one add-in per process, so all tests share this one.
+    /// The add-in started by Excel's stand-in program (stubs/ExcelHost), with the planning
+    /// workbooks the tests open. The add-in's Globals take one add-in per process, so all tests
+    /// share this one.
     /// </summary>
-    public class AddInHost : IServiceProvider
+    public class AddInHost : ExcelHost.Host
     {
         public static readonly AddInHost Instance = new AddInHost();
 
-        public readonly Application Excel = new Application();
-        public readonly ThisAddIn AddIn;
-        public readonly Exception StartError;
-
         private AddInHost()
         {
-            AddIn = new ThisAddIn(new ApplicationFactory(), this);
-            StartError = Record.Exception(() => AddIn.Load());
-        }
-
-        public object GetService(Type serviceType)
-        {
-            return serviceType == typeof(Application) ? Excel : null;
         }
 
         /// <summary>
@@ -104,22 +91,26 @@ namespace Synoro.Tests
         private static readonly Dictionary<TPTable, object[][]> NoData = new Dictionary<TPTable, object[][]>();
 
         /// <summary>
-        /// The host's part: Excel has loaded the add-in and opens a planning workbook. Here the
-        /// start stops in the Designer's Initialize at Windows Forms, after the add-in and the
-        /// application are registered and before the ribbon and Startup, so the workbook events
-        /// are not attached and the opened workbook is not taken on.
+        /// The host's start: the add-in and the application are registered, the add-in has
+        /// attached its handlers to the application's workbook events, and Startup has shown the
+        /// ribbon's tab with every button disabled, as they stay until a planning workbook is
+        /// active. (Under Mono the handlers cannot run: they reach the workbook's WPF panes.)
         /// </summary>
         [Fact]
-        public void Start_StopsAtWindowsFormsAfterRegisteringTheAddIn()
+        public void Start_AttachesTheWorkbookEventsAndShowsTheRibbonDisabled()
         {
             AddInHost host = AddInHost.Instance;
             Assert.Same(host.AddIn, Globals.ThisAddIn);
             Assert.Same(host.Excel, host.AddIn.Application);
-            Assert.Equal("System.Windows.Forms.XplatUI", Assert.IsType<TypeInitializationException>(host.StartError).TypeName);
-
-            Workbook wb = host.OpenPlanningWorkbook(NoData);
-            host.Excel.OnWorkbookOpen(wb);
-            Assert.Empty(host.AddIn.WorkbookData);
+            foreach (string name in new[] { "WorkbookOpen", "WorkbookActivate", "WorkbookDeactivate", "WorkbookBeforeClose" })
+            {
+                var handlers = (Delegate)typeof(Application).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(host.Excel);
+                Assert.Contains(host.AddIn, handlers.GetInvocationList().Select(d => d.Target));
+            }
+            var states = host.RibbonStates();
+            Assert.True(states["rxtabinola"]);
+            Assert.Equal(new[] { "BtTPObjectives", "BtTPRun", "BtTPSettings", "TBTPDistances", "TBTPVisualize" },
+                states.Where(s => !s.Value).Select(s => s.Key).OrderBy(k => k));
         }
 
         /// <summary>
@@ -238,9 +229,16 @@ namespace Synoro.Tests
             var distances = new[] { new[] { 0, 10000, 15000, 20000 }, new[] { 10000, 0, 8000, 12000 }, new[] { 15000, 8000, 0, 6000 }, new[] { 20000, 12000, 6000, 0 } };
             InputData input = ReadInput(wb, files, distances);
 
+            // Run protects these sheets while the optimiser runs and unprotects them after it.
+            var loc = ProgramGlobals.Instance.GetCurrentLocale();
+            var sheets = new[] { TemplateKeys.Sheet_Configuration, TemplateKeys.Sheet_Transporters, TemplateKeys.Sheet_Shipments, TemplateKeys.Sheet_Output, TemplateKeys.Sheet_Errors }
+                .Select(k => loc.GetValue(k.ToString())).ToList();
+            sheets.ForEach(name => TableUtils.ProtectSheet(host.Excel, name));
             OptimizerWrapper wrapper = RunOptimizer(files, input);
+            sheets.ForEach(name => TableUtils.UnProtectSheet(host.Excel, name));
             Assert.True(wrapper.OptimizationSuccess, wrapper.ProcessOutput);
             Assert.False(wrapper.LicenseError);
+            Assert.Equal(false, TableUtils.GetSheet(host.Excel, sheets[3]).Cells[6, 3].Locked);
 
             // A tour left without stops, as a transporter's plan may hold, takes no rows.
             Output planned = Output.Deserialize(files.OutputFileName);
@@ -251,7 +249,6 @@ namespace Synoro.Tests
             Output output = new UIController().DisplayOptimizerOutput(wb, files.OutputFileName, input, false, out message);
             var tours = output.TransporterAssignments.SelectMany(a => a.Tours).Where(t => t.NrAssignments > 0).ToList();
             Assert.Equal(3, tours.Sum(t => t.NrAssignments));
-            var loc = ProgramGlobals.Instance.GetCurrentLocale();
             var table = TableUtils.GetVstoTable(wb, Globals.Factory, loc.GetValue(TemplateKeys.Sheet_Output.ToString()), TPTable.Output.Name());
             Assert.Equal(3 + tours.Count, table.ListRows.Count);
             var stops = Enumerable.Range(1, table.ListRows.Count).Select(r => Convert.ToString(table.DataBodyRange.Cells[r, 3].Value2)).ToList();

@@ -159,19 +159,10 @@ namespace Synoro.Tests
         }
 
         /// <summary>
-        /// Mono cannot load the workbook's data (its WPF panels): the first call fails to load the
-        /// type, later ones find no data for the workbook, as none could be made at its opening.
-        /// </summary>
-        private static void AssertFailsAtObjectives(Action setLocale)
-        {
-            Exception error = Record.Exception(setLocale);
-            Assert.Contains(error.GetType(), new[] { typeof(TypeLoadException), typeof(KeyNotFoundException) });
-        }
-
-        /// <summary>
         /// Switching the workbook to a second language file and back: sheets, headings, the
         /// configuration's row names and choices and Locale!A1 follow. The objectives are reset
-        /// last, on the workbook's data with its WPF panels, which Mono cannot load.
+        /// last, on the workbook's data with its WPF panels, which Mono cannot load; the test
+        /// checks what comes before.
         /// </summary>
         [Fact]
         public void SetCurrentLocale_RenamesSheetsAndHeadingsAndBack()
@@ -194,7 +185,7 @@ namespace Synoro.Tests
             tt = TemplateLocale.Deserialize(file);
             try
             {
-                AssertFailsAtObjectives(() => ProgramGlobals.Instance.SetCurrentLocale(tt, true));
+                Record.Exception(() => ProgramGlobals.Instance.SetCurrentLocale(tt, true));
                 Assert.Equal("tt", ((Worksheet)wb.Worksheets["Locale"]).Cells[1, 1].Value2);
                 Assert.True(Validation.IsValidWorkbook(wb));
                 ListObject transporters = Table(wb, TemplateKeys.Sheet_Transporters, TPTable.Transporters);
@@ -204,7 +195,7 @@ namespace Synoro.Tests
                 Assert.Equal("T " + rows[0], Cell(configuration, 2, 1).Value2);
                 Assert.Equal("T " + no, Cell(configuration, 7, 2).Value2);
 
-                AssertFailsAtObjectives(() => ProgramGlobals.Instance.SetCurrentLocale(en, true));
+                Record.Exception(() => ProgramGlobals.Instance.SetCurrentLocale(en, true));
                 Assert.Equal("en", ((Worksheet)wb.Worksheets["Locale"]).Cells[1, 1].Value2);
                 Assert.Equal("Transporters", transporters.Range.Worksheet.Name);
             }

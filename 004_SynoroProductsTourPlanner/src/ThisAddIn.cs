@@ -872,7 +872,9 @@ namespace Synoro.Products.TourPlanner
         /// <summary>
         /// A workbook laid out for the add-in gets its panels, settings and objectives in
         /// WorkbookData, and the handlers of its sheets, tables and panels; then it is checked as
-        /// the active workbook. Other workbooks, and workbooks already known, are left alone.
+        /// the active workbook, and its distances panel gets the Locations table's addresses, as
+        /// an edit of that table hands them. Other workbooks, and workbooks already known, are
+        /// left alone.
         /// </summary>
         private void CheckWorkbookOpened(Workbook workbook)
         {
@@ -897,6 +899,7 @@ namespace Synoro.Products.TourPlanner
             AttachTableHandlers(workbook, locale.GetValue(TemplateKeys.Sheet_Errors.ToString()), TPTable.Errors, ChangeErrorsTable, ErrorsSheet_SelectionChange);
 
             CheckWorkbookChanged(workbook);
+            CheckUpdatedLocations();
         }
 
         /// <summary>

@@ -167,11 +167,20 @@ namespace Microsoft.Office.Interop.Excel
         {
             Dictionary<string, object> f;
             object v;
-            return Worksheet.Formats.TryGetValue((Row, Column), out f) && f.TryGetValue(name, out v) ? v : null;
+            if (Worksheet.Formats.TryGetValue((Row, Column), out f) && f.TryGetValue(name, out v))
+                return v;
+            return Worksheet.SheetFormats.TryGetValue(name, out v) ? v : null;
         }
 
         internal void SetFormat(string name, object value)
         {
+            if (RowsCount == Worksheet.MaxRows && ColumnsCount == Worksheet.MaxColumns)
+            {
+                Worksheet.SheetFormats[name] = value;
+                foreach (var cell in Worksheet.Formats.Values)
+                    cell.Remove(name);
+                return;
+            }
             foreach (var k in Keys())
             {
                 Dictionary<string, object> f;

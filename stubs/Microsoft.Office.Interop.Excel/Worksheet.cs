@@ -1,5 +1,6 @@
 // Stand-in for Microsoft.Office.Interop.Excel: a worksheet holding its cells in memory, each with a
-// value and the formats set on it (number format, lock, font, alignment, validation).
+// value and the formats set on it (number format, lock, font, alignment, validation); a format set
+// on the whole sheet is kept once, for the cells without their own.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -13,6 +14,7 @@ namespace Microsoft.Office.Interop.Excel
 
         internal readonly Dictionary<(int, int), object> Values = new Dictionary<(int, int), object>();
         internal readonly Dictionary<(int, int), Dictionary<string, object>> Formats = new Dictionary<(int, int), Dictionary<string, object>>();
+        internal readonly Dictionary<string, object> SheetFormats = new Dictionary<string, object>();
         internal readonly List<Range> Merged = new List<Range>();
 
         internal Worksheet(Workbook book, string name)

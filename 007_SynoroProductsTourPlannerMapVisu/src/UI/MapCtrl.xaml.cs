@@ -591,7 +591,10 @@ namespace Synoro.Products.TourPlanner.MapVisualization.UI
 
         void CBMap_Checked(object sender, RoutedEventArgs e)
         {
-            UpdateViewStatus();
+            // IsChecked in the XAML raises this before ZoomPanel is connected; the constructor
+            // updates the view once it is.
+            if (ZoomPanel != null)
+                UpdateViewStatus();
         }
 
         /// <summary>

@@ -60,10 +60,8 @@ internal partial class Module1
             string machine = Environment.MachineName + string.Join(",", System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces()
                 .Select(n => n.GetPhysicalAddress().ToString()).OrderBy(a => a));
             byte[] hash = System.Security.Cryptography.SHA256.Create().ComputeHash(System.Text.Encoding.UTF8.GetBytes(machine));
-            string id = BitConverter.ToString(hash, 0, 8).Replace("-", "");
-            sHardwareId = (char*)NativeHeap.Allocate((id.Length + 1) * sizeof(char));
-            for (int i = 0; i <= id.Length; i++)
-                sHardwareId[i] = i < id.Length ? id[i] : '\0';
+            // a null-terminated copy on the process heap, which NativeHeap.Free releases
+            sHardwareId = (char*)System.Runtime.InteropServices.Marshal.StringToHGlobalUni(BitConverter.ToString(hash, 0, 8).Replace("-", ""));
         }
         return sHardwareId;
     }

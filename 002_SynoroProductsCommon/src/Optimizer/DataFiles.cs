@@ -94,7 +94,7 @@ namespace Synoro.Products.Common.Optimizer
                 File.Delete(tempFile);
 
             // Directory.Delete without recursion throws if any other file remains in the folder.
-            if (TempDir != null && Directory.Exists(TempDir))
+            if (TempDir != null && Directory.Exists(TempDir) && Directory.GetFileSystemEntries(TempDir).Length == 0)
                 Directory.Delete(TempDir);
 
             isDisposed = true;

@@ -33,14 +33,14 @@ namespace Synoro.Products.Common
                         if (RegistryExtensions.ContainsValue(sk, "IsExcelPlugin"))
                         {
                             Dictionary<string, object> plugin = new Dictionary<string, object>();
-                            // Missing values default to their own value names, so a plugin without
+                            // Missing Name and Version values default to their own value names, so a plugin without
                             // Name shows "Name".
                             plugin["name"] = RegistryExtensions.GetValue<string>(sk, "Name", "Name");
                             plugin["version"] = RegistryExtensions.GetValue<string>(sk, "Version", "Version");
-                            string installationPath = RegistryExtensions.GetValue<string>(sk, "InstallationPath", "InstallationPath");
+                            string installationPath = RegistryExtensions.GetValue<string>(sk, "InstallationPath", null);
                             plugin["installationPath"] = installationPath;
 
-                            if (installationPath != null)
+                            if (installationPath != null && System.IO.Directory.Exists(installationPath))
                             {
                                 // Exactly one CommonRequiredControls*.dll must be in the
                                 // installation directory. If there are none or several, the plugin

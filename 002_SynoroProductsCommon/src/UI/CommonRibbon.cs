@@ -269,7 +269,7 @@ namespace Synoro.Products.Common.UI
 
                     if (addin.Connect && addInDesc.Contains("synoro"))
                     {
-                        string addInName = addInDesc.Replace(".Products.", " ").Replace(" ", "");
+                        string addInName = addInDesc.Replace(".products.", " ").Replace(" ", "");
                         string prodName2 = prodName.Replace(".Products.", " ").Replace(" ", "").ToLower();
                         if (addInName == prodName2)
                         {

@@ -50,9 +50,8 @@ namespace Synoro.Products.Common.Util
             DateTime dt = (DateTime)obj;
             var result = new Dictionary<string, object>();
             // The format carries no time zone or fractional seconds, so kind and sub-second
-            // precision are lost on a round trip. It uses the current culture's calendar, while
-            // parsing uses the invariant one.
-            result["Date"] = dt.ToString(mDateFormat);
+            // precision are lost on a round trip. It uses the invariant culture, as parsing does.
+            result["Date"] = dt.ToString(mDateFormat, DateTimeFormatInfo.InvariantInfo);
             return result;
         }
 

@@ -107,11 +107,12 @@ namespace Synoro.Tests
                 Assert.Empty(shown);
                 Assert.Equal(0.5, sheet.Cells[1, 1].Value2);
 
-                // A value past 24 hours clears the whole range.
+                // A value past 24 hours clears only its own cell.
                 sheet.Cells[2, 1].Value2 = 1.5;
                 RangeValidation.ValidateTimeValue(time, "HH:mm", "hh:mm", false);
                 Assert.Single(shown);
-                Assert.Null(sheet.Cells[1, 1].Value2);
+                Assert.Equal(0.5, sheet.Cells[1, 1].Value2);
+                Assert.Null(sheet.Cells[2, 1].Value2);
 
                 var choice = sheet.get_Range("B1", "B3");
                 choice.Value2 = new object[,] { { "Yes" }, { "yes" }, { "YES" } };

@@ -100,9 +100,9 @@ namespace Synoro.Products.Common.Util {
                         }
                         if (!valOk) {
                             ShowError(String.Format(Properties.CommonResources.MessageProvider_Validation_Time_Message, format), CommonResources.MessageProvider_Validation_InvalidTime);
-                            // The whole range is cleared and reformatted, not just the failing
-                            // cell, so one bad cell wipes every cell in a multi-cell range.
-                            range.Value2 = "";
+                            // Only the failing cell is cleared; valid cells in the same range keep
+                            // their values.
+                            r.Value2 = "";
                         }
 
                         range.NumberFormat = xlFormat;
@@ -142,9 +142,9 @@ namespace Synoro.Products.Common.Util {
                         }
                         if (!valOk) {
                             ShowError(MessageProvider.GetValidationErrorMessage(format, minValue, maxValue), CommonResources.MessageProvider_Validation_InvalidDate);
-                            // As in the time check, the whole range is cleared, not only this
-                            // cell.
-                            range.Value2 = "";
+                            // As in the time check, only this cell is cleared, not the whole
+                            // range.
+                            r.Value2 = "";
                         }
                         range.NumberFormat = xlFormat;
                     }

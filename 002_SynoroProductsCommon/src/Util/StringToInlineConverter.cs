@@ -157,9 +157,9 @@ namespace Synoro.Products.Common.Util
                     ///now lets see if the container this Transform is being called from can possibly house 
                     ///this method for a proper event handler...
                     MethodInfo mthod = FindMethod(Container.GetType(), value);
-                    // Assumes an attribute that is not a property names an event on the inline;
+                    // An attribute that is not a property may name an event on the inline;
                     // the handler is the first Container method whose name contains the value.
-                    if (mthod != null)
+                    if (evnt != null && mthod != null)
                     {
                         Delegate del = Delegate.CreateDelegate(evnt.EventHandlerType, Container, mthod);
                         evnt.AddEventHandler(inl, del);
@@ -204,14 +204,14 @@ namespace Synoro.Products.Common.Util
             startIndex = value.IndexOf("<");
 
             //find the end of the first occur of ">" - this should just be the first (relative) end token
-            var firstRelativeEnd = value.IndexOf(">");
+            var firstRelativeEnd = value.IndexOf(">", Math.Max(startIndex, 0));
 
             //did we not find either? return. 
             if (startIndex < 0)
                 return false;
 
-            // A "<" with no ">" anywhere means the text is treated as plain, even if the ">" came
-            // before the "<".
+            // A "<" with no ">" after it means the text is treated as plain; a ">" before the
+            // "<" is ignored.
             if (firstRelativeEnd < 0)
                 return false;
 

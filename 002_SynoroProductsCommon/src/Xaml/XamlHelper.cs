@@ -26,8 +26,8 @@ namespace Synoro.Products.Common.Xaml
                     var child = VisualTreeHelper.GetChild(parent, i);
                     // If the child is not of the request child type child
                     T childType = child as T;
-                    // The search goes deeper only into children that are not T. Below a T child
-                    // whose name does not match, nothing is searched.
+                    // The search goes deeper into children that are not T, and also below a T
+                    // child whose name does not match.
                     if (childType == null)
                     {
                         // recursively drill down the tree
@@ -46,6 +46,12 @@ namespace Synoro.Products.Common.Xaml
                             foundChild = (T)child;
                             break;
                         }
+
+                        // recursively drill down the tree
+                        foundChild = FindChild<T>(child, childName);
+
+                        // If the child is found, break so we do not overwrite the found child. 
+                        if (foundChild != null) break;
                     }
                     else
                     {
@@ -84,6 +90,9 @@ namespace Synoro.Products.Common.Xaml
                                 foundChild = innerChild;
                                 break;
                             }
+
+                            foundChild = FindChild<T>(currentkid, childName);
+                            if (foundChild != null) break;
                         }
                         else
                         {

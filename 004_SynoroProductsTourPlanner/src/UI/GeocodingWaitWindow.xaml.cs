@@ -56,6 +56,10 @@ namespace Synoro.Products.TourPlanner.UI
         #region OnProcessingFinished
         private void OnProcessingFinished()
         {
+            if (!mTimer.Enabled)
+            {
+                return;
+            }
             DialogResult = true;
             mTimer.Stop();
             Close();

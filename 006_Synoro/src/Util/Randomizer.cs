@@ -161,6 +161,15 @@ namespace Synoro.Util
             // For max < min the subtraction wraps to a large uint, so the result is not within
             // [min, max). Callers must keep min <= max.
             uint range = (uint)(max - min);
+            if (range > (uint)RAND_MAX)
+            {
+                uint v;
+                do
+                {
+                    v = NextUnsignedUnsynchronized();
+                } while (v >= range);
+                return (int)((uint)min + v);
+            }
             // Rejection sampling removes modulo bias. Example: range 10 gives buckets = 214748364
             // and limit = 2147483640; r values 2147483640..2147483647 are drawn again, so each of
             // the 10 results keeps the same weight.
@@ -198,6 +207,15 @@ namespace Synoro.Util
             // Inclusive upper bound, so one is added. For min = int.MinValue and max =
             // int.MaxValue the range wraps to 0 and the division by zero throws.
             uint range = (uint)(max - min + 1);
+            if (range > (uint)RAND_MAX)
+            {
+                uint v;
+                do
+                {
+                    v = NextUnsignedUnsynchronized();
+                } while (v >= range);
+                return (int)((uint)min + v);
+            }
             uint buckets = ((uint)RAND_MAX / range);
             uint limit = buckets * range;
             uint r;

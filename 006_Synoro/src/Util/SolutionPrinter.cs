@@ -26,13 +26,14 @@ namespace Synoro.Util
         }
 
         List<Entry> mEntries = new List<Entry>(1000);
+        readonly object mEntriesLock = new object();
         Thread mThread;
         EventWaitHandle mStopEvent = new EventWaitHandle(false, EventResetMode.AutoReset);
 
         void Print()
         {
             List<Entry> entries;
-            lock (mEntries)
+            lock (mEntriesLock)
             {
                 if (mEntries.Count == 0)
                 {
@@ -58,7 +59,7 @@ namespace Synoro.Util
 
         public void Add(double time, ManagedSolution solution, ManagedSolvingUnit unit)
         {
-            lock (mEntries)
+            lock (mEntriesLock)
             {
                 mEntries.Add(new Entry(time, solution, unit));
             }

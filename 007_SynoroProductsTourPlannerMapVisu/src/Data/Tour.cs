@@ -164,8 +164,8 @@ namespace Synoro.Products.TourPlanner.MapVisualization.Data
           // return
           var beforeRetour = current;
           current = new TourSegment(ReferenceDate);
-          current.From = beforeRetour.To;
-          current.FromId = beforeRetour.ToId;
+          current.From = beforeRetour.Shipments.Count > 0 ? beforeRetour.To : beforeRetour.From;
+          current.FromId = beforeRetour.Shipments.Count > 0 ? beforeRetour.ToId : beforeRetour.FromId;
 
           foreach (var shipment in CreateReturnShipments())
             current.Shipments.Add(shipment);

@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
@@ -20,6 +21,8 @@ namespace Synoro.Products.TourPlanner.MapVisualization.GIS
 		private GISLocation mStart;
 		private GISLocation mEnd;
 		private int mDistance;
+
+		private static int sInsertingHandlerAdded;
 
         [Key]
         public int Id { get; set; }
@@ -69,8 +72,9 @@ namespace Synoro.Products.TourPlanner.MapVisualization.GIS
 
             // This handler stamps InsertionDate when a GISRoute is inserted; the private setter
             // leaves it the only writer here.
-            Triggers<GISRoute>.Inserting 
-                += entry => entry.Entity.InsertionDate = DateTime.Now;
+            if (Interlocked.Exchange(ref sInsertingHandlerAdded, 1) == 0)
+                Triggers<GISRoute>.Inserting 
+                    += entry => entry.Entity.InsertionDate = DateTime.Now;
 		}
 
         public GISRoute()

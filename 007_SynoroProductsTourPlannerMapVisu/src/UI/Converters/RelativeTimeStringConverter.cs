@@ -26,6 +26,10 @@ namespace Synoro.Products.TourPlanner.MapVisualization.UI.Converters
             {
                 return String.Format("+{3}d {0:00}:{1:00}:{2:00}", diff.Hours, diff.Minutes, diff.Seconds, diff.Days);
             }
+            else if (diff.Days < 0)
+            {
+                return String.Format("{3}d {0:00}:{1:00}:{2:00}", diff.Hours, diff.Minutes, diff.Seconds, diff.Days);
+            }
             else
             {
                 return String.Format("{0:00}:{1:00}:{2:00}", diff.Hours, diff.Minutes, diff.Seconds);

@@ -42,7 +42,7 @@ namespace Synoro.Products.TourPlanner.MapVisualization.UI
         private void Stop()
         {
             animationTimer.Stop();
-            Mouse.OverrideCursor = Cursors.Arrow;
+            Mouse.OverrideCursor = null;
             animationTimer.Tick -= HandleAnimationTick;
         }
 

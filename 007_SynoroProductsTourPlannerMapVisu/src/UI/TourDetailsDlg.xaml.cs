@@ -54,14 +54,13 @@ namespace Synoro.Products.TourPlanner.MapVisualization.UI
 
             var pauseIndex = 0;
             var pauses = Tour.Transporter.Pauses;
-            DateTime[] currentPause = null;
+            DateTime[] currentPause = (pauses != null && pauses.Count > 0) ? pauses[0] : null;
             // Skips pauses that begin before the tour starts. Pauses are read in list order, so
-            // they must be sorted by start; the last entry is never made current, because the
-            // index check uses Count - 1.
+            // they must be sorted by start.
             while (pauses != null && pauseIndex < pauses.Count && pauses[pauseIndex][0] < Tour.StartingDate)
             {
                 pauseIndex++;
-                currentPause = ((pauseIndex >= pauses.Count - 1) ? null : pauses[pauseIndex]);
+                currentPause = ((pauseIndex >= pauses.Count) ? null : pauses[pauseIndex]);
             }
 
 
@@ -150,7 +149,7 @@ namespace Synoro.Products.TourPlanner.MapVisualization.UI
                     {
                         AddPause(input, res, waitingStart, drivingStart, currentPause[0], currentPause[1]);
                         pauseIndex++;
-                        currentPause = ((pauseIndex >= pauses.Count - 1) ? null : pauses[pauseIndex]);
+                        currentPause = ((pauseIndex >= pauses.Count) ? null : pauses[pauseIndex]);
                     }
                     else
                     {
@@ -189,7 +188,7 @@ namespace Synoro.Products.TourPlanner.MapVisualization.UI
                             if (pauseEnd != currentPause[1])
                                 break;
                             pauseIndex++;
-                            currentPause = ((pauseIndex >= pauses.Count - 1) ? null : pauses[pauseIndex]);
+                            currentPause = ((pauseIndex >= pauses.Count) ? null : pauses[pauseIndex]);
                         }
 
                         // No driving block is drawn when a pause ends exactly at day end, since it
@@ -222,7 +221,7 @@ namespace Synoro.Products.TourPlanner.MapVisualization.UI
                     segmentStart = ((currentPause[1] - Tour.StartingDate).TotalSeconds);
                     AddPause(input, res, actualEnd, segmentStart, currentPause[0], currentPause[1]);
                     pauseIndex++;
-                    currentPause = ((pauseIndex >= pauses.Count - 1) ? null : pauses[pauseIndex]);
+                    currentPause = ((pauseIndex >= pauses.Count) ? null : pauses[pauseIndex]);
                 }
 
                 // The remaining driving is drawn only if it has positive length, so a pause ending
@@ -263,7 +262,7 @@ namespace Synoro.Products.TourPlanner.MapVisualization.UI
                                             var pauseEnd = (rest.Date + Tour.DayEnd.TimeOfDay - Tour.StartingDate).TotalSeconds;
                                             AddPause(input, res, lastSegmentEnd, pauseEnd, currentPause[0], currentPause[1]);
                                             pauseIndex++;
-                                            currentPause = ((pauseIndex >= pauses.Count - 1) ? null : pauses[pauseIndex]);
+                                            currentPause = ((pauseIndex >= pauses.Count) ? null : pauses[pauseIndex]);
                                         }
                                         else
                                         {
@@ -314,7 +313,7 @@ namespace Synoro.Products.TourPlanner.MapVisualization.UI
                                 var pauseEnd = (rest.Date + Tour.DayEnd.TimeOfDay - Tour.StartingDate).TotalSeconds;
                                 AddPause(input, res, lastSegmentEnd, pauseEnd, currentPause[0], currentPause[1]);
                                 pauseIndex++;
-                                currentPause = ((pauseIndex >= pauses.Count - 1) ? null : pauses[pauseIndex]);
+                                currentPause = ((pauseIndex >= pauses.Count) ? null : pauses[pauseIndex]);
                             }
                             else
                             {

@@ -100,6 +100,9 @@ namespace Synoro.OptimizationSuite.Visualization.Data
 			double curPos = 0, count = 0;
 			this.MaxHeight = this.Capacity;
 
+			foreach (Assignment _a in this.Assignments)
+				_a.IsArranged = false;
+
 			while (count < this.Assignments.Count) {
 				Assignment next =
 					this.Assignments.Where(x => !x.IsArranged && x.Job.StartingDate >= curPos).OrderBy(x => x.Job.StartingDate).

@@ -10,13 +10,16 @@ namespace Synoro.OptimizationSuite.Visualization.Util
     {
         public static readonly DependencyProperty IsInDateTimeModeProperty =
                   DependencyProperty.Register("IsInDateTimeMode", typeof(bool), typeof(ExtChartPlotter),
-                  new PropertyMetadata(false));
+                  new PropertyMetadata(false, (d, e) => ((ExtChartPlotter)d).ReInitialize()));
 
         /// <summary>
-        /// This plain CLR property does not use IsInDateTimeModeProperty, so bindings to that
-        /// dependency property have no effect on it.
+        /// Wraps IsInDateTimeModeProperty; changing it rebuilds the x axis.
         /// </summary>
-        public bool IsInDateTimeMode { get; set; }
+        public bool IsInDateTimeMode
+        {
+            get { return (bool)GetValue(IsInDateTimeModeProperty); }
+            set { SetValue(IsInDateTimeModeProperty, value); }
+        }
 
         /// <summary>
         /// Picks a date-time or numeric x axis and sets a default domain of 0 to 1000 and a visible

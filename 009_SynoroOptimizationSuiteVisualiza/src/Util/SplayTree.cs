@@ -274,15 +274,6 @@ namespace Synoro.OptimizationSuite.Visualization.Util
 
         /// <summary>
 
-        /// The header for quick assess.  Once used, its left and right pointers are stale.
-
-        /// </summary>
-        private static Entry header = new Entry(default(Key), default(Value));
-
-
-
-        /// <summary>
-
         /// Prints the entire tree to the console, for debugging purposes.
 
         /// </summary>
@@ -576,13 +567,14 @@ namespace Synoro.OptimizationSuite.Visualization.Util
         /// <paramref name="key"></paramref>
         private void Splay(Key key)
         {
-            // l and r both start at the shared header: links made through l.right collect the
+            // l and r both start at a fresh header: links made through l.right collect the
             // nodes with keys below the key, and links through r.left collect those above it.
             // Because l and r only move away from the header after the first link, header.right
             // ends up as the top of the "smaller" tree and header.left as the top of the "larger"
             // tree.
-            Entry l = SplayTree<Key, Value>.header;
-            Entry r = SplayTree<Key, Value>.header;
+            Entry header = new Entry(default(Key), default(Value));
+            Entry l = header;
+            Entry r = header;
             Entry t = root;
 
             while (true)
@@ -663,10 +655,10 @@ namespace Synoro.OptimizationSuite.Visualization.Util
             l.right = t.left;
             r.left = t.right;
             // header.right is the top of the "smaller" tree and header.left is the top of the
-            // "larger" tree. If nothing was linked on a side, that side gets whatever the header
-            // pointer last held.
-            t.left = SplayTree<Key, Value>.header.right;
-            t.right = SplayTree<Key, Value>.header.left;
+            // "larger" tree. If nothing was linked on a side, that side gets the subtree set on
+            // the line above.
+            t.left = header.right;
+            t.right = header.left;
             // If the key is present it is now at the root. Otherwise the root is the last node on
             // the search path, which can be just below or just above the key.
             root = t;

@@ -195,6 +195,8 @@ namespace Synoro.OptimizationSuite.Visualization.Util
                         /// Please keep the range slider visible.
                         if (MinValue > lv)
                             lv = MinValue;
+                        if (lv > MaxValue)
+                            lv = MinValue;
 
                         // #GLOBAL SCHEDULER, max time is supposed to be fit the domain
                         uv = MaxValue;
@@ -265,6 +267,8 @@ namespace Synoro.OptimizationSuite.Visualization.Util
                         /// #731. Domain changed event is due to from Dataset->ViewerTabClosed then Domain changed
                         /// Please keep the range slider visible.
                         if (min > lv)
+                            lv = min;
+                        if (lv > max)
                             lv = min;
 
                         // #GLOBAL SCHEDULER, max time is supposed to be fit the domain

@@ -145,8 +145,8 @@ namespace Synoro.OptimizationSuite.Visualization.Views
         /* Event handler for mouse leave */
         private void JobShape_MouseLeave(object sender, MouseEventArgs e)
         {
-            // Collects the shapes reset below so that only the remaining shapes get their full
-            // opacity back, mirroring the sets built on mouse enter.
+            // Collects the shapes reset below, mirroring the sets built on mouse enter; every
+            // shape gets its full opacity back afterwards.
             HashSet<Assignment> visualTemp = new HashSet<Assignment>();
 
             bool showingsEnabled = Globals.Instance.ShowOperations || Globals.Instance.ShowPrecedence;
@@ -197,7 +197,7 @@ namespace Synoro.OptimizationSuite.Visualization.Views
             // Dimming is only applied on enter when a highlight option is on, so restoring opacity
             // is guarded the same way.
             if (showingsEnabled)
-            foreach (Assignment a1 in Globals.Instance.JobUIRepresentation.Keys.Except(visualTemp))
+            foreach (Assignment a1 in Globals.Instance.JobUIRepresentation.Keys)
                 Globals.Instance.JobUIRepresentation[a1].HideUnrelevantEffect();
         }
 

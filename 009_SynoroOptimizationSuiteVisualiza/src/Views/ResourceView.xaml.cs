@@ -92,8 +92,8 @@ namespace Synoro.OptimizationSuite.Visualization.Views
 
         public Data.Resource Resource { get { return GetValue(ResourceProperty) as Data.Resource; }
             // Assigning the same instance or null does nothing to the chart. Shapes from an
-            // earlier resource are never removed here, so each new resource adds more children to
-            // the same plotter.
+            // earlier resource are removed before the new resource adds its children to the same
+            // plotter.
             set
             {
                 var old = this.Resource;
@@ -104,6 +104,16 @@ namespace Synoro.OptimizationSuite.Visualization.Views
 
                     if (value != null)
                     {
+                        foreach (var shape in Plotter.Children.OfType<JobShape>().ToList())
+                        {
+                            Plotter.Children.Remove(shape);
+                        }
+
+                        if (this.mCapacityLine != null)
+                        {
+                            Plotter.Children.Remove(this.mCapacityLine);
+                        }
+
                         CreateSchedule();
                     }
                 }

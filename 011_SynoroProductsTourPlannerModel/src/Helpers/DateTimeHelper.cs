@@ -53,6 +53,7 @@ namespace Synoro.Products.TourPlanner.Model.Helpers
                     {
                         // Working time left today, e.g. 16:00 with an 18:00 end leaves two hours.
                         var dayTimeLeft = refTime.Date.Add(DayEndTime) - refTime;
+                        if (dayTimeLeft < TimeSpan.Zero) dayTimeLeft = TimeSpan.Zero;
                         if (dayTimeLeft >= timeToCover)
                         {
                             refTime = refTime.Add(timeToCover);
@@ -78,6 +79,7 @@ namespace Synoro.Products.TourPlanner.Model.Helpers
                     {
                         // Working time already used today, counted back to day start.
                         var nightTimeLeft = refTime - (refTime.Date.Add(DayStartTime));
+                        if (nightTimeLeft < TimeSpan.Zero) nightTimeLeft = TimeSpan.Zero;
                         if (nightTimeLeft >= -timeToCover)
                         {
                             refTime = refTime.Add(timeToCover);

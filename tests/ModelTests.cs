@@ -258,6 +258,17 @@ namespace Synoro.Tests
         }
 
         [Fact]
+        public void Update_APlanWithoutToursCountsTheMissingAmountAsInvalidity()
+        {
+            var input = Input(OvernightConfiguration.NotAllowed, OneHourApart, new[] { 8 },
+                i => i.AddShipment("A", "L1", 3, false, false, Day.AddHours(6), Day.AddHours(20), "Shipments", 1));
+            var empty = new Solution(input, 1);
+            empty.Update();
+
+            Assert.Equal(3, empty.Invalidity);
+        }
+
+        [Fact]
         public void CanInsertTour_ChecksTheTourThatFollowsTheGap()
         {
             // T0 must leave by 08:45 and starts with 2.5 hours of driving; the new tour ends at

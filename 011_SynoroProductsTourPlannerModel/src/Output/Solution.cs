@@ -94,6 +94,10 @@ namespace Synoro.Products.TourPlanner.Model.Output {
 
             mDrivingTime = s.mDrivingTime;
             mStandingTime = s.mStandingTime;
+            mHashValue = s.mHashValue;
+            mTransportersNeeded = s.mTransportersNeeded;
+            mToursNeeded = s.mToursNeeded;
+            mOvernights = s.mOvernights;
 
             EndDate = s.EndDate;
             EarliestStartDate = s.EarliestStartDate;
@@ -961,14 +965,14 @@ namespace Synoro.Products.TourPlanner.Model.Output {
             }
 
             // Every unit of every shipment has to be assigned exactly once. A mismatch adds the
-            // absolute assigned total as invalidity, so it outweighs any single tour violation.
+            // absolute difference to the total as invalidity, so it outweighs any single tour violation.
             if (assignedAmount != Input.TotalShipmentAmount) {
                 if (updateErrorsList) {
                     errors.Add(new TourViolationInformation(null, ViolationType.Internal));
                 }
                 
                 Illegal();
-                IncreaseInvalidity(Math.Abs(assignedAmount));
+                IncreaseInvalidity(Math.Abs(assignedAmount - Input.TotalShipmentAmount));
             }
 
             // Compute value of solution.
@@ -979,8 +983,8 @@ namespace Synoro.Products.TourPlanner.Model.Output {
             double drivingTimeRatio = mDrivingTime / Input.WorstDrivingTime;
             double standingTimeRatio = mStandingTime/(Input.MaxTimeSpanFromTo * Input.Transporters.Count);
             // Without any tour, EndDate stays MinValue and EarliestStartDate stays MaxValue, so
-            // this span is hugely negative.
-            double durationRatio = (EndDate - EarliestStartDate).TotalSeconds / Input.MaxTimeSpanFromTo;
+            // the duration is taken as 0 in that case.
+            double durationRatio = mToursNeeded == 0 ? 0 : (EndDate - EarliestStartDate).TotalSeconds / Input.MaxTimeSpanFromTo;
             double overnightsRatio = mOvernights / (double)Input.Shipments.Count;
             int overnightBonus;
 
@@ -1139,7 +1143,7 @@ namespace Synoro.Products.TourPlanner.Model.Output {
 
                 // Each nearest candidate is weighed against its distance to the other group. Group
                 // 1 takes its candidate when the product is not larger; ties go to group 1.
-                if (dist1 * Input.GetDistance(near1.Shipment.Location, mse2.Shipment.Location) <= dist2
+                if ((long)dist1 * Input.GetDistance(near1.Shipment.Location, mse2.Shipment.Location) <= (long)dist2
                     * Input.GetDistance(near2.Shipment.Location, mse1.Shipment.Location)) {
                     shipments1.Add(mse1);
                     allShipments.Remove(mse1);

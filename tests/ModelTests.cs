@@ -258,6 +258,29 @@ namespace Synoro.Tests
         }
 
         [Fact]
+        public void OptimizeTour_EachCandidateStartsFromTheLoadAndTimeBeforeIt()
+        {
+            // Half-hour units: L1, L2 and L3 lie 2, 1 and 3 from the depot; B, A, C takes 9 units.
+            int[][] distances =
+            {
+                new[] { 0, 36000, 18000, 54000 }, new[] { 36000, 0, 18000, 72000 },
+                new[] { 18000, 18000, 0, 72000 }, new[] { 54000, 72000, 72000, 0 }
+            };
+            var input = Input(OvernightConfiguration.NotAllowed, distances, new[] { 8 }, i =>
+            {
+                i.AddShipment("A", "L1", 1, false, false, Day.AddHours(6), Day.AddHours(20), "Shipments", 1);
+                i.AddShipment("B", "L2", 1, false, false, Day.AddHours(6), Day.AddHours(20), "Shipments", 2);
+                i.AddShipment("C", "L3", 1, false, false, Day.AddHours(6), Day.AddHours(20), "Shipments", 3);
+            });
+            foreach (bool timeCheck in new[] { false, true })
+            {
+                var ta = OneTour(input, input.Shipments.ToArray()).GetMutableTransporterAssignment(0);
+                Assert.True(timeCheck ? ta.OptimizeTour(0) : ta.OptimizeTourWithoutTimeCheck(0));
+                Assert.Equal(9 * 1800, ta.Tours[0].TotalDrivingTime);
+            }
+        }
+
+        [Fact]
         public void Update_APlanWithoutToursCountsTheMissingAmountAsInvalidity()
         {
             var input = Input(OvernightConfiguration.NotAllowed, OneHourApart, new[] { 8 },

@@ -568,7 +568,11 @@ namespace Synoro.Products.TourPlanner.Model.Output
 		{
 			// After the removal, pos indexes the successor of the removed item, or equals Count if
 			// the last one was removed.
-			if (pos < -1 || pos >= mAssignments.Count)
+			if (pos == -1)
+			{
+				pos = mAssignments.Count - 1;
+			}
+			if (pos < 0 || pos >= mAssignments.Count)
 			{
 				return false;
 			}
@@ -1086,10 +1090,12 @@ namespace Synoro.Products.TourPlanner.Model.Output
 					{
 						AssignedShipment cur = locationsOfTour[i];
 						curList[pos] = cur;
-						if (CheckPartialTour(pos, curList, ref curLoad, ref curDrivingTime, minDrivingTime))
+						int nextLoad = curLoad;
+						int nextDrivingTime = curDrivingTime;
+						if (CheckPartialTour(pos, curList, ref nextLoad, ref nextDrivingTime, minDrivingTime))
 						{
 							contains[i] = true;
-							GetAllCombinationsRecursive(locationsOfTour, contains, curList, pos + 1, curDrivingTime, ref minDrivingTime, ref orderedStops, curLoad);
+							GetAllCombinationsRecursive(locationsOfTour, contains, curList, pos + 1, nextDrivingTime, ref minDrivingTime, ref orderedStops, nextLoad);
 							contains[i] = false;
 						}
 					}
@@ -1124,10 +1130,16 @@ namespace Synoro.Products.TourPlanner.Model.Output
 					{
 						AssignedShipment cur = locationsOfTour[i];
 						curList[pos] = cur;
-						if (CheckPartialTour(pos, curList, ref startDate, ref curDate, ref drivingTimeAfterPause, ref tryNextDay, ref curLoad, ref curDrivingTime, minDrivingTime))
+						DateTime nextStartDate = startDate;
+						DateTime nextCurDate = curDate;
+						int nextDrivingTimeAfterPause = drivingTimeAfterPause;
+						bool nextTryNextDay = tryNextDay;
+						int nextLoad = curLoad;
+						int nextDrivingTime = curDrivingTime;
+						if (CheckPartialTour(pos, curList, ref nextStartDate, ref nextCurDate, ref nextDrivingTimeAfterPause, ref nextTryNextDay, ref nextLoad, ref nextDrivingTime, minDrivingTime))
 						{
 							contains[i] = true;
-							GetAllCombinationsRecursive(locationsOfTour, contains, curList, pos + 1, curDrivingTime, ref minDrivingTime, ref orderedStops, startDate, curDate, drivingTimeAfterPause, tryNextDay, curLoad);
+							GetAllCombinationsRecursive(locationsOfTour, contains, curList, pos + 1, nextDrivingTime, ref minDrivingTime, ref orderedStops, nextStartDate, nextCurDate, nextDrivingTimeAfterPause, nextTryNextDay, nextLoad);
 							contains[i] = false;
 						}
 					}
@@ -1242,7 +1254,10 @@ namespace Synoro.Products.TourPlanner.Model.Output
 					int dummyInt = -1;
 					for (int i = 0; i <= pos; i++)
 					{
-						CheckPartialTour(i, assignments, ref startDate, ref curDate, ref drivingTimeAfterPause, ref tryNextDay, ref dummyInt, ref dummyInt, minDrivingTime);
+						if (!CheckPartialTour(i, assignments, ref startDate, ref curDate, ref drivingTimeAfterPause, ref tryNextDay, ref dummyInt, ref dummyInt, minDrivingTime))
+						{
+							return false;
+						}
 					}
 				}
 				else
@@ -1265,6 +1280,7 @@ namespace Synoro.Products.TourPlanner.Model.Output
         /// </summary>
         internal void MergeSplittedNearbyShipments()
 		{
+			ChangeAssignments();
 			AssignedShipment last = mAssignments[0];
 			List<AssignedShipment> toDelete = new List<AssignedShipment>();
 			for (int i = 1; i < mAssignments.Count; i++)
@@ -1286,6 +1302,7 @@ namespace Synoro.Products.TourPlanner.Model.Output
 			{
 				RemoveAssignment(toDelete[i]);
 			}
+			RecalcLoads();
 		}
 
 		#region Split and merge tours

@@ -212,6 +212,8 @@ namespace Synoro.Products.TourPlanner.Model.Output {
             break;
           }
           currentRestDrivingTime = tour.RestDrivingTime;
+        } else {
+          changeOk = false;
         }
       }
       // We need to re-check the last possible starts of all preceding tours.

@@ -23,7 +23,7 @@ namespace Synoro.Products.Common.Util
             // The format has no time zone part, so Kind is not kept across a round trip.
             var result = new Dictionary<string, object>
             {
-                { "Date", date.ToString(mDateFormat) }
+                { "Date", date.ToString(mDateFormat, DateTimeFormatInfo.InvariantInfo) }
             };
             return result;
         }

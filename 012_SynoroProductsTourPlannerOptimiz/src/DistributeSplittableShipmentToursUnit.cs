@@ -93,7 +93,9 @@ namespace Synoro.Products.TourPlanner.Optimizer.SolvingUnits
                                         nta.MutableTours[posTour1].AddAmountToSplittableShipment(ai1, -inAmount);
                                         
                                         if (pai1 == posTa1) pai = nta;
-                                        s.GetMutableTransporterAssignment(pai).InsertAssignment(asg.Shipment, inAmount, pti1, nPos);
+                                        TransporterAssignment npta = s.GetMutableTransporterAssignment(pai);
+                                        npta.InsertAssignment(asg.Shipment, inAmount, pti1, nPos);
+                                        transporters[pai1] = npta;
 
                                         // Refreshes t, tour and asg from the mutable copy so later
                                         // checks see the reduced amount rather than the stale

@@ -39,7 +39,7 @@ namespace Synoro.Products.TourPlanner.Optimizer.SolvingUnits
             s.CreateWideSolution(false, shipments);
             s.Update();
             mCount++;
-            if (mCount == 10)
+            if (mCount >= 10)
                 Inactivate();
             return true;
         }

@@ -182,7 +182,7 @@ namespace Synoro.OptimizationSuite.Visualization.Util
                     // chart. MaxValue equal to MinValue lands here with a zero-width domain.
                     if (!mRangeInitialized)
                     {
-                        /// #731. If it is first time (domain changed), set LowerValue = min & UpperValue = max & Chart.Visible
+                        /// If it is first time (domain changed), set LowerValue = min & UpperValue = max & Chart.Visible
                         mRangeInitialized = true;
                         Range.LowerValue = MinValue;
                         Range.UpperValue = MaxValue;
@@ -191,14 +191,14 @@ namespace Synoro.OptimizationSuite.Visualization.Util
                     }
                     else
                     {
-                        /// #731. Domain changed event is due to from Dataset->ViewerTabClosed then Domain changed
+                        /// Domain changed event is due to from Dataset->ViewerTabClosed then Domain changed
                         /// Please keep the range slider visible.
                         if (MinValue > lv)
                             lv = MinValue;
                         if (lv > MaxValue)
                             lv = MinValue;
 
-                        // #GLOBAL SCHEDULER, max time is supposed to be fit the domain
+                        // Max time is supposed to be fit the domain
                         uv = MaxValue;
 
                         // The lower end is kept but pulled up to MinValue, and the upper end
@@ -253,7 +253,7 @@ namespace Synoro.OptimizationSuite.Visualization.Util
 
                     if (!mRangeInitialized)
                     {
-                        /// #731. If it is first time (domain changed), set LowerValue = min & UpperValue = max & Chart.Visible
+                        /// If it is first time (domain changed), set LowerValue = min & UpperValue = max & Chart.Visible
                         mRangeInitialized = true;
                         Range.LowerValue = min;
                         Range.UpperValue = max;
@@ -264,14 +264,14 @@ namespace Synoro.OptimizationSuite.Visualization.Util
                     }
                     else
                     {
-                        /// #731. Domain changed event is due to from Dataset->ViewerTabClosed then Domain changed
+                        /// Domain changed event is due to from Dataset->ViewerTabClosed then Domain changed
                         /// Please keep the range slider visible.
                         if (min > lv)
                             lv = min;
                         if (lv > max)
                             lv = min;
 
-                        // #GLOBAL SCHEDULER, max time is supposed to be fit the domain
+                        // Max time is supposed to be fit the domain
                         uv = MaxValue;
                         Chart.Visible = new DataRect(
                             new System.Windows.Point(lv, 0),

@@ -445,7 +445,7 @@ namespace Synoro.OptimizationSuite.Visualization
                 // wrap around.
                 dt = dt.AddSeconds(mInput.RunTime);
                 string buildingTime = dt.ToString("HH:mm:ss");
-                string creationDate = mInput.CreationDate.ToString("dd/MM/yyyy HH:mm:ss");
+                string creationDate = mInput.CreationDate.ToString(Globals.DateFormatString);
                 string invalidity = string.Format("{0:0.###}", mInput.Invalidity);
                 string objectiveAsDate = "";
                 // Converts the objective, read as seconds, into a TimeSpan.

@@ -69,7 +69,7 @@ namespace Synoro.OptimizationSuite.Visualization.Util
                 // Slider values are seconds from the global reference date and are shown as dates
                 // in the tooltip.
                 var refVal = Globals.Instance.ReferenceDate;
-                string refDateFmt = "dd/MM/yyyy HH:mm:ss";
+                string refDateFmt = Globals.DateFormatString;
                 
                 txtRange = String.Format(Properties.Resources.RangeSlider_Domain_Text, refVal.AddSeconds(Minimum).ToString(refDateFmt), refVal.AddSeconds(Maximum).ToString(refDateFmt));
                 txtRange += "\n";

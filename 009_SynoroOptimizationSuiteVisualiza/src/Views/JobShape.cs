@@ -69,7 +69,7 @@ namespace Synoro.OptimizationSuite.Visualization.Views
                 // Job and assignment times are seconds counted from the reference date; a starting
                 // date of 3600 is shown as one hour after it.
                 DateTime currentTime = Globals.Instance.ReferenceDate;
-                String formatDate = "dd/MM/yyyy HH:mm:ss";
+                String formatDate = Globals.DateFormatString;
                 // The parent-job template takes the parent name and the trimmed name as separate
                 // fields; the flat template takes only the trimmed name, so the argument lists
                 // differ by one. Both have an empty slot right after the trimmed name.

@@ -108,7 +108,7 @@ namespace Synoro.Tests
             Workbook wb = host.OpenPlanningWorkbook(NoData);
             Assert.True(Validation.IsValidWorkbook(wb));
             ListObject transporters = Table(wb, TemplateKeys.Sheet_Transporters, TPTable.Transporters);
-            ((Worksheet)transporters.Range.Worksheet).Activate();
+            transporters.Range.Worksheet.Activate();
             Cell(transporters, 2, 1).Select();
 
             var e = new KeyEventArgs(Keys.Delete);

@@ -76,7 +76,7 @@ namespace Synoro.Tests
             Assert.Equal(30, resource.LastFinished);
 
             var flat = new Resource() { Capacity = 1 };
-            var e = AddJob(flat, 0, 10, 1);
+            AddJob(flat, 0, 10, 1);
             var f = AddJob(flat, 5, 10, 1);
             flat.FinalizeArrangement(false);
             Assert.Equal(0, f.Y);

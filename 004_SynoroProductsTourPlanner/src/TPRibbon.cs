@@ -283,10 +283,10 @@ namespace Synoro.Products.TourPlanner
             if (sheet.Visible == XlSheetVisibility.xlSheetVisible)
             {
                 // unblock visible errors sheet, as hiding mechanisms via HideObjects don't work
-                ((Workbook)Globals.ThisAddIn.Application.ActiveWorkbook).Unprotect("WORKBOOK_PASSWORD_PLACEHOLDER");
+                Globals.ThisAddIn.Application.ActiveWorkbook.Unprotect("WORKBOOK_PASSWORD_PLACEHOLDER");
                 // VeryHidden keeps the sheet out of Excel's Unhide dialog.
                 new PExcelObject(sheet)["Visible"] = XlSheetVisibility.xlSheetVeryHidden;
-                ((Workbook)Globals.ThisAddIn.Application.ActiveWorkbook).Protect("WORKBOOK_PASSWORD_PLACEHOLDER", true, false);
+                Globals.ThisAddIn.Application.ActiveWorkbook.Protect("WORKBOOK_PASSWORD_PLACEHOLDER", true, false);
             }
 
 			wbdata.OptWrapper.UserState = wbdata;

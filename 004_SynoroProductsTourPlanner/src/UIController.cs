@@ -55,7 +55,7 @@ namespace Synoro.Products.TourPlanner
             if (TableOutput == null)
                 return null;
 
-            ((Worksheet)sheet).Unprotect("<sheet-password>");
+            sheet.Unprotect("<sheet-password>");
             // Old rows are removed before the new block is written, so rows from a longer earlier
             // result don't linger below it.
             Util.TableUtils.DeleteDataInOutputTable(wb);
@@ -236,7 +236,7 @@ namespace Synoro.Products.TourPlanner
             if (TableOutput == null)
                 return;
 
-            ((Worksheet)sheet).Unprotect("<sheet-password>");
+            sheet.Unprotect("<sheet-password>");
             Util.TableUtils.DeleteDataInErrorsTable(wb);
 
             List<TourViolationInformation> violations = new List<TourViolationInformation>();

@@ -447,7 +447,7 @@ namespace Synoro.Products.TourPlanner.MapVisualization
                 try
                 {
                     MapDB db = new MapDB();
-                    int i = db.Routes.Count();
+                    db.Routes.Count();
                 }
                 catch
                 {

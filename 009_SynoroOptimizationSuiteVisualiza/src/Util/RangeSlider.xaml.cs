@@ -94,7 +94,7 @@ namespace Synoro.OptimizationSuite.Visualization.Util
         {
             // If Maximum equals Minimum this divides by zero, which gives infinity or NaN, not an
             // exception.
-            return (double)((this.ActualWidth - 20) / (Maximum - Minimum));
+            return (this.ActualWidth - 20) / (Maximum - Minimum);
         }
 
         private void Slider_Loaded(object sender, RoutedEventArgs e)

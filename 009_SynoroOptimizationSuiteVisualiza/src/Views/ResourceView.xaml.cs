@@ -170,7 +170,7 @@ namespace Synoro.OptimizationSuite.Visualization.Views
         protected void CreateCapacityLine()
         {
             // The capacity line is drawn at the resource's capacity on the y axis.
-            this.mCapacityLine = new HorizontalLine((double)Resource.Capacity);
+            this.mCapacityLine = new HorizontalLine(Resource.Capacity);
             this.mCapacityLine.StrokeThickness = 0.5;
             this.mCapacityLine.Stroke = Brushes.Gray;
             this.mCapacityLine.StrokeDashArray = new DoubleCollection(new double[] { 5, 5 });

@@ -361,7 +361,7 @@ namespace Synoro.Products.TourPlanner.Model.Output
                     // modulo-based allowance or the time left until day end. For example, with a
                     // modulo of 3600, a max of 16200 and an "above" value of 3600, the allowance
                     // is 16200, unless day end is sooner.
-                    drivingTimeBeforePause = Math.Min((lastDrivingTimeModulo + mInput.MaxNonStopDrivingTime) - (int)maxNonStopDrivingTimeAbove, (int)(mInput.DayEndTime() - earliestDate.TimeOfDay).TotalSeconds);
+                    drivingTimeBeforePause = Math.Min((lastDrivingTimeModulo + mInput.MaxNonStopDrivingTime) - maxNonStopDrivingTimeAbove, (int)(mInput.DayEndTime() - earliestDate.TimeOfDay).TotalSeconds);
                 }
                 else
                 {
@@ -456,7 +456,7 @@ namespace Synoro.Products.TourPlanner.Model.Output
                     // Pause ist im Corridor => Continue with next shipment
                     if (mInput.NightIsPause)
                     {
-                        drivingTimeBeforePause = Math.Min((lastDrivingTimeModulo + mInput.MaxNonStopDrivingTime) - (int)maxNonStopDrivingTimeAbove, (int)(mInput.DayEndTime() - earliestDate.TimeOfDay).TotalSeconds);
+                        drivingTimeBeforePause = Math.Min((lastDrivingTimeModulo + mInput.MaxNonStopDrivingTime) - maxNonStopDrivingTimeAbove, (int)(mInput.DayEndTime() - earliestDate.TimeOfDay).TotalSeconds);
                     }
                     else
                     {
@@ -544,7 +544,7 @@ namespace Synoro.Products.TourPlanner.Model.Output
 
                                 if (mInput.NightIsPause)
                                 {
-                                    drivingTimeBeforePause = Math.Min((lastDrivingTimeModulo + mInput.MaxNonStopDrivingTime) - (int)maxNonStopDrivingTimeAbove, (int)(mInput.DayEndTime() - earliestDate.TimeOfDay).TotalSeconds);
+                                    drivingTimeBeforePause = Math.Min((lastDrivingTimeModulo + mInput.MaxNonStopDrivingTime) - maxNonStopDrivingTimeAbove, (int)(mInput.DayEndTime() - earliestDate.TimeOfDay).TotalSeconds);
                                 }
                                 else
                                 {

@@ -930,7 +930,7 @@ namespace Synoro.Products.TourPlanner.Model.Output {
 
                             // Overnights count calendar days between start and end. Example: a
                             // start at 22:00 and an end at 06:00 the next day counts 1.
-                            mOvernights += (int)((TimeSpan)(t.TourEndDate.Date - t.TourStartDate.Date)).TotalDays;
+                            mOvernights += (int)(t.TourEndDate.Date - t.TourStartDate.Date).TotalDays;
                         }
                         mDrivingTime += t.TotalDrivingTime;
                         // The non-short-circuit | evaluates both sides, and realT is non-null in

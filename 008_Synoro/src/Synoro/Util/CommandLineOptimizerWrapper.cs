@@ -272,8 +272,7 @@ namespace Synoro.Util
 
         public void DefaultPrintResult()
         {
-            ManagedOptimizer opt = S.Optimizer;
-            IOptimizerCore2.Optimizer core = opt.GetOptimizerWrapper()->Core;
+            IOptimizerCore2.Optimizer core = S.Optimizer.GetOptimizerWrapper()->Core;
             Console.WriteLine("Terminated: " + core.mTerminationReason + " after " + core.Duration.ToString("0.###", CultureInfo.InvariantCulture)
                 + " s, " + core.mNrIterations + " iterations, " + core.mNrCalls + " solving unit calls");
             ManagedSolution best = core.GetFirst(false);

@@ -96,12 +96,12 @@ namespace Synoro.Products.Common
         {
             // One directory per program GUID under the user's temp path, created only when
             // missing.
-            string mTempDir = Path.Combine(Path.GetTempPath(), GetProgramGUID());
-            if (!Directory.Exists(mTempDir))
+            string tempDir = Path.Combine(Path.GetTempPath(), GetProgramGUID());
+            if (!Directory.Exists(tempDir))
             {
-                Directory.CreateDirectory(mTempDir);
+                Directory.CreateDirectory(tempDir);
             }
-            return mTempDir;
+            return tempDir;
         }
     }
 }

@@ -525,10 +525,10 @@ namespace Synoro.Products.TourPlanner.MapVisualization
                         // The earliest moment another request is allowed is this request's time
                         // plus one hour. When there is no such request, a generic "try later" text
                         // is used instead.
-                        DateTime? n100 = DBHelper.GetNLatestRouteRequest(MaxRouteRequestsPerHour);
+                        DateTime? nthLatestRequest = DBHelper.GetNLatestRouteRequest(MaxRouteRequestsPerHour);
                         res.ErrorMessage = string.Format(Resources.GISCore_Error_TooManyRouteQueries, MaxRouteRequestsPerHour);
-                        if (n100.HasValue)
-                            res.ErrorMessage += string.Format(Resources.GISCore_Error_RouteRequestMinutesToWait, n100.Value.AddHours(1).ToString("HH:mm:ss"));
+                        if (nthLatestRequest.HasValue)
+                            res.ErrorMessage += string.Format(Resources.GISCore_Error_RouteRequestMinutesToWait, nthLatestRequest.Value.AddHours(1).ToString("HH:mm:ss"));
                         else
                             res.ErrorMessage += Resources.GISCore_Error_RouteRequestTryLater;
                     }
@@ -630,7 +630,7 @@ namespace Synoro.Products.TourPlanner.MapVisualization
         /// </summary>
         private MapRoute TryRoute(GISLocation start, GISLocation end, IEnumerable<PointLatLng> salts, IEnumerable<PointLatLng> ealts)
         {
-            // [4] searching return start-endroute with minimal normal distance from either route point to start or endpoint
+            // searching return start-endroute with minimal normal distance from either route point to start or endpoint
             MapRoute route = null;
             double minNorDist = double.MaxValue;
             double normDist = 0;
@@ -711,11 +711,11 @@ namespace Synoro.Products.TourPlanner.MapVisualization
                     // A timeout is detected only from the elapsed time reaching
                     // GMapProvider.TimeoutMs, because a route that timed out cannot be told apart
                     // from "no route" by the returned value.
-                    bool toTorRouteReceived = timer.ElapsedMilliseconds >= GMapProvider.TimeoutMs;
+                    bool timedOut = timer.ElapsedMilliseconds >= GMapProvider.TimeoutMs;
                     // The secondary provider's result is returned without the consistency check.
-                    if (wrongRouteReceived || toTorRouteReceived)
+                    if (wrongRouteReceived || timedOut)
                     {
-                        DebugPrint((toTorRouteReceived ? "No route received withing timeout." : "Got a route, but it is inconsistent.") + " Trying alternate route provider.", start, end);
+                        DebugPrint((timedOut ? "No route received withing timeout." : "Got a route, but it is inconsistent.") + " Trying alternate route provider.", start, end);
                         route = SecondaryRouteProvider.GetRoute(start, end, false, false, 15);
                     }
                 } catch { }

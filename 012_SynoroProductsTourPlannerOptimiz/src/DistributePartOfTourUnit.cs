@@ -52,7 +52,7 @@ namespace Synoro.Products.TourPlanner.Optimizer.SolvingUnits
                     shipp[pos] = tour.Assignments[distPos[pos]];
                 }
 
-                Tour tttt = null;
+                Tour mutableTour = null;
                 int toBeDeterminedIndex = tour.Assignments.Count;
 
                 TransporterAssignment mutta = null;
@@ -84,16 +84,16 @@ namespace Synoro.Products.TourPlanner.Optimizer.SolvingUnits
                                         mutta = s.GetMutableTransporterAssignment(tta);
                                         transporters[posTa] = mutta;
 
-                                        tttt = mutta.MutableTours[posTour];
-                                        tour = tttt;
+                                        mutableTour = mutta.MutableTours[posTour];
+                                        tour = mutableTour;
 
-                                        List<AssignedShipment> ttttAssignments = tttt.MutableAssignments;
+                                        List<AssignedShipment> mutableAssignments = mutableTour.MutableAssignments;
                                         // Swaps the remaining entries for their mutable
                                         // counterparts, since RemoveAssignment is given the object
                                         // itself and must find it in the mutable tour.
                                         for (int sl = a; sl < shipp.Length; sl++)
                                         {
-                                            shipp[sl] = ttttAssignments[distPos[sl]];
+                                            shipp[sl] = mutableAssignments[distPos[sl]];
                                         }
 
                                         ra = shipp[a];
@@ -121,10 +121,10 @@ namespace Synoro.Products.TourPlanner.Optimizer.SolvingUnits
                     if (done) break;
                 }
 
-                if (tttt != null)
+                if (mutableTour != null)
                 {
                     // An emptied source tour is removed so the solution keeps no empty tours.
-                    if (tttt.Assignments.Count == 0)
+                    if (mutableTour.Assignments.Count == 0)
                     {
                         s.GetMutableTransporterAssignment(tta).RemoveTour(posTour);
                         posTour--;

@@ -20,7 +20,7 @@ namespace Synoro.Products.TourPlanner.Optimizer.SolvingUnits
 
         public override bool Work(Solution s)
         {
-            bool mPerfect = false;
+            bool optimized = false;
             var tas = s.GetUsedTransporterAssignments();
             random.RandomShuffle(tas);
             for (int i = 0; i < tas.Count; i++)
@@ -32,12 +32,12 @@ namespace Synoro.Products.TourPlanner.Optimizer.SolvingUnits
                     // true returned, only if that call returned true.
                     if (s.GetMutableTransporterAssignment(ta).OptimizeTourWithoutTimeCheck(random.Next(0, ta.Tours.Count)))
                     {
-                        mPerfect = true;
+                        optimized = true;
                         break;
                     }
                 }
             }
-            if (mPerfect)
+            if (optimized)
             {
                 s.Update();
                 return true;

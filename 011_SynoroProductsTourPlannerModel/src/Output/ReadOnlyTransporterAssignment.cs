@@ -186,12 +186,11 @@ namespace Synoro.Products.TourPlanner.Model.Output
                     return false;
             }
 
-            // Despite its name this is the later of the two tour positions; the check applies to
-            // the first valid tour after both changes.
-            int minInsertRemovePos = Math.Max(insertPosTour, removePosTour);
-            return curDate <= GetLastPossibleTourStart(minInsertRemovePos + 1)
-                   && (oldRestDrivingTime + GetRestDrivingTimeLPS(minInsertRemovePos + 1) <= mInput.MaxNonStopDrivingTime
-                       || curDate.AddSeconds(mInput.MinPauseDuration) <= GetLastPossibleTourStart(minInsertRemovePos + 1));
+            // The check applies to the first valid tour after both changes.
+            int laterPosTour = Math.Max(insertPosTour, removePosTour);
+            return curDate <= GetLastPossibleTourStart(laterPosTour + 1)
+                   && (oldRestDrivingTime + GetRestDrivingTimeLPS(laterPosTour + 1) <= mInput.MaxNonStopDrivingTime
+                       || curDate.AddSeconds(mInput.MinPauseDuration) <= GetLastPossibleTourStart(laterPosTour + 1));
         }
 
         public bool CanFlipAssignments(int posTour, int pos1, int pos2)

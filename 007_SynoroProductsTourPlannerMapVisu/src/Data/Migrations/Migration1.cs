@@ -24,22 +24,20 @@ namespace Synoro.Products.TourPlanner.MapVisualization.Data.Migrations
         conn.Open();
 
         System.Data.DataTable dt = conn.GetSchema("Columns", new[] { null, null, "Routes" });
-        bool isPending = false;
+        bool columnExists = false;
         foreach (var row in dt.Rows)
         {
           // Index 3 of a GetSchema "Columns" row is the column name. The match ignores case.
           if ((row as System.Data.DataRow)[3].ToString().ToLower() == "insertiondate")
           {
-            isPending = true;
+            columnExists = true;
             break;
           }
         }
 
         conn.Close();
 
-        // The flag marks that the column exists, so the migration is pending only when it was not
-        // found.
-        return !isPending;
+        return !columnExists;
       }
       catch (Exception ex)
       {

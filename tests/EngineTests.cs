@@ -9,7 +9,7 @@ using Xunit;
 namespace Synoro.Tests
 {
     /// <summary>
-    /// The engine (006 and 008) through a small test model: a solution is a number X, its value
+    /// The engine (Synoro and OptimizationCore.Interop) through a small test model: a solution is a number X, its value
     /// -|Target - X| (the engine keeps higher values first).
     /// </summary>
     [Collection("Engine")]

@@ -16,7 +16,7 @@ using InputData = Synoro.Products.TourPlanner.Model.Input.InputData;
 namespace Synoro.Tests
 {
     /// <summary>
-    /// The tour-planning model (011) and the optimiser program TourPlannerOptimizer.exe (012).
+    /// The tour-planning model (Synoro.Products.TourPlanner.Model) and the optimiser program TourPlannerOptimizer.exe.
     /// Transporters drive 36 km/h, i.e. 10 m/s, so 36000 in the distance matrix is one hour.
     /// </summary>
     public class ModelTests

@@ -3,7 +3,7 @@ using System.Linq;
 using Synoro.Core.Internal;
 
 /// <summary>
-/// The members of Module1 that 008 calls, written in C# in place of the native core's exports
+/// The members of Module1 that OptimizationCore.Interop calls, written in C# in place of the native core's exports
 /// (Module1.cs, the C++ runtime part, is left out of the build). No licence format is known, so
 /// the licence functions never report a licence.
 /// </summary>

@@ -1302,7 +1302,6 @@ namespace Synoro.Products.TourPlanner.Model.Output
 			{
 				RemoveAssignment(toDelete[i]);
 			}
-			RecalcLoads();
 		}
 
 		#region Split and merge tours

@@ -46,9 +46,9 @@ namespace Synoro.OptimizationSuite.Visualization.Util
 
         public ExtChartPlotter() : base()
         {
-            // This is set before ReInitialize, so new plotters always begin with a date-time axis.
+            // Setting the mode builds the axis through the property's change callback, so new
+            // plotters always begin with a date-time axis.
             IsInDateTimeMode = true;
-            ReInitialize();
 
             // Remove unnecessary plugins
             Children.Remove(this.DefaultContextMenu);

@@ -162,14 +162,7 @@ namespace Synoro.Util
             // [min, max). Callers must keep min <= max.
             uint range = (uint)(max - min);
             if (range > (uint)RAND_MAX)
-            {
-                uint v;
-                do
-                {
-                    v = NextUnsignedUnsynchronized();
-                } while (v >= range);
-                return (int)((uint)min + v);
-            }
+                return NextWideUnsynchronized(min, range);
             // Rejection sampling removes modulo bias. Example: range 10 gives buckets = 214748364
             // and limit = 2147483640; r values 2147483640..2147483647 are drawn again, so each of
             // the 10 results keeps the same weight.
@@ -182,6 +175,19 @@ namespace Synoro.Util
                 r = NextUnsignedUnsynchronized() & 0x7fffffff;
             } while (r >= limit);
             return (int)(r / buckets) + min;
+        }
+
+        /// <summary>
+        /// min plus a value below range, for a range above 2^31 where the buckets below would be 0.
+        /// </summary>
+        int NextWideUnsynchronized(int min, uint range)
+        {
+            uint v;
+            do
+            {
+                v = NextUnsignedUnsynchronized();
+            } while (v >= range);
+            return (int)((uint)min + v);
         }
 
         /// <summary>
@@ -208,14 +214,7 @@ namespace Synoro.Util
             // int.MaxValue the range wraps to 0 and the division by zero throws.
             uint range = (uint)(max - min + 1);
             if (range > (uint)RAND_MAX)
-            {
-                uint v;
-                do
-                {
-                    v = NextUnsignedUnsynchronized();
-                } while (v >= range);
-                return (int)((uint)min + v);
-            }
+                return NextWideUnsynchronized(min, range);
             uint buckets = ((uint)RAND_MAX / range);
             uint limit = buckets * range;
             uint r;

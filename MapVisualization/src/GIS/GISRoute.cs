@@ -1,5 +1,4 @@
 using System;
-using System.Threading;
 
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
@@ -21,8 +20,6 @@ namespace Synoro.Products.TourPlanner.MapVisualization.GIS
 		private GISLocation mStart;
 		private GISLocation mEnd;
 		private int mDistance;
-
-		private static int sInsertingHandlerAdded;
 
         [Key]
         public int Id { get; set; }
@@ -69,13 +66,15 @@ namespace Synoro.Products.TourPlanner.MapVisualization.GIS
                 WayPoints.Add(new GISWayPoint(this, nWayPointOrder, qPoint));
                 nWayPointOrder++;
             }
-
-            // This handler stamps InsertionDate when a GISRoute is inserted; the private setter
-            // leaves it the only writer here.
-            if (Interlocked.Exchange(ref sInsertingHandlerAdded, 1) == 0)
-                Triggers<GISRoute>.Inserting 
-                    += entry => entry.Entity.InsertionDate = DateTime.Now;
 		}
+
+        static GISRoute()
+        {
+            // This handler stamps InsertionDate when a GISRoute is inserted; the private setter
+            // leaves it the only writer here. The static constructor adds it once.
+            Triggers<GISRoute>.Inserting 
+                += entry => entry.Entity.InsertionDate = DateTime.Now;
+        }
 
         public GISRoute()
         {

@@ -88,13 +88,32 @@ namespace Synoro.Tests
         /// </summary>
         private static Solution OneTour(InputData input, params Shipment[] order)
         {
+            return Tours(input, order);
+        }
+
+        /// <summary>
+        /// A solution of one transporter that drives the given tours one after another.
+        /// </summary>
+        private static Solution Tours(InputData input, params Shipment[][] tours)
+        {
             var s = new Solution(input, 1);
             var ta = s.GetMutableTransporterAssignment(0);
-            ta.InsertTour(s.NewTour(order[0], ta, order[0].Amount), -1);
-            foreach (var shipment in order.Skip(1))
-                ta.InsertAssignment(shipment, shipment.Amount, 0, -1);
+            for (int t = 0; t < tours.Length; t++)
+            {
+                ta.InsertTour(s.NewTour(tours[t][0], ta, tours[t][0].Amount), -1);
+                foreach (var shipment in tours[t].Skip(1))
+                    ta.InsertAssignment(shipment, shipment.Amount, t, -1);
+            }
             s.Update();
             return s;
+        }
+
+        /// <summary>
+        /// Distances of 30 minutes between all of n locations.
+        /// </summary>
+        private static int[][] HalfHourApart(int n)
+        {
+            return Enumerable.Range(0, n).Select(a => Enumerable.Range(0, n).Select(b => a == b ? 0 : 18000).ToArray()).ToArray();
         }
 
         private static string ExampleInput()
@@ -332,6 +351,141 @@ namespace Synoro.Tests
             Type type = typeof(TourPlannerOptimizer).Assembly.GetType("Synoro.Products.TourPlanner.Optimizer.SolvingUnits." + name);
             return (SolvingUnit<Solution, InputData>)Activator.CreateInstance(type, System.Reflection.BindingFlags.Instance
                 | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic, null, args, null);
+        }
+
+        [Fact]
+        public void Starters_ASplittableShipmentNoTransporterCanCarryDoesNotHang()
+        {
+            var input = Input(OvernightConfiguration.NotAllowed, OneHourApart, new[] { 0, 0 },
+                i => i.AddShipment("S", "L1", 5, false, true, Day.AddHours(6), Day.AddHours(20), "Shipments", 1));
+            var run = System.Threading.Tasks.Task.Run(() =>
+            {
+                new Solution(input);
+                new Solution(input, 2).CreateWideSolution();
+                Unit("ClusterStarterUnit", 0.25).Work(new Solution(input, 2));
+            });
+
+            Assert.True(run.Wait(TimeSpan.FromSeconds(20)), "a starting plan never ended");
+        }
+
+        [Fact]
+        public void LastPossibleStart_ATourTooLongForTheLastDayStartsTheDayBefore()
+        {
+            // C closes at 06:30 on the 15th, so the tour runs on the 14th and must be back by 20:00.
+            var input = Input(OvernightConfiguration.NotAllowed, OneHourApart, new[] { 8 }, i =>
+            {
+                i.AddShipment("A", "L1", 1, false, false, Day.AddHours(-18), Day.AddHours(20), "Shipments", 1);
+                i.AddShipment("C", "L2", 1, false, false, Day.AddHours(-18), Day.AddHours(6.5), "Shipments", 2);
+            });
+
+            Solution s = OneTour(input, input.Shipments[0], input.Shipments[1]);
+
+            Assert.Equal(Day.AddHours(-7), s.TransporterAssignments[0].Tours[0].LastPossibleStart);
+        }
+
+        [Fact]
+        public void CanMoveAssignment_ChecksTheTourThatTakesTheShipmentAndTheToursBetween()
+        {
+            var input = Input(OvernightConfiguration.NotAllowed, HalfHourApart(3), new[] { 8 }, i =>
+            {
+                i.AddShipment("D8", "L1", 8, false, false, Day.AddHours(6), Day.AddHours(20), "Shipments", 1);
+                i.AddShipment("D1", "L2", 1, false, false, Day.AddHours(6), Day.AddHours(20), "Shipments", 2);
+                i.AddShipment("E1", "L1", 1, false, false, Day.AddHours(6), Day.AddHours(20), "Shipments", 3);
+                i.AddShipment("P5", "L1", 5, true, false, Day.AddHours(6), Day.AddHours(20), "Shipments", 4);
+                i.AddShipment("Q5", "L2", 5, true, false, Day.AddHours(6), Day.AddHours(20), "Shipments", 5);
+            });
+            var sh = input.Shipments;
+
+            // A tour for 8 that already delivers 8 takes no more, from a later or an earlier tour,
+            // and a pickup of 5 added after another pickup of 5 overloads it on the way back.
+            Assert.False(Tours(input, new[] { sh[0] }, new[] { sh[1] }).TransporterAssignments[0].CanMoveAssignment(1, 0, 0, 1));
+            Assert.False(Tours(input, new[] { sh[2], sh[1] }, new[] { sh[0] }).TransporterAssignments[0].CanMoveAssignment(0, 1, 1, 1));
+            Assert.False(Tours(input, new[] { sh[3] }, new[] { sh[4] }).TransporterAssignments[0].CanMoveAssignment(1, 0, 0, 1));
+
+            // D (1.5 hours away) moved into the first tour delays B's tour, so C, closing at 10:00,
+            // is reached too late.
+            int[][] distances = HalfHourApart(5);
+            for (int a = 0; a < 4; a++)
+                distances[a][4] = distances[4][a] = 54000;
+            input = Input(OvernightConfiguration.NotAllowed, distances, new[] { 8 }, i =>
+            {
+                i.AddShipment("A", "L1", 1, false, false, Day.AddHours(6), Day.AddHours(20), "Shipments", 1);
+                i.AddShipment("B", "L2", 1, false, false, Day.AddHours(6), Day.AddHours(20), "Shipments", 2);
+                i.AddShipment("C", "L3", 1, false, false, Day.AddHours(6), Day.AddHours(10), "Shipments", 3);
+                i.AddShipment("D", "L4", 1, false, false, Day.AddHours(6), Day.AddHours(20), "Shipments", 4);
+            });
+            sh = input.Shipments;
+            Solution s = Tours(input, new[] { sh[0] }, new[] { sh[1] }, new[] { sh[2], sh[3] });
+            Assert.True(s.IsValid());
+            Assert.False(s.TransporterAssignments[0].CanMoveAssignment(2, 1, 0, 1));
+        }
+
+        [Fact]
+        public void CanSwapAssignments_AnswersTheSameWhicheverTourIsNamedFirst()
+        {
+            // Tours back to back: after B's tour 4.5 hours of driving are due for a pause, after the
+            // first tour one hour. C and W in the second tour need no pause and reach W by 08:15.
+            int[][] distances = HalfHourApart(6);
+            for (int a = 0; a < 6; a++)
+                if (a != 4)
+                    distances[a][4] = distances[4][a] = 36000;
+            var input = Input(OvernightConfiguration.NotAllowed, distances, new[] { 8 }, i =>
+            {
+                i.AddShipment("Y0", "L1", 1, false, false, Day.AddHours(6), Day.AddHours(20), "Shipments", 1);
+                i.AddShipment("Y", "L2", 1, false, false, Day.AddHours(6), Day.AddHours(20), "Shipments", 2);
+                i.AddShipment("W", "L3", 1, false, false, Day.AddHours(6), Day.AddHours(8.25), "Shipments", 3);
+                i.AddShipment("B", "L4", 1, false, false, Day.AddHours(6), Day.AddHours(20), "Shipments", 4);
+                i.AddShipment("C", "L5", 1, false, false, Day.AddHours(6), Day.AddHours(20), "Shipments", 5);
+            });
+            var sh = input.Shipments;
+            var ta = Tours(input, new[] { sh[0] }, new[] { sh[1], sh[2] }, new[] { sh[3] }, new[] { sh[4] }).TransporterAssignments[0];
+
+            Assert.True(ta.CanSwapAssignments(1, 0, 3, 0));
+            Assert.True(ta.CanSwapAssignments(3, 0, 1, 0));
+        }
+
+        [Fact]
+        public void Limited_ChangingAShortShipmentKeepsTheOvernightsTheLongOneNeeds()
+        {
+            // L lies 7.5 hours away, too far for one working day of 14 hours there and back.
+            int[][] distances = HalfHourApart(4);
+            for (int a = 0; a < 3; a++)
+                distances[a][3] = distances[3][a] = 270000;
+            var input = Input(OvernightConfiguration.Limited, distances, new[] { 8 }, i =>
+            {
+                i.MaxTourDuration = 100000;
+                i.AddShipment("S", "L1", 1, false, false, Day.AddHours(6), Day.AddHours(68), "Shipments", 1);
+                i.AddShipment("S2", "L2", 1, false, false, Day.AddHours(6), Day.AddHours(68), "Shipments", 2);
+                i.AddShipment("L", "L3", 1, false, false, Day.AddHours(6), Day.AddHours(44), "Shipments", 3);
+                i.AddShipment("S3", "L1", 1, false, false, Day.AddHours(50), Day.AddHours(68), "Shipments", 4);
+            });
+            var sh = input.Shipments;
+            var ta = Tours(input, new[] { sh[0], sh[2] }, new[] { sh[3] }).TransporterAssignments[0];
+            Assert.True(ta.Tours[0].IsOvernightAllowed);
+
+            Assert.True(ta.CanReplaceAssignment(0, 0, new AssignedShipment(sh[1], Day, Day, Day, 1, 0, 0, 0)));
+            Assert.True(ta.CanMoveAssignment(0, 0, 1, 1));
+        }
+
+        [Fact]
+        public void Insert_APickupAddedToADeliveryTourIsUnloadedAtTheDepot()
+        {
+            // Half an hour at the depot to load deliveries and to unload pickups. Y's tour must leave
+            // by 09:10; the second tour with P ends 09:30, without the unloading 09:00.
+            var input = Input(OvernightConfiguration.NotAllowed, HalfHourApart(3), new[] { 8 }, i =>
+            {
+                i.DepotTime = 1800;
+                i.AddShipment("Z", "L1", 1, false, false, Day.AddHours(6), Day.AddHours(20), "Shipments", 1);
+                i.AddShipment("D", "L1", 1, false, false, Day.AddHours(6), Day.AddHours(20), "Shipments", 2);
+                i.AddShipment("Y", "L2", 1, false, false, Day.AddHours(6), Day.AddHours(10 + 1.0 / 6), "Shipments", 3);
+                i.AddShipment("P", "L1", 1, true, false, Day.AddHours(6), Day.AddHours(20), "Shipments", 4);
+            });
+            var sh = input.Shipments;
+            Solution s = Tours(input, new[] { sh[0] }, new[] { sh[1] }, new[] { sh[2], sh[3] });
+            Assert.True(s.IsValid());
+
+            Assert.Equal(-1, s.TransporterAssignments[0].FirstAssignmentInsertPosition(1, sh[3], 1));
+            Assert.False(s.TransporterAssignments[0].CanMoveAssignment(2, 1, 1, 1));
         }
 
         [Fact]

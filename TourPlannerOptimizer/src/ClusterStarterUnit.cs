@@ -136,9 +136,12 @@ namespace Synoro.Products.TourPlanner.Optimizer.SolvingUnits
                             // now try to find a used tour order by transporter capacity desc
                             var transporterAssignments5 = s.MutableTransporterAssignments.FindAll(x => x.Tours.Count > 0).OrderBy(x => x.Tours.Last().TourEndDate).ThenByDescending(y => y.Transporter.Capacity);
                             // When no unused transporter is left, parts are appended to used ones;
-                            // if every list is empty, restAmount stays unchanged and the loop does
-                            // not end.
+                            // if no transporter can take a part, the rest stays unplanned.
                             ForceShipment(s, sp, transporterAssignments5, ref restAmount, radius);
+                            if (oldRestAmount == restAmount)
+                            {
+                                break;
+                            }
                         }
                     }
                 }

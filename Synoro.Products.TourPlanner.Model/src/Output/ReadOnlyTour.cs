@@ -492,10 +492,13 @@ namespace Synoro.Products.TourPlanner.Model.Output
                             ovAllowedForOutOfBoundsCheck = false;
                             // Restarts the backward walk from the last assignment, because the
                             // loop's i-- runs right after this. With Count 3, i becomes 3 and the
-                            // next pass checks index 2 again, now anchored at the end of the
-                            // previous day.
+                            // next pass checks index 2 (its shipment as well) again, now anchored
+                            // at the end of the previous day.
                             i = mAssignments.Count;
+                            curShipment = mAssignments[i - 1].Shipment;
                             earliestDate = tourDate.AddDays(-1) + mInput.DayEndTime();
+                            from = from.AddDays(-1);
+                            to = to.AddDays(-1);
                             if (HasPickups())
                                 earliestDate = mInput.DateTimeWorker.GetNewHandlingStartDate(earliestDate, mInput.DrawOvernights, true);
                             if ((drivingTimeBeforePause != 0 && (tourEnd - earliestDate.AddSeconds(mInput.DepotTime)).TotalSeconds >= mInput.MinPauseDuration) ||
@@ -790,7 +793,7 @@ namespace Synoro.Products.TourPlanner.Model.Output
                         drivingTimeAfterPause = newLastDrivingTimeModulo;
                     }
 
-                    if (HasPickups())
+                    if (HasPickups() || (insert != null && insert.Shipment.Type == ShipmentType.Pickup))
                     {
                         oldDate = earliestDate;
                         earliestDate = mInput.DateTimeWorker.GetNewHandlingEndDate(earliestDate, mInput.DrawOvernights, true);
@@ -866,11 +869,11 @@ namespace Synoro.Products.TourPlanner.Model.Output
                     if (i != pos && mAssignments[i].Shipment.SingleTourDuration(mInput, Transporter) > Transporter.MaxSingleDayDuration)
                         return true;
                 }
+                return false;
             }
 
-            // Under Limited, this also returns false when the tour currently allows overnight
-            // stays only for reasons other than the replaced shipment.
-            return false;
+            // A replaced shipment that needed no overnight stay leaves the setting as it is.
+            return result;
         }
         private DateTime GetEarliestToWithReplacement(int pos, ReadOnlyAssignedShipment replacement)
         {
@@ -901,9 +904,10 @@ namespace Synoro.Products.TourPlanner.Model.Output
                     if (i != pos && mAssignments[i].Shipment.SingleTourDuration(mInput, Transporter) > Transporter.MaxSingleDayDuration)
                         return true;
                 }
+                return false;
             }
 
-            return false;
+            return result;
         }
         private bool IsOvernightAllowedWithInsertion(Shipment insert)
         {
@@ -1242,8 +1246,7 @@ namespace Synoro.Products.TourPlanner.Model.Output
             for (int i = 0; i < mAssignments.Count; i++)
             {
                 // The inserted stop is applied before the stop currently at pos. An insert at pos
-                // == Count is never walked here, so only its effect on the initial load is
-                // checked.
+                // == Count comes after the walk, as the last stop.
                 if (i == pos)
                 {
                     l += insert.GetLoadDelta();
@@ -1255,7 +1258,7 @@ namespace Synoro.Products.TourPlanner.Model.Output
                 if (l > Transporter.Capacity)
                     return false;
             }
-            return true;
+            return pos < mAssignments.Count || l + insert.GetLoadDelta() <= Transporter.Capacity;
         }
 
         internal bool LoadCheckRemoved(int pos)

@@ -157,16 +157,14 @@ namespace Synoro.Products.TourPlanner.Model.Output
                 oldRestDrivingTime = GetPreviousRestDrivingTime(insertPosTour);
                 curDate = newTour.GetFirstPossibleInsertStop(GetPreviousStop(insertPosTour), ref oldRestDrivingTime, out int dur, insertPos, assignment);
 
-                // The load check on this branch is called on oldTour although the insert goes into
-                // newTour.
-                if (curDate == DateTime.MaxValue || dur > mInput.MaxTourDuration || !oldTour.LoadCheckInsert(insertPos, assignment))
+                if (curDate == DateTime.MaxValue || dur > mInput.MaxTourDuration || !newTour.LoadCheckInsert(insertPos, assignment))
                     return false;
             }
             #endregion
 
             // Tours between the two affected ones are re-timed from the shifted end date so the
             // rest driving time carries forward correctly.
-            for (int i = removePosTour + 1; i < insertPosTour; ++i)
+            for (int i = Math.Min(removePosTour, insertPosTour) + 1; i < Math.Max(removePosTour, insertPosTour); ++i)
             {
                 curDate = mTours[i].GetFirstPossibleStop(curDate, ref oldRestDrivingTime, out int tempDuration);
             }
@@ -182,7 +180,7 @@ namespace Synoro.Products.TourPlanner.Model.Output
             {
                 curDate = newTour.GetFirstPossibleInsertStop(curDate, ref oldRestDrivingTime, out int dur, insertPos, assignment);
 
-                if (curDate == DateTime.MaxValue || dur > mInput.MaxTourDuration || !oldTour.LoadCheckInsert(insertPos, assignment))
+                if (curDate == DateTime.MaxValue || dur > mInput.MaxTourDuration || !newTour.LoadCheckInsert(insertPos, assignment))
                     return false;
             }
 
@@ -494,7 +492,7 @@ namespace Synoro.Products.TourPlanner.Model.Output
             curDate = mInput.DateTimeWorker.GetNewDateWithOvernight(curDate, duration, mInput.DrawOvernights);
 
             // compute the handling time
-            if (shipment.Type == ShipmentType.Delivery || tour.HasPickups())
+            if (shipment.Type == ShipmentType.Pickup || tour.HasPickups())
             {
                 curDate = mInput.DateTimeWorker.GetNewHandlingEndDate(curDate, mInput.DrawOvernights, true);
             }
@@ -598,6 +596,7 @@ namespace Synoro.Products.TourPlanner.Model.Output
                 {
                     var tmp = posTour1; posTour1 = posTour2; posTour2 = tmp;
                     var tmp2 = pos1; pos1 = pos2; pos2 = tmp2;
+                    oldRestDrivingTime = GetPreviousRestDrivingTime(posTour1);
                 }
                 Tour tour1 = mTours[posTour1];
                 Tour tour2 = mTours[posTour2];

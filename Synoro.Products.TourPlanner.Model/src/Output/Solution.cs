@@ -283,12 +283,16 @@ namespace Synoro.Products.TourPlanner.Model.Output {
                 //Empty spaces in tours have been exhausted, but amount is still not reached
                 //No loss-tolerant fit attempt was successfull. Try forcing  the solution using the rest amount. 
                 while (restAmount != 0) {
+                    int lastRestAmount = restAmount;
                     IOrderedEnumerable<TransporterAssignment> tasSort = mTransporterAssignments.FindAll(x => x.Tours.Count == 0).OrderByDescending(y => y.Transporter.Capacity);
                     ForceShipment(s, tasSort, ref restAmount);
                     if (restAmount == 0) return;
 
                     tasSort = mTransporterAssignments.FindAll(x => x.Tours.Count > 0).OrderBy(x=>x.Tours.Last().TourEndDate).ThenByDescending(y=>y.Transporter.Capacity);
                     ForceShipment(s, tasSort, ref restAmount);
+                    if (lastRestAmount == restAmount) {
+                        break;
+                    }
                 }
                 return;
 
@@ -368,12 +372,16 @@ namespace Synoro.Products.TourPlanner.Model.Output {
 
                 //No loss-tolerant fit attempt was successfull. Try forcing  the solution using the rest amount. 
                 while (restAmount != 0) {
+                    int lastRestAmount = restAmount;
                     IOrderedEnumerable<TransporterAssignment> tasSort = mTransporterAssignments.FindAll(x => x.Tours.Count == 0).OrderByDescending(y => y.Transporter.Capacity);
                     ForceShipment(s, tasSort, ref restAmount);
                     if (restAmount == 0) return;
 
                     tasSort = mTransporterAssignments.FindAll(x => x.Tours.Count > 0).OrderBy(x => x.Tours.Last().TourEndDate).ThenByDescending(y => y.Transporter.Capacity);
                     ForceShipment(s, tasSort, ref restAmount);
+                    if (lastRestAmount == restAmount) {
+                        break;
+                    }
                 }
                 return;
 

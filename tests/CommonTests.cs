@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Synoro.Products.Common.Util;
 using Synoro.Products.Globalization;
 using Xunit;
@@ -53,6 +54,20 @@ namespace Synoro.Tests
             loc.CheckSheetNames();
             Assert.True(loc.Entries.Find(e => e.Key == "A_Sheet_Input").InvalidValue);
             Assert.False(loc.Entries.Find(e => e.Key == "Z_Sheet_Output").InvalidValue);
+        }
+
+        [Fact]
+        public void TemplateLocale_TranslatesChoicesFromANewLanguageWithBlankTexts()
+        {
+            var keys = new[] { "Table_Configuration_OvernightAllowed_No", "Table_Configuration_OvernightAllowed_Yes" };
+            var blank = new TemplateLocale(keys.ToList());
+            var en = new TemplateLocale(keys.ToList());
+            en.Entries[0].Value = "No";
+            en.Entries[1].Value = "Yes";
+
+            var translation = en.GetTranslationDictionary("Table_Configuration_OvernightAllowed_", blank);
+
+            Assert.Equal(new[] { "" }, translation.Keys);
         }
 
         private static Excel.Worksheet NewSheet()

@@ -153,6 +153,28 @@ namespace Synoro.Tests
         }
 
         [Fact]
+        public void WebDataFile_RefusesAnEmptyHandlingTimeAndTakesAShortNightForNoPause()
+        {
+            // A working day from 00:00 to 23:30 leaves a night of 30 minutes, less than a pause.
+            var tables = Tables(English());
+            tables[TPTable.Configuration][2][1] = Day.ToOADate();
+            tables[TPTable.Configuration][3][1] = Day.AddHours(23.5).ToOADate();
+            foreach (object handlingTime in new object[] { 15, null })
+            {
+                tables[TPTable.Configuration][4][1] = handlingTime;
+                using (var file = new TourPlannerWebDataFile())
+                {
+                    string message;
+                    file.OpenFromStream(Workbook("en", tables));
+                    Assert.True(file.SetRequiredLanguage("en", out message), message);
+                    file.ProcessData();
+                    Assert.False(file.Data.NightIsPause);
+                    Assert.Equal(handlingTime != null, file.IsValid());
+                }
+            }
+        }
+
+        [Fact]
         public void ExcelTools_GetLocaleReportsAnEmptyLocaleCell()
         {
             var sheet = (Excel.Worksheet)new Excel.Application().Workbooks.Add().Worksheets[1];

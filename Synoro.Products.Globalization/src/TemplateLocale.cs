@@ -413,7 +413,7 @@ namespace Synoro.Products.Globalization
     {
       List<int> positions;
       // The old locale's positions index both locales, so both must hold the same keys in the same
-      // sorted order. Equal old texts make Dictionary.Add throw.
+      // sorted order. Of equal old texts, the last one's translation is kept.
       if (!oldLoc.mChoicePositions.TryGetValue(group, out positions))
       {
         return null;
@@ -421,9 +421,7 @@ namespace Synoro.Products.Globalization
       Dictionary<string, string> dict = new Dictionary<string, string>();
       foreach (var i in positions)
       {
-        dict.Add(
-          oldLoc.Entries[i].Value,
-          Entries[i].Value);
+        dict[oldLoc.Entries[i].Value] = Entries[i].Value;
       }
       return dict;
     }

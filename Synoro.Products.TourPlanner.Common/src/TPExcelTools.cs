@@ -52,10 +52,10 @@ namespace Synoro.Products.TourPlanner.Common
             input.DayStart = ExcelTools.GetValue<RangeType>(cells, rowStart + 1, col, stringTable);
             input.DayEnd = ExcelTools.GetValue<RangeType>(cells, rowStart + 2, col, stringTable);
             // Template holds minutes and the model keeps seconds, so 15 becomes 900; an unreadable
-            // cell yields int.MinValue, and multiplying it by 60 overflows silently in unchecked
-            // code.
-            input.HandlingTime = ExcelTools.GetValue<RangeType, int>(cells, rowStart + 3, col, int.MinValue, stringTable) * 60;
-            input.DepotTime = ExcelTools.GetValue<RangeType, int>(cells, rowStart + 4, col, int.MinValue, stringTable) * 60;
+            // cell yields int.MinValue / 60, which stays negative after the conversion, so the
+            // validation refuses it.
+            input.HandlingTime = ExcelTools.GetValue<RangeType, int>(cells, rowStart + 3, col, int.MinValue / 60, stringTable) * 60;
+            input.DepotTime = ExcelTools.GetValue<RangeType, int>(cells, rowStart + 4, col, int.MinValue / 60, stringTable) * 60;
             // The cell text is matched against the localized words for yes and limited, so the
             // configuration depends on the template locale passed in.
             input.IsOvernightAllowed = TPExcelTools.GetOvernightConfiguration(ExcelTools.GetValue<RangeType, string>(cells, rowStart + 5, col, "", stringTable), loc);
@@ -63,11 +63,11 @@ namespace Synoro.Products.TourPlanner.Common
             input.DrawOvernights = input.IsOvernightAllowed != OvernightConfiguration.NotAllowed;
             // Same minutes-to-seconds conversion as the handling time, e.g. 600 minutes becomes
             // 36000 seconds.
-            input.MaxTourDuration = ExcelTools.GetValue<RangeType, int>(cells, rowStart + 6, col, int.MinValue, stringTable) * 60;
-            // Night counts as a pause when the idle span from DayEnd back to DayStart is at least
-            // MinPauseDuration, e.g. a day ending 18:00 and starting 06:00 gives 12 h; requires
-            // MinPauseDuration to be in seconds like TotalSeconds.
-            input.NightIsPause = (input.DayEnd - input.DayStart).TotalSeconds >= input.MinPauseDuration;
+            input.MaxTourDuration = ExcelTools.GetValue<RangeType, int>(cells, rowStart + 6, col, int.MinValue / 60, stringTable) * 60;
+            // Night counts as a pause when the idle span from DayEnd to the next DayStart is at
+            // least MinPauseDuration, e.g. a day ending 18:00 and starting 06:00 gives 12 h;
+            // requires MinPauseDuration to be in seconds like TotalSeconds.
+            input.NightIsPause = (TimeSpan.FromDays(1) - (input.DayEnd - input.DayStart)).TotalSeconds >= input.MinPauseDuration;
         }
 
         /// <summary>

@@ -160,9 +160,9 @@ namespace Synoro.Products.TourPlanner.MapVisualization
             }
             connection.Close();
 
-            // Returns a connection that is not yet open and attaches the file by path; opening and
-            // disposing it is left to the caller.
-            return new SqlConnection(string.Format("Data Source=(LocalDB)\\{1};Integrated Security=True;MultipleActiveResultSets=True;AttachDbFileName={0}", fileName, GetLocalDBName()));
+            // Returns a connection that is not yet open and attaches the file by path under the
+            // name it was created with; opening and disposing it is left to the caller.
+            return new SqlConnection(string.Format("Data Source=(LocalDB)\\{1};Integrated Security=True;MultipleActiveResultSets=True;AttachDbFileName={0};Initial Catalog={2}", fileName, GetLocalDBName(), databaseName));
         }
 
         private static string GetSQLiteConnectionString()
@@ -253,15 +253,15 @@ namespace Synoro.Products.TourPlanner.MapVisualization
         {
             string fDBDir = GetDBDir();
             OleDbConnection connection = null;
+            Catalog cat = null;
 
             try
             {
                 // Tables are created only when the .accdb file does not exist yet. Any exception
-                // here, including a failure partway through building the schema, is swallowed and
-                // the method returns null.
+                // here is swallowed and the method returns null.
                 if (!File.Exists(string.Format(@"{0}\MapDB.accdb", fDBDir)))
                 {
-                    Catalog cat = new Catalog();
+                    cat = new Catalog();
                     cat.Create(string.Format("Provider=Microsoft.ACE.OLEDB.12.0;Data Source={0}\\MapDB.accdb;User Id=admin;Password=; Jet OLEDB:Engine Type=5", fDBDir));
 
                     Table TableLocations = new Table();
@@ -321,6 +321,13 @@ namespace Synoro.Products.TourPlanner.MapVisualization
             }
             catch (Exception)
             {
+                // A file whose schema failed partway would never get its tables later, so it is
+                // closed and removed for the next call to build again.
+                if (cat != null)
+                {
+                    (cat.ActiveConnection as Connection)?.Close();
+                    File.Delete(string.Format(@"{0}\MapDB.accdb", fDBDir));
+                }
             }
             return connection;
         }
@@ -345,7 +352,7 @@ namespace Synoro.Products.TourPlanner.MapVisualization
             string fileName = String.Format(@"{0}\MapDB.mdf", GetDBDir());
             if (IsLocalDBInstalled())
             {
-                return string.Format("Data Source=(LocalDB)\\{1};Integrated Security=True;MultipleActiveResultSets=True;AttachDbFileName={0}", fileName, GetLocalDBName());
+                return string.Format("Data Source=(LocalDB)\\{1};Integrated Security=True;MultipleActiveResultSets=True;AttachDbFileName={0};Initial Catalog=MapDB", fileName, GetLocalDBName());
             }
             if (IsSQLiteDB())
             {

@@ -109,10 +109,8 @@ namespace Synoro.OptimizationSuite.Visualization.Util
         {
             InitializeComponent();
 
-            // This is a class handler, so it fires for SelectedRangeChangedEvent raised by any
-            // ExtAxisNavigation, not only by this chart.
-            EventManager.RegisterClassHandler(typeof(ExtAxisNavigation), ExtAxisNavigation.SelectedRangeChangedEvent,
-                                            new RoutedEventHandler(OnChartRangeChanged));
+            // SelectedRangeChangedEvent bubbles up from the chart's own ExtAxisNavigation.
+            Chart.AddHandler(ExtAxisNavigation.SelectedRangeChangedEvent, new RoutedEventHandler(OnChartRangeChanged));
 
             // lettm att inte visa meny - detta kan göra att chart-grafiken hamnar under slidern!
             if (Chart.IsInDateTimeMode)
